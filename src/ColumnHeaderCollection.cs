@@ -1,0 +1,43 @@
+using System;
+using System.Collections;
+using System.Windows.Forms;
+
+namespace EvteTo.CustomControls {
+    /// <summary>
+    /// Storage for the ColumnHeaderCollection
+    /// </summary>
+    public class ColumnHeaderCollection : CollectionBase {
+
+        /// <summary>
+        /// finds a specific item from a specific index
+        /// </summary>
+        public ColumnHeaderEx this[System.Int32 index] {
+            get {
+                // The "as" cast yields null rather than throwing when the stored item is not a
+                // ColumnHeaderEx.
+                return List[index] as ColumnHeaderEx;
+            }
+            set {
+                List[index] = value;
+            }
+        }
+
+        /// <summary>
+        /// Adds a new ColumnHeader to the collection
+        /// </summary>
+        public System.Int32 Add(ColumnHeaderEx columnHeader) {
+            // Returns the zero-based position the header was stored at; null is accepted by the
+            // underlying list.
+            return List.Add(columnHeader);
+        }
+
+        /// <summary>
+        /// Inserts a ColumnHeader to a specific index
+        /// </summary>
+        public void Insert(System.Int32 index,
+                   ColumnHeaderEx columnHeader) {
+            // Index may equal Count to append; anything beyond throws.
+            List.Insert(index, columnHeader);
+        }
+    }
+}
