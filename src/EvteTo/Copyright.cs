@@ -9,9 +9,9 @@ using System.Runtime.InteropServices;
 [assembly: System.CLSCompliant(false)]
 
 #if OFFICIAL_RELEASE
-[assembly: System.Reflection.AssemblyKeyFileAttribute(@"..\EvteTo.snk")]
+[assembly: System.Reflection.AssemblyKeyFileAttribute(@"../EvteTo.snk")]
 #else
-[assembly: AssemblyKeyFile(@"..\EvteTo.snk")]
+[assembly: AssemblyKeyFile(@"../EvteTo.snk")]
 #endif
 
 namespace EvteTo
