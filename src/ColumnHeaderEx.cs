@@ -11,7 +11,7 @@ namespace EvteTo.CustomControls
     /// Column header for the extended list view control.
     /// </summary>
     [System.ComponentModel.DesignTimeVisible(false)]
-    [System.ComponentModel.TypeConverter("ColumnHeaderExConverter")]
+    [System.ComponentModel.TypeConverter(typeof(ColumnHeaderExConverter))]
     public class ColumnHeaderEx : ColumnHeader
     {
    
@@ -232,7 +232,15 @@ namespace EvteTo.CustomControls
         public bool Hidden
         {
             get { return m_hidden; }
-            set { m_hidden = value; }
+            set
+            {
+                // The width is kept in WidthEx on hiding, so showing the column restores it.
+                if (value && this.Width > 0)
+                {
+                    m_widthEx = this.Width;
+                }
+                m_hidden = value;
+            }
         }
 
         /// <summary>
@@ -1240,9 +1248,10 @@ namespace EvteTo.CustomControls
             set 
             { 
                 m_checkBoxState = value;
-                // The header frame index equals the numeric value of the check state, so each
-                // state picks one frame of the 3-frame checkbox header strip.
-                m_hdrImageIndex = (int)m_checkBoxState;
+                // The header strip has 3 frames (unchecked, checked, tri-state): a disabled state
+                // shows the frame of its enabled counterpart.
+                m_hdrImageIndex = m_checkBoxState == CheckBoxState.CheckedDisabled ? (int)CheckBoxState.Checked :
+                    (m_checkBoxState == CheckBoxState.Disabled ? (int)CheckBoxState.UnChecked : (int)m_checkBoxState);
             } 
         }
 

@@ -6,7 +6,7 @@ namespace EvteTo.CustomControls
 	/// View object.
 	/// </summary>
 	[DesignTimeVisible(false)]
-	[TypeConverter("ViewIDsConverter")]
+	[TypeConverter(typeof(ViewIDsConverter))]
 	public class ViewIDObject : Component
 	{
 		/// <summary>

@@ -14,8 +14,7 @@ namespace EvteTo.CustomControls.Util
 
       public static ViewEx GetParent(Control c)
       {
-         if ((c.Parent != null) &&
-             c.Parent.GetType().IsSubclassOf(typeof(ViewEx)))
+         if (c.Parent is ViewEx)
          {
             return (ViewEx)c.Parent;
          }
