@@ -517,7 +517,7 @@ namespace EvteTo.CustomControls
          }
          else if (state == ButtonState.Over)
          {
-            back = ControlPaint.LightLight(BackColor);
+            back = ControlPaint.LightLight(SystemColors.Highlight);
          }
          using (SolidBrush brush = new SolidBrush(back))
          {
