@@ -42,6 +42,8 @@ namespace Example
             colours.Items.Add(c.Name, null, delegate { status.BackColor = picked; ShowStatus("ViewEx: status colour " + picked.Name); });
          }
 
+         view.ContextMenuStrip = colours;
+
          int clicks = 0;
          view.ButtonClicked += delegate(object sender)
          {
