@@ -18,7 +18,7 @@ namespace EvteTo.CustomControls {
          Win32.TOOLINFO ti = new Win32.TOOLINFO();
 
          ti.cbSize = Marshal.SizeOf(typeof(Win32.TOOLINFO));
-         ti.uFlags = Win32.TTF_SUBCLASS;
+         ti.uFlags = Win32.User32.TTF_SUBCLASS;
          ti.hWnd = m_hHeaderControl;
 
          // Holds the right edge of the last column that got a tooltip, so the trailing tool starts
@@ -73,7 +73,7 @@ namespace EvteTo.CustomControls {
          // OCM_NOTIFY
          if (m.Msg == 0x204E) {
             hdr = (Win32.NMHDR)m.GetLParam(typeof(Win32.NMHDR));
-            if (hdr.code == Win32.LVN_BEGINDRAG || hdr.code == Win32.LVN_BEGINRDRAG) {
+            if (hdr.code == Win32.User32.LVN_BEGINDRAG || hdr.code == Win32.User32.LVN_BEGINRDRAG) {
                Win32.NMLISTVIEW lv = (Win32.NMLISTVIEW)m.GetLParam(
                                        typeof(Win32.NMLISTVIEW));
                // A drag notification whose item index is outside the item collection is swallowed
@@ -233,17 +233,17 @@ namespace EvteTo.CustomControls {
             // only for header notifications.
             Win32.NMHEADERW nmh = (Win32.NMHEADERW)m.GetLParam(typeof(Win32.NMHEADERW));
             switch (nmhdr.code) {            
-            case Win32.HDN_ITEMCHANGEDW:
+            case Win32.User32.HDN_ITEMCHANGEDW:
                DoSetHeaderToolTip();
                break;
-            case Win32.HDN_ITEMDBLCLICKW:
-            case Win32.HDN_ITEMDBLCLICKA:
+            case Win32.User32.HDN_ITEMDBLCLICKW:
+            case Win32.User32.HDN_ITEMDBLCLICKA:
                break;
-            case Win32.HDN_DIVIDERDBLCLICKW:
-            case Win32.HDN_DIVIDERDBLCLICKA:
+            case Win32.User32.HDN_DIVIDERDBLCLICKW:
+            case Win32.User32.HDN_DIVIDERDBLCLICKA:
                break;
-            case Win32.HDN_BEGINTRACKW:
-            case Win32.HDN_BEGINTRACKA:
+            case Win32.User32.HDN_BEGINTRACKW:
+            case Win32.User32.HDN_BEGINTRACKA:
                // Returning 1 cancels the resize when the column may not be resized or
                // shown/hidden.
                if (!m_headerControl.CanResize(nmh.iItem) ||
@@ -252,8 +252,8 @@ namespace EvteTo.CustomControls {
                } else
                   m_headerControl.BeginTrack = true;
                break;
-            case Win32.HDN_ENDTRACKW:
-            case Win32.HDN_ENDTRACKA:  
+            case Win32.User32.HDN_ENDTRACKW:
+            case Win32.User32.HDN_ENDTRACKA:  
                m_horzPosChanging = false;
                m_headerControl.BeginTrack = false;
 
@@ -277,10 +277,10 @@ namespace EvteTo.CustomControls {
                if (m_savePropWhenModified) m_endTrack = true;
                this.Invalidate();
                break;
-            case Win32.HDN_BEGINDRAG:
+            case Win32.User32.HDN_BEGINDRAG:
                m_headerControl.BeginDrag = true;
                break;
-            case Win32.HDN_ENDDRAG:
+            case Win32.User32.HDN_ENDDRAG:
                m_horzPosChanging = false;
                m_headerControl.BeginDrag = false;
                // Returning 1 cancels the drop for a column that may not be moved.
@@ -290,13 +290,13 @@ namespace EvteTo.CustomControls {
                if (m_savePropWhenModified && m_headerControl.CanDrag(nmh.iItem))
                   m_endDrag = true;
                break;
-            case Win32.HDN_GETDISPINFO:
+            case Win32.User32.HDN_GETDISPINFO:
                break;  
-            case Win32.NM_CUSTOMDRAW:
+            case Win32.User32.NM_CUSTOMDRAW:
                NotifyHeaderControlCustomDraw(ref m);
                break;
-            case Win32.HDN_ITEMCLICKW:
-            case Win32.HDN_ITEMCLICKA:
+            case Win32.User32.HDN_ITEMCLICKW:
+            case Win32.User32.HDN_ITEMCLICKA:
                bool holdingCtrl = Convert.ToBoolean(
                                   ModifierKeys & Keys.Control);
                // On a checkbox column, Ctrl+click sorts and a plain click toggles the checks, but
@@ -354,7 +354,7 @@ namespace EvteTo.CustomControls {
 
       protected void NotifyHeaderControlCustomDraw(ref Message m) {
          // Initialize the return value to zero.
-         m.Result = (IntPtr)Win32.CDRF_DODEFAULT;
+         m.Result = (IntPtr)Win32.User32.CDRF_DODEFAULT;
 
          // Get a pointer to the NMCUSTOMDRAW structureto.
          Win32.NMCUSTOMDRAW nmcd = (Win32.NMCUSTOMDRAW)
@@ -365,19 +365,19 @@ namespace EvteTo.CustomControls {
 
          switch (nmcd.dwDrawStage) {
          // Start of custom drawing cycle
-         case Win32.CDDS_PREPAINT :
+         case Win32.User32.CDDS_PREPAINT :
             // Tell the control to notify for drawing each item and after painting
-            m.Result = (IntPtr)(Win32.CDRF_NOTIFYITEMDRAW | Win32.CDRF_NOTIFYPOSTPAINT);
+            m.Result = (IntPtr)(Win32.User32.CDRF_NOTIFYITEMDRAW | Win32.User32.CDRF_NOTIFYPOSTPAINT);
             break;
          // Start of item pre-paint stage
-         case Win32.CDDS_ITEMPREPAINT:
+         case Win32.User32.CDDS_ITEMPREPAINT:
             // Draw item
             m_headerControl.DoDraw(nmcd);
             // Tell the control to skip its default drawing
-            m.Result = (IntPtr)(Win32.CDRF_SKIPDEFAULT);
+            m.Result = (IntPtr)(Win32.User32.CDRF_SKIPDEFAULT);
             break;
          // Start of post-paint stage
-         case Win32.CDDS_POSTPAINT:
+         case Win32.User32.CDDS_POSTPAINT:
             // Do draw some extra stuff
             m_headerControl.DoDrawBackground();
             break;
