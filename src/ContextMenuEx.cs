@@ -185,8 +185,8 @@ namespace EvteTo.CustomControls {
          if (mi.ShowShortcut) {
             textRect = diea.Bounds;
             SizeF sizef = g.MeasureString(mi.ShortcutText, m_font);
-            // The shortcut is right-aligned with a 4-pixel margin from the item width.
-            textRect.X = textRect.Width - (int)sizef.Width - 4;
+            // The shortcut is right-aligned with a 4-pixel margin from the item's right edge.
+            textRect.X = textRect.Right - (int)sizef.Width - 4;
             textRect.Y += 1;
 
             g.DrawString(mi.ShortcutText, m_font, textColor, textRect);

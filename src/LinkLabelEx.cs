@@ -92,8 +92,8 @@ namespace EvteTo.CustomControls
         /// <summary>
         /// This matches the value set in the constructor, so the designer does not serialize it.
         /// </summary>
-        [DefaultValue(LinkBehavior.NeverUnderline)]
-        new public LinkBehavior LinkBehavior
+        [DefaultValue(System.Windows.Forms.LinkBehavior.NeverUnderline)]
+        new public System.Windows.Forms.LinkBehavior LinkBehavior
         {
             set { base.LinkBehavior = value; }
             get { return base.LinkBehavior; }

@@ -61,7 +61,7 @@ namespace EvteTo.CustomControls {
          }
          set {
            mSegments = value;
-           Invalidate();
+           Recompose();
          }
       }
       [Category("Appearance"), Description("First segment (0-based) that should draw in Color2 (default 7)")]
@@ -71,7 +71,7 @@ namespace EvteTo.CustomControls {
          }
          set {
            mThreshold1 = value;
-           Invalidate();
+           Recompose();
          }
       }
       [Category("Appearance"), Description("First segment (0-based) that should draw in Color3 (default 9)")]
@@ -81,7 +81,7 @@ namespace EvteTo.CustomControls {
          }
          set {
            mThreshold2 = value;
-           Invalidate();
+           Recompose();
          }
       }
       [Category("Appearance"), Description("Color for the initial set of segments (default blueish)")]
@@ -91,7 +91,7 @@ namespace EvteTo.CustomControls {
          }
          set {
            mColor1 = value;
-           Invalidate();
+           Recompose();
          }
       }
       [Category("Appearance"), Description("Color for the second set of segments (default blueish)")]
@@ -101,7 +101,7 @@ namespace EvteTo.CustomControls {
          }
          set {
            mColor2 = value;
-           Invalidate();
+           Recompose();
          }
       }
       [Category("Appearance"), Description("Color for the final set of segments (default blueish)")]
@@ -111,7 +111,7 @@ namespace EvteTo.CustomControls {
          }
          set {
            mColor3 = value;
-           Invalidate();
+           Recompose();
          }
       }
         [Category("Appearance"), Description("The texture image for the empty section of the meter")]
@@ -180,6 +180,15 @@ namespace EvteTo.CustomControls {
         g.FillRectangle(back1, r1.Left, r1.Top, r1.Width, hei);
 
       }
+      /// <summary>
+      /// The composed images depend on the size, segments, thresholds and colours, so a change of
+      /// any of them drops the images; the next paint composes them again.
+      /// </summary>
+      void Recompose() {
+         mBack = null;
+         mFore = null;
+         Invalidate();
+      }
       void ComposeBack() {
          mBack = new Bitmap(ClientSize.Width, ClientSize.Height);
          Graphics g = Graphics.FromImage(mBack);
@@ -241,7 +250,7 @@ namespace EvteTo.CustomControls {
 
         protected override void OnResize(EventArgs e) {
            base.OnResize(e);
-           Invalidate(ClientRectangle);
+           Recompose();
         }
 
         protected override void OnPaint(PaintEventArgs e) {
@@ -252,8 +261,7 @@ namespace EvteTo.CustomControls {
            else
              ok = false;
 
-           // Both images are composed once, at the client size of the first paint. Later resizes
-           // repaint with the cached images.
+           // Both images are composed at the client size of the first paint after a change.
            if (mBack == null) ComposeBack();
            e.Graphics.DrawImageUnscaled(mBack,ClientRectangle);
 

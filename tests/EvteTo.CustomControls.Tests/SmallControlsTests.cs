@@ -1,0 +1,133 @@
+using System;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using EvteTo.CustomControls.Util;
+using Xunit;
+
+namespace EvteTo.CustomControls.Tests
+{
+   public class SmallControlsTests
+   {
+      private static Bitmap Paint(Control control)
+      {
+         var bmp = new Bitmap(control.Width, control.Height);
+         control.DrawToBitmap(bmp, new Rectangle(Point.Empty, control.Size));
+         return bmp;
+      }
+
+      [Fact]
+      public void DockLabelHeightFollowsWrappedText()
+      {
+         using (var form = new Form { ClientSize = new Size(150, 300) })
+         {
+            var label = new DockLabel { Dock = DockStyle.Top, Text = "word" };
+            form.Controls.Add(label);
+            form.Show();
+            int oneLine = label.Height;
+            label.Text = string.Join(" ", new string('w', 8), "many words that wrap over several lines", "at this width");
+            form.PerformLayout();
+            Assert.True(label.Height > 2 * oneLine, label.Height + " vs " + oneLine);
+            form.ClientSize = new Size(1000, 300);
+            form.PerformLayout();
+            Assert.Equal(oneLine, label.Height);
+         }
+      }
+
+      [Fact]
+      public void MeterFillsInProportionWithThresholdColours()
+      {
+         using (var meter = new MeterControl { Size = new Size(100, 10), Value = 85 })
+         {
+            meter.Color1 = Color.Red;
+            meter.Color2 = Color.Lime;
+            meter.Color3 = Color.Blue;
+            using (Bitmap bmp = Paint(meter))
+            {
+               Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(35, 5).ToArgb());
+               Assert.Equal(Color.Lime.ToArgb(), bmp.GetPixel(75, 5).ToArgb());
+               Assert.Equal(Color.FromArgb(210, 210, 210).ToArgb(), bmp.GetPixel(95, 5).ToArgb());
+            }
+            // The composed images follow later property changes and the new size.
+            meter.Color1 = Color.Yellow;
+            meter.Size = new Size(200, 10);
+            using (Bitmap bmp = Paint(meter))
+            {
+               Assert.Equal(Color.Yellow.ToArgb(), bmp.GetPixel(35, 5).ToArgb());
+               Assert.Equal(Color.Lime.ToArgb(), bmp.GetPixel(165, 5).ToArgb());
+               Assert.Equal(Color.FromArgb(210, 210, 210).ToArgb(), bmp.GetPixel(195, 5).ToArgb());
+            }
+         }
+      }
+
+      [Fact]
+      public void LabelExCutsLongTextAndShowsItAsTooltip()
+      {
+         using (var label = new LabelEx { Width = 60, Text = "A text much too long for the label" })
+         {
+            var tip = (ToolTipEx)typeof(LabelEx).GetField("m_tooltip", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(label);
+            Assert.Equal(label.Text, tip.GetToolTip(label));
+            Assert.True(tip.Active);
+
+            string shown = label.Text;
+            DrawA.TrimText(label, label.Width, label.AntiAliasedText, ref shown);
+            Assert.EndsWith("...", shown);
+            Assert.StartsWith(shown.Substring(0, shown.Length - 3), label.Text);
+            Assert.True(DrawA.GetTextExtent(label, shown, label.AntiAliasedText) <= label.Width);
+
+            label.Width = 1000;
+            Assert.False(tip.Active);
+         }
+      }
+
+      [Fact]
+      public void LinkLabelExTakesTheCallersColoursAndBehaviour()
+      {
+         using (var link = new LinkLabelEx())
+         {
+            LinkLabel plain = link;
+            Assert.Equal(LinkLabelEx.DEFAULT_COLOR, plain.LinkColor);
+            Assert.Equal(System.Windows.Forms.LinkBehavior.NeverUnderline, plain.LinkBehavior);
+            link.LinkColor = Color.Green;
+            link.LinkBehavior = System.Windows.Forms.LinkBehavior.HoverUnderline;
+            Assert.Equal(Color.Green, plain.LinkColor);
+            Assert.Equal(System.Windows.Forms.LinkBehavior.HoverUnderline, plain.LinkBehavior);
+         }
+      }
+
+      [Fact]
+      public void ContextMenuExDrawsImageTextAndShortcutAtTheRightEdge()
+      {
+         var menu = new ContextMenuEx();
+         var strip = new Bitmap(160, 16);
+         using (Graphics g = Graphics.FromImage(strip))
+            g.FillRectangle(Brushes.Blue, 0, 0, 16, 16);
+         menu.SetImageList(strip, 10, Color.Magenta);
+         var item = new MenuItemEx("Open", null) { m_imageIndex = 0, ShortcutText = "Ctrl+O", Shortcut = Shortcut.CtrlO };
+         menu.MenuItems.Add(item);
+         item.PostInit();
+
+         using (var bmp = new Bitmap(400, 16))
+         using (Graphics g = Graphics.FromImage(bmp))
+         {
+            g.Clear(Color.White);
+            var bounds = new Rectangle(100, 0, 200, 16);
+            menu.OnDrawItem(item, new DrawItemEventArgsEx(g, SystemInformation.MenuFont, bounds, 0,
+                                                         DrawItemState.None, Color.Black, Color.White));
+            Assert.Equal(Color.Blue.ToArgb(), bmp.GetPixel(108, 8).ToArgb());
+            Assert.True(Inked(bmp, 120, 150), "item text");
+            Assert.True(Inked(bmp, 250, 300), "shortcut near the right edge");
+            Assert.False(Inked(bmp, 170, 250), "nothing between text and shortcut");
+         }
+      }
+
+      private static bool Inked(Bitmap bmp, int from, int to)
+      {
+         for (int x = from; x < to; x++)
+            for (int y = 0; y < bmp.Height; y++)
+               if (bmp.GetPixel(x, y).ToArgb() != Color.White.ToArgb())
+                  return true;
+         return false;
+      }
+   }
+}
