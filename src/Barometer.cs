@@ -675,26 +675,28 @@ namespace EvteTo.CustomControls
                                          mInsetY + m1);
             }
 
+            // The upper bands run to the end of the value axis, which is the width when horizontal.
+            float end = mIsHorizontal ? Width : Height;
             if (mGrayMax < mMax && mGrayMax > mMin) {
                 float m2 = ValueToY(mGrayMax);
                 if (mRedMax != null) {
                     float y3 = ValueToY((UInt64)mRedMax);
                     if (mRedMax > mGrayMax) {
                         gr.FillRectangle(mGrayBrush, 0.0f, m2, Width, y3 - m2);
-                        gr.FillRectangle(mRedGrayBrush, 0.0f, y3, Width, Height-y3);
+                        gr.FillRectangle(mRedGrayBrush, 0.0f, y3, Width, end-y3);
                     } else if (mRedMax < mGrayMax) {
                         gr.FillRectangle(mRedBrush, 0.0f, y3, Width, m2 - y3);
-                        gr.FillRectangle(mRedGrayBrush, 0.0f, m2, Width, Height-m2);
+                        gr.FillRectangle(mRedGrayBrush, 0.0f, m2, Width, end-m2);
                     } else {
                         // mRedMax == mGrayMax
-                        gr.FillRectangle(mRedGrayBrush, 0.0f, y3, Width, Height-y3);
+                        gr.FillRectangle(mRedGrayBrush, 0.0f, y3, Width, end-y3);
                     }
                 } else {
-                    gr.FillRectangle(mGrayBrush, 0.0f, m2, Width, Height-m2);
+                    gr.FillRectangle(mGrayBrush, 0.0f, m2, Width, end-m2);
                 }
             } else if (mRedMax != null) {
                 float m2 = ValueToY((UInt64)mRedMax);
-                gr.FillRectangle(mRedBrush, 0.0f, m2, Width, Height-m2);
+                gr.FillRectangle(mRedBrush, 0.0f, m2, Width, end-m2);
             }           
         }
 
@@ -961,7 +963,7 @@ namespace EvteTo.CustomControls
                     Value = newVal;
                     processed = true;
                 } else if (keyData == Keys.Down || keyData == Keys.Left) {
-                    UInt64 newVal = mVal - mInc;
+                    UInt64 newVal = mVal < mInc ? 0 : mVal - mInc;
                     UInt64 bestLowerTick = mMin;
                     foreach (KeyValuePair<UInt64, string> pair in Ticks) {
                         if (pair.Key > newVal) {

@@ -156,7 +156,7 @@ namespace EvteTo.CustomControls {
          this.mBarometer.Name = "mBarometer";
          this.mBarometer.RedMaximum = null;
          this.mBarometer.RedMinimum = null;
-         this.mBarometer.UniformTicks = ((uint)(20));
+         this.mBarometer.UniformTicks = ((ushort)(20));
          this.mBarometer.Value = ((ulong)(4096));
          this.mBarometer.ValueColor = System.Drawing.Color.Cyan;
          this.mBarometer.BadPropertySet += new Barometer.BadPropertySetHandler(this.OnBarometerWhine);

@@ -99,8 +99,8 @@ namespace EvteTo.CustomControls {
 
          // The restricted range is the gray range narrowed by any policy (red) limit. Clicks, keys
          // and typed values are all clamped to it.
-         mRestrictedMaxMB = mBarometer.RedMaximum == null ? mBarometer.GrayMaximum : Math.Min(mBarometer.RedMaximum.Value, mRestrictedMaxMB);
-         mRestrictedMinMB = mBarometer.RedMinimum == null ? mBarometer.GrayMinimum : Math.Max(mBarometer.RedMinimum.Value, mRestrictedMinMB);
+         mRestrictedMaxMB = mBarometer.RedMaximum == null ? mBarometer.GrayMaximum : Math.Min(mBarometer.RedMaximum.Value, mBarometer.GrayMaximum);
+         mRestrictedMinMB = mBarometer.RedMinimum == null ? mBarometer.GrayMinimum : Math.Max(mBarometer.RedMinimum.Value, mBarometer.GrayMinimum);
          // An empty range, where min is at or above max, leaves no selectable value, so every
          // child control is disabled.
          if (mRestrictedMinMB >= mRestrictedMaxMB) {
@@ -199,11 +199,13 @@ namespace EvteTo.CustomControls {
          ulong returnValue = mValueMB;
 
          if (max >= min) {
+            returnValue = (val > max) ? max : ((val < min) ? min : val);
             //If its a hot add limitation and the current memory is less then the restricted min, then the value must jump to restricted min.
             //Or return value must be rounded to next increment. For ex: If User has 518MB of memory and RestrictedMin value is 512, then user
             //can't reduce the value. But if user get increased a value to 518MB that would seems fine.
 
-            if (mDisplayMode == DisplayModes.HotAdd && mValueMB < (mRestrictedMinMB + Increment)) {
+            // The rule is in MB, so it applies only while val is shown in MB.
+            if (mDisplayMode == DisplayModes.HotAdd && val == mValueMB && mValueMB < (mRestrictedMinMB + Increment)) {
 
                if (mValueMB > mValueMBOld) {
                   returnValue = mRestrictedMinMB + Increment;
@@ -211,7 +213,6 @@ namespace EvteTo.CustomControls {
                   returnValue = mRestrictedMinMB;
                }
             }
-            returnValue = (val > max) ? max : ((val < min) ? min : val);
          }
          return returnValue;
       }

@@ -89,9 +89,8 @@ namespace EvteTo.CustomControls
                 // and try to find another view that has ranks to traverse.
                 if (TrySetSuitableInitialView())
                 {
-                    // The sub-iterator set up here has not been advanced yet, so this step's
-                    // Current holds no entry of its own.
-                    return true;
+                    // Advances the sub-iterator just set up, so Current holds its first entry.
+                    return MoveNext();
                 }
                 else // no view has ranks to traverse - nothing to do here anymore.
                 {
@@ -167,7 +166,8 @@ namespace EvteTo.CustomControls
             mCurrentSubIterator = mStrategy.GetActiveViewTraverser();
             #endregion
 
-            return true;
+            // Advances the new view's sub-iterator, or steps on when that view is empty.
+            return MoveNext();
         }
 
         // finding the first initial view that has ranks to return

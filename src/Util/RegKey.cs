@@ -85,7 +85,7 @@ namespace EvteTo.CustomControls.Util
          try
          {
             RegistryKey rkey = Registry.CurrentUser.CreateSubKey(key);
-            if (key == null)
+            if (rkey == null)
             {
                return;
             }
