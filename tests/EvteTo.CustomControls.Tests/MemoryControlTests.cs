@@ -99,5 +99,20 @@ namespace EvteTo.CustomControls.Tests
             Assert.Equal(512m, Child<NumericUpDown>(mc, "mUpDownMemory").Value);
          }
       }
+
+      [Fact]
+      public void HotAddRuleKeepsGigabyteValuesInTheirUnit()
+      {
+         using (var mc = new MemoryControl())
+         {
+            mc.DisplayMode = MemoryControl.DisplayModes.HotAdd;
+            mc.HotMinMB = 1024;
+            mc.HotMaxMB = 4096;
+            mc.ValueMB = 2048;
+            Raise(Preset(mc, "&Current memory"), "OnClick", EventArgs.Empty);
+            Assert.Equal(1024UL, mc.ValueMB);
+            Assert.Equal(1m, Child<NumericUpDown>(mc, "mUpDownMemory").Value);
+         }
+      }
    }
 }
