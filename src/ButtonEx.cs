@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Imaging;
-using System.Drawing.Text;
 using System.Windows.Forms;
 using EvteTo.CustomControls.Util;
 
@@ -628,7 +627,6 @@ namespace EvteTo.CustomControls
          }
 
          using (StringFormat format = new StringFormat())
-         using (SolidBrush brush = new SolidBrush(color))
          {
             int a = (int)align;
             // ContentAlignment keeps one bit a cell of a 3x3 grid, rows of 4 bits each.
@@ -638,8 +636,7 @@ namespace EvteTo.CustomControls
             format.LineAlignment = (StringAlignment)row;
             format.Trimming = StringTrimming.EllipsisCharacter;
             format.FormatFlags = StringFormatFlags.NoWrap;
-            g.TextRenderingHint = m_antiAliasedText ? TextRenderingHint.AntiAlias : TextRenderingHint.SystemDefault;
-            g.DrawString(Text, Font, brush, rc, format);
+            DrawA.DrawString(g, Font, Text, rc, color, m_antiAliasedText, format);
          }
       }
 

@@ -13,8 +13,6 @@ namespace EvteTo.CustomControls
    [TypeConverter(typeof(ViewExConverter))]
    public class ViewEx : UserControl
    {
-      private const int WM_CONTEXTMENU = 0x007B;
-
       private readonly ButtonExCollection m_buttons;
       private readonly List<StatusInfo> m_status = new List<StatusInfo>();
 
@@ -72,7 +70,7 @@ namespace EvteTo.CustomControls
 
       protected override void WndProc(ref Message m)
       {
-         if (m.Msg == WM_CONTEXTMENU)
+         if (m.Msg == Win32.WinUserCall.WM_CONTEXTMENU)
          {
             int lp = (int)(long)m.LParam;
             DoContextMenu(new Point((short)(lp & 0xFFFF), (short)(lp >> 16)));
