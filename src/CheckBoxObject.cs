@@ -7,7 +7,7 @@ namespace EvteTo.CustomControls
 	/// </summary>
 	public class CheckBoxObject : ImageObject
 	{
-		CheckBoxState m_checkBoxState = CheckBoxState.None;
+		CheckBoxState m_checkBoxState = CheckBoxState.UnChecked;
 
 		public event CheckBoxClickedEventHandler CheckBoxClicked;
 		public event CheckBoxStateChangedEventHandler CheckBoxStateChanged;
@@ -21,7 +21,7 @@ namespace EvteTo.CustomControls
 			// indices.
 			AddNoneToggleImageIndexList((int)CheckBoxState.Disabled);
 			AddNoneToggleImageIndexList((int)CheckBoxState.CheckedDisabled);
-			AddNoneToggleImageIndexList((int)CheckBoxState.Indeterminate);
+			AddNoneToggleImageIndexList((int)CheckBoxState.TriState);
 		}
 
 		public CheckBoxState CheckBoxState
@@ -32,6 +32,26 @@ namespace EvteTo.CustomControls
 			}
 			set
 			{
+				if (CheckBoxStateChanged != null)
+				{
+					// One event args object is reused for every change, so handlers should not
+					// keep it.
+					if (m_eventArgs == null)
+					{
+						m_eventArgs = new CheckBoxStateChangedEventArgs();
+						m_eventArgs.Object = this;
+					}
+					m_eventArgs.State = value;
+					m_eventArgs.Cancel = false;
+					CheckBoxStateChanged(this, m_eventArgs);
+					// A vetoed change keeps the state, and puts back the image a click moved.
+					if (m_eventArgs.Cancel)
+					{
+						ImageIndex = (int)m_checkBoxState;
+						return;
+					}
+				}
+
 				m_checkBoxState = value;
 				// The image index mirrors the state, so enum values must match image list
 				// positions.
@@ -43,19 +63,6 @@ namespace EvteTo.CustomControls
 				else
 				{
 					Disabled = false;
-				}
-
-				if (CheckBoxStateChanged != null)
-				{
-					// One event args object is reused for every change, so handlers should not
-					// keep it.
-					if (m_eventArgs == null)
-					{
-						m_eventArgs = new CheckBoxStateChangedEventArgs();
-						m_eventArgs.Object = this;
-					}
-					m_eventArgs.State = m_checkBoxState;
-					CheckBoxStateChanged(this, m_eventArgs);
 				}
 			}
 		}
@@ -89,11 +96,19 @@ namespace EvteTo.CustomControls
 		protected override void DoImageClicked()
 		{
 			// The base class has already moved the image index, so the state is read back from it.
-			CheckBoxState = (CheckBoxState)ImageIndex;
-			if (CheckBoxClicked != null)
+			CheckBoxState state = (CheckBoxState)ImageIndex;
+			CheckBoxState = state;
+			if (m_checkBoxState == state && CheckBoxClicked != null)
 			{
 				CheckBoxClicked(this);
 			}
+		}
+
+		public override object Clone()
+		{
+			CheckBoxObject obj = base.Clone() as CheckBoxObject;
+			obj.m_checkBoxState = m_checkBoxState;
+			return obj;
 		}
 
 		public override ObjectHitTest OnLButtonDown(int x,

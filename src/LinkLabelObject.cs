@@ -18,9 +18,9 @@ namespace EvteTo.CustomControls
         {
             set 
             { 
-                // This must be set before Bounds, BackColor, ForeColor or Visible, because those
-                // setters use the label without a null check. A newly attached label always starts
-                // hidden.
+                // Bounds, BackColor, ForeColor and Visible reach the label only once it is set, so a
+                // clone, which has none, keeps its values alone. A newly attached label always
+                // starts hidden.
                 m_linkLabel = value;
                 this.HasControl = true;
                 m_visible = false;
@@ -37,7 +37,8 @@ namespace EvteTo.CustomControls
                 m_rc = value;
                 // The label is inset by one pixel on every side. For example, bounds (10, 20, 100,
                 // 30) give the label (11, 21, 98, 28).
-                m_linkLabel.Bounds = new Rectangle( m_rc.Left + 1, m_rc.Top + 1, m_rc.Width - 2, m_rc.Height - 2);
+                if (m_linkLabel != null)
+                    m_linkLabel.Bounds = new Rectangle( m_rc.Left + 1, m_rc.Top + 1, m_rc.Width - 2, m_rc.Height - 2);
             }
         }
         public override Color BackColor
@@ -46,7 +47,8 @@ namespace EvteTo.CustomControls
             set 
             {
                 m_backColor = value;
-                m_linkLabel.BackColor = m_backColor;
+                if (m_linkLabel != null)
+                    m_linkLabel.BackColor = m_backColor;
             }
         }
         public override Color ForeColor
@@ -55,7 +57,8 @@ namespace EvteTo.CustomControls
             set 
             { 
                 m_foreColor = value;
-                m_linkLabel.ForeColor = m_foreColor;
+                if (m_linkLabel != null)
+                    m_linkLabel.ForeColor = m_foreColor;
             }
         }
         public override bool Visible
@@ -64,7 +67,8 @@ namespace EvteTo.CustomControls
             set 
             {
                 m_visible = value;
-                m_linkLabel.Visible = m_visible;
+                if (m_linkLabel != null)
+                    m_linkLabel.Visible = m_visible;
 
                 // If we are turning off the Visible attribute,
                 // we need invalidate to clean up real estate
@@ -79,8 +83,8 @@ namespace EvteTo.CustomControls
             if (m_linkLabel != null)
             {
                 m_linkLabel.Dispose();
-                // After removal, ShowControl still works because it checks for null. The property
-                // setters do not check.
+                // After removal, ShowControl and the property setters still work because they
+                // check for null.
                 m_linkLabel = null;
             }
         }

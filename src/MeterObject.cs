@@ -103,8 +103,8 @@ namespace EvteTo.CustomControls {
                // Rounds up, so any positive level shows at least one pixel. For example, level 1,
                // range 100 and image width 50 give (50 + 99) / 100 = 1.
                width = (width+m_totalRange-1)/m_totalRange;
-               // Keeps the fill inside the cell when the level is above the total range.
-               if (width > rect.Width) width = rect.Width;
+               // Keeps the fill inside the bar when the level is above the total range.
+               if (width > subitemInfo.m_imageList.ImageSize.Width) width = subitemInfo.m_imageList.ImageSize.Width;
                Rectangle rect2 = new Rectangle(rect.Left+4, rect.Top + yOffset,
                                                 width, subitemInfo.m_imageList.ImageSize.Height);
                g.DrawImage(img, rect2, 0, 0, rect2.Width,

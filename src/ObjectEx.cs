@@ -434,7 +434,7 @@ namespace EvteTo.CustomControls
                         if (crPos != -1)
                         {
                            sub = sub.Substring(0, crPos);
-                           index = crPos;
+                           index = crPos + trimmedChars;
 
                            if (hyphen == true)
                               index--;
@@ -477,13 +477,13 @@ namespace EvteTo.CustomControls
                   // copy string
                   string sub = text;
 
-                  // trim all starting space characters 
-                  sub = sub.TrimStart(' ');
-
                   // process CR character
                   int crPos = sub.IndexOf('\r');
                   if (crPos != -1)
                      sub = sub.Substring(0, crPos);
+
+                  // trim all starting space characters 
+                  sub = sub.TrimStart(' ');
 
                   // create new object
                   ObjectEx obj= Clone() as ObjectEx;
