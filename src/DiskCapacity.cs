@@ -162,7 +162,7 @@ namespace EvteTo.CustomControls
          // units string leaves a trailing space.
          NumberFormatInfo nfi = new NumberFormatInfo();
          nfi.NumberDecimalDigits = 2;
-         label.Text = Convert.ToString(number, nfi);
+         label.Text = number.ToString("F", nfi);
          label.Text = label.Text + " " + units;
       }
       protected override void OnPaint( PaintEventArgs e )
