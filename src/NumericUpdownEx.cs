@@ -47,10 +47,10 @@ namespace EvteTo.CustomControls
                 ValueAutocorrected(this, e);
         }
 
-        protected override void OnTextChanged(EventArgs e)
+        protected override void OnTextBoxTextChanged(object source, EventArgs e)
         {
-            base.OnTextChanged(e);
-            if (mValidateOnTextChanged && UserEdit)
+            base.OnTextBoxTextChanged(source, e);
+            if (mValidateOnTextChanged)
                 ValidateEditText();
         }
     }
