@@ -1119,9 +1119,9 @@ public class GridViewEx : DataGridView
 
    protected override void OnMouseDown(MouseEventArgs e)
    {
+       mMouseDownHandled = false;
        base.OnMouseDown(e);
        HitTestInfo hitTestInfo = HitTest(e.X, e.Y);
-       mMouseDownHandled = false;
        // Any unfinished mouse operation left over from a previous press is dropped, and the grid
        // is repainted to remove a leftover ghost or marker.
        if (mMouseInputInfo.MouseInputState != GridViewExMouseInputState.Idle)
@@ -1882,10 +1882,10 @@ public class GridViewEx : DataGridView
        {
            GroupHeaderElement header = groupDataSource.GetGroupHeaderElement(hitTestInfo.RowIndex);
 
-           Point clickPoint = new Point(e.X - HorizontalScrollingOffset, e.Y);
+           Point clickPoint = new Point(e.X + HorizontalScrollingOffset, e.Y);
            // A double-click toggles the group only when it lands on plain header area, not on the
            // button or checkbox, which already react to single clicks.
-           if (header.HitTest(clickPoint) == GroupHeaderElementPartType.None)
+           if (header.HitTest(clickPoint) == GroupHeaderHitTestInfo.Content)
            {
                CollapseExpandGroup(hitTestInfo.RowIndex);
            }

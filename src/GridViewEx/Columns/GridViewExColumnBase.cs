@@ -200,14 +200,15 @@ namespace EvteTo.CustomControls.GridViewEx.Columns
         {
             // base.Clone copies only what DataGridViewColumn knows. The fields added here are
             // copied next. HeaderImage goes through its setter so the clone's header cell gets the
-            // image too. The appearance objects are assigned as they are, not recreated.
+            // image too. The appearance objects are cloned, so the copies do not share them.
             GridViewExColumnBase clone = (GridViewExColumnBase)base.Clone();
 
             clone.HeaderImage = this.HeaderImage;
+            clone.DefaultImage = this.DefaultImage;
             clone.ResizableEx = this.ResizableEx;
             clone.AllowHide = this.AllowHide;
-            clone.HeaderTextAppearance = this.mHeaderTextAppearance;
-            clone.HeaderImageAppearance = this.mHeaderImageAppearance;
+            clone.HeaderTextAppearance = (TextPainterAppearance)this.mHeaderTextAppearance.Clone();
+            clone.HeaderImageAppearance = (ImagePainterAppearance)this.mHeaderImageAppearance.Clone();
             clone.Sortable = this.Sortable;
             clone.MaxWidth = this.MaxWidth;
 

@@ -329,8 +329,8 @@ namespace EvteTo.CustomControls.GridViewEx.ContextMenu
 		{
 			GridViewEx grid = e.Grid;
 
-			// Never short-circuits every other setting, including column header commands.
-			if (grid == null || this.mMenuVisibility == ContextMenuVisibility.Never)
+			// None short-circuits every other setting, including column header commands.
+			if (grid == null || this.mMenuVisibility == ContextMenuVisibility.None)
 			{
 				return false;
 			}
@@ -397,8 +397,10 @@ namespace EvteTo.CustomControls.GridViewEx.ContextMenu
 				return;
 			}
 
-			// The shared list is cleared here but kept after showing, because the next request
-			// needs it to notify the previous commands that they were removed.
+			// The shared list is kept after showing, because this request needs it to notify the
+			// previous commands that they were removed before it is cleared.
+			//make sure no previous references are held to the created menu
+			ClearReferences();
 			mCommandsToDisplay.Clear();
 			switch (mDisplayMode)
 			{
@@ -443,8 +445,6 @@ namespace EvteTo.CustomControls.GridViewEx.ContextMenu
 				return;
 			}
 
-			//make sure no previous references are held to the created menu
-			ClearReferences();
 			mMenuStrip.Items.Clear();
 
 			BuildContextMenu(mCommandsToDisplay, mMenuStrip);

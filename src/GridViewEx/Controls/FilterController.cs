@@ -154,6 +154,8 @@ namespace EvteTo.CustomControls.GridViewEx.Controls
          // set by then, so the grid is not wrapped a second time.
          if (mParentControlsCollection == null && mGridView.Parent != null)
          {
+            mParentControlsCollection = mGridView.Parent.Controls;
+            mGridView.Parent.BackColorChanged += OnGridViewParentBackColorChanged;
             AdoptParent();
          }
       }

@@ -102,8 +102,8 @@ namespace EvteTo.CustomControls.GridViewEx.Controls
 
       public PropertyFilterControl()
       {
-         InitializeComponent();
          mPropertyDefinitions = new List<PropertyDefinition>();
+         InitializeComponent();
          // The control stays disabled until UpdateFilter finds at least one property definition.
          this.Enabled = false;
          UpdateButtonPanelSize();

@@ -4,6 +4,8 @@ using System.Windows.Forms.VisualStyles;
 
 namespace EvteTo.CustomControls.GridViewEx.Visuals
 {
+   using CheckBoxState = System.Windows.Forms.VisualStyles.CheckBoxState;
+
    public class CheckBoxElement : ContentElement
    {
       private CheckState mCheckState = CheckState.Unchecked;
