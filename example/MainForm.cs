@@ -24,6 +24,7 @@ namespace Example
          Controls.Add(m_status);
 
          AddBasicControls();
+         AddGridViewEx();
       }
 
       /// <summary>Places a control in a titled box on the form.</summary>

@@ -37,11 +37,8 @@ namespace EvteTo.CustomControls.GridViewEx.Painters
 
          if (textBounds.Width > 0 && textBounds.Height > 0)
          {
-            using (StringFormat format = new StringFormat(StringFormatFlags.NoWrap))
+            using (StringFormat format = CreateFormat())
             {
-               format.Alignment = mAppearance.HorizontalAlignment;
-               format.LineAlignment = mAppearance.VerticalAlignment;
-               format.Trimming = StringTrimming.EllipsisCharacter;
                graphics.DrawString(state, mAppearance.TextFont, mAppearance.TextBrush, textBounds, format);
             }
          }
@@ -64,8 +61,21 @@ namespace EvteTo.CustomControls.GridViewEx.Painters
             return mAppearance.MinimumSize;
          }
 
-         Size size = Size.Ceiling(graphics.MeasureString(text, mAppearance.TextFont)) + mAppearance.TextPadding.Size;
+         Size size;
+         using (StringFormat format = CreateFormat())
+         {
+            size = Size.Ceiling(graphics.MeasureString(text, mAppearance.TextFont, PointF.Empty, format)) + mAppearance.TextPadding.Size;
+         }
          return new Size(Math.Max(size.Width, mAppearance.MinimumSize.Width), Math.Max(size.Height, mAppearance.MinimumSize.Height));
+      }
+
+      private StringFormat CreateFormat()
+      {
+         StringFormat format = new StringFormat(StringFormatFlags.NoWrap);
+         format.Alignment = mAppearance.HorizontalAlignment;
+         format.LineAlignment = mAppearance.VerticalAlignment;
+         format.Trimming = StringTrimming.EllipsisCharacter;
+         return format;
       }
 
       /// <summary>
