@@ -1,0 +1,196 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using EvteTo.CustomControls.GridViewEx;
+using EvteTo.CustomControls.GridViewEx.Columns;
+using Xunit;
+
+namespace EvteTo.CustomControls.Tests
+{
+   public class GridViewExTests
+   {
+      private static GroupRows Plain(params string[] names)
+      {
+         GroupRows rows = new GroupRows();
+         foreach (string name in names)
+            rows.Add(new GridRow(name, "k" + name));
+         return rows;
+      }
+
+      [Fact]
+      public void SelectsFullRowsAndTintsTheSortColumn()
+      {
+         using (TestGrid grid = new TestGrid(Plain("b", "a")))
+         {
+            Assert.Throws<ArgumentException>(() => grid.SelectionMode = DataGridViewSelectionMode.CellSelect);
+            grid.Rows[0].Cells[1].Selected = true;
+            Assert.True(grid.Rows[0].Selected);
+
+            grid.SortColumnBackgroundColor = Color.Red;
+            grid.Down(grid.At(0, -1));
+            grid.Up(grid.At(0, -1));
+            grid.ClearSelection();
+            Bitmap bitmap = new Bitmap(grid.Width, grid.Height);
+            grid.DrawToBitmap(bitmap, new Rectangle(Point.Empty, grid.Size));
+            Point name = grid.At(0, 1), kind = grid.At(1, 1);
+            Assert.Equal(Color.Red.ToArgb(), bitmap.GetPixel(name.X + 30, name.Y).ToArgb());
+            Assert.NotEqual(Color.Red.ToArgb(), bitmap.GetPixel(kind.X + 30, kind.Y).ToArgb());
+         }
+      }
+
+      [Fact]
+      public void SortsByHeaderClickKeepingTheSelection()
+      {
+         GroupRows rows = Plain("b", "c", "a");
+         using (TestGrid grid = new TestGrid(rows))
+         {
+            GridRow b = rows[0];
+            grid.CurrentCell = grid.Rows[0].Cells[0];
+            int changes = 0;
+            grid.SelectionChanged += delegate { changes++; };
+
+            grid.Down(grid.At(0, -1));
+            grid.Up(grid.At(0, -1));
+
+            Assert.Equal(new[] { "a", "b", "c" }, new[] { rows[0].Name, rows[1].Name, rows[2].Name });
+            Assert.Equal(new object[] { b }, grid.GetSelectedItems());
+            Assert.Equal(1, changes);
+            Assert.Equal(SortOrder.Ascending, grid.Columns[0].HeaderCell.SortGlyphDirection);
+
+            grid.Down(grid.At(0, -1));
+            grid.Up(grid.At(0, -1));
+            Assert.Equal("c", rows[0].Name);
+            Assert.Equal(SortOrder.Descending, grid.Columns[0].HeaderCell.SortGlyphDirection);
+         }
+      }
+
+      [Fact]
+      public void GroupsExpandAndCollapseByButtonDoubleClickAndKeys()
+      {
+         GroupRows rows = new GroupRows().Group("G1", "a", "b").Group("G2", "c");
+         using (TestGrid grid = new TestGrid(rows))
+         {
+            grid.EnableGroupCollapsing = true;
+            grid.Refresh();
+            Rectangle button = rows[0].Header.ExpandCollapseButtonBounds;
+            grid.ClickAt(new Point(button.X + button.Width / 2, button.Y + button.Height / 2));
+            Assert.False(rows[0].Expanded);
+
+            grid.DoubleClickAt(grid.At(1, 0));
+            Assert.True(rows[0].Expanded);
+
+            grid.CurrentCell = grid.Rows[0].Cells[0];
+            grid.Key(Keys.Left);
+            Assert.False(rows[0].Expanded);
+            grid.Key(Keys.Right);
+            Assert.True(rows[0].Expanded);
+         }
+      }
+
+      [Fact]
+      public void GroupCheckBoxesToggleByClickAndSpace()
+      {
+         GroupRows rows = new GroupRows().Group("G1", "a");
+         using (TestGrid grid = new TestGrid(rows))
+         {
+            grid.ShowGroupCheckBoxes = true;
+            grid.Refresh();
+            int changedRow = -1;
+            grid.GroupHeaderCheckedChanged += (sender, e) => changedRow = e.RowIndex;
+            Rectangle box = rows[0].Header.CheckBox.Bounds;
+
+            grid.ClickAt(new Point(box.X + box.Width / 2, box.Y + box.Height / 2));
+            Assert.Equal(CheckState.Checked, rows[0].Header.CheckBox.CheckState);
+            Assert.Equal(0, changedRow);
+
+            grid.CurrentCell = grid.Rows[0].Cells[0];
+            grid.Key(Keys.Space);
+            Assert.Equal(CheckState.Unchecked, rows[0].Header.CheckBox.CheckState);
+         }
+      }
+
+      [Fact]
+      public void ScrolledDoubleClickOnTheCheckBoxLeavesTheGroup()
+      {
+         GroupRows rows = new GroupRows().Group("G1", "a");
+         using (TestGrid grid = new TestGrid(rows))
+         {
+            grid.Columns[1].Width = 600;
+            grid.EnableGroupCollapsing = true;
+            grid.ShowGroupCheckBoxes = true;
+            grid.HorizontalScrollingOffset = 5;
+            grid.Refresh();
+            Rectangle box = rows[0].Header.CheckBox.Bounds;
+            Point onBox = new Point(box.X + box.Width / 2 - grid.HorizontalScrollingOffset, box.Y + box.Height / 2);
+
+            grid.ClickAt(onBox);
+            grid.DoubleClickAt(onBox);
+            Assert.True(rows[0].Expanded);
+            Assert.Equal(CheckState.Checked, rows[0].Header.CheckBox.CheckState);
+         }
+      }
+
+      [Fact]
+      public void SelectedItemsForDragLeaveOutGroupHeaders()
+      {
+         GroupRows rows = new GroupRows().Group("G1", "a", "b");
+         using (TestGrid grid = new TestGrid(rows))
+         {
+            grid.Rows[0].Selected = true;
+            grid.Rows[2].Selected = true;
+            Assert.Equal(new object[] { rows[2] }, grid.GetSelectedItems());
+         }
+      }
+
+      private class HandlingCell : GridViewExCellBase
+      {
+         public bool HandledOnUp;
+
+         public override Type FormattedValueType
+         {
+            get { return typeof(string); }
+         }
+
+         protected override void Paint(Graphics graphics, Rectangle clipBounds, Rectangle cellBounds, int rowIndex,
+            DataGridViewElementStates cellState, object value, object formattedValue, string errorText, DataGridViewCellStyle cellStyle,
+            DataGridViewAdvancedBorderStyle advancedBorderStyle, DataGridViewPaintParts paintParts)
+         {
+            graphics.DrawString((string)formattedValue, cellStyle.Font, Brushes.Black, cellBounds);
+         }
+
+         protected override void OnMouseDown(DataGridViewCellMouseEventArgs e)
+         {
+            MouseDownHandled = true;
+         }
+
+         protected override void OnMouseUp(DataGridViewCellMouseEventArgs e)
+         {
+            HandledOnUp = MouseDownHandled;
+         }
+      }
+
+      [Fact]
+      public void CellKeepsItsMouseDownHandled()
+      {
+         using (TestGrid grid = new TestGrid(Plain("a"), new TextColumn("Kind") { CellTemplate = new HandlingCell() }))
+         {
+            Point p = grid.At(2, 0);
+            grid.Down(p);
+            grid.Up(p);
+            Assert.True(((HandlingCell)grid.Rows[0].Cells[2]).HandledOnUp);
+         }
+      }
+
+      [Fact]
+      public void ColumnCloneKeepsDefaultImageAndOwnsItsAppearance()
+      {
+         TextColumn column = new TextColumn("Name");
+         column.DefaultImage = new Bitmap(4, 4);
+         TextColumn clone = (TextColumn)column.Clone();
+         clone.HeaderTextPosition = EvteTo.CustomControls.GridViewEx.Painters.PaintPosition.Right;
+
+         Assert.Same(column.DefaultImage, clone.DefaultImage);
+         Assert.Equal(EvteTo.CustomControls.GridViewEx.Painters.PaintPosition.Left, column.HeaderTextPosition);
+      }
+   }
+}
