@@ -31,6 +31,14 @@ namespace EvteTo.CustomControls.Tests
    /// </summary>
    public class GroupRows : BindingList<GridRow>, IGroupDataSource
    {
+      public static GroupRows Plain(params string[] names)
+      {
+         GroupRows rows = new GroupRows();
+         foreach (string name in names)
+            rows.Add(new GridRow(name, "k" + name));
+         return rows;
+      }
+
       public GroupRows Group(string name, params string[] rows)
       {
          Add(new GridRow(name, "") { Header = new GroupHeaderElement(name) });

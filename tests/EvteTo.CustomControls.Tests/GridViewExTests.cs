@@ -9,18 +9,10 @@ namespace EvteTo.CustomControls.Tests
 {
    public class GridViewExTests
    {
-      private static GroupRows Plain(params string[] names)
-      {
-         GroupRows rows = new GroupRows();
-         foreach (string name in names)
-            rows.Add(new GridRow(name, "k" + name));
-         return rows;
-      }
-
       [Fact]
       public void SelectsFullRowsAndTintsTheSortColumn()
       {
-         using (TestGrid grid = new TestGrid(Plain("b", "a")))
+         using (TestGrid grid = new TestGrid(GroupRows.Plain("b", "a")))
          {
             Assert.Throws<ArgumentException>(() => grid.SelectionMode = DataGridViewSelectionMode.CellSelect);
             grid.Rows[0].Cells[1].Selected = true;
@@ -41,7 +33,7 @@ namespace EvteTo.CustomControls.Tests
       [Fact]
       public void SortsByHeaderClickKeepingTheSelection()
       {
-         GroupRows rows = Plain("b", "c", "a");
+         GroupRows rows = GroupRows.Plain("b", "c", "a");
          using (TestGrid grid = new TestGrid(rows))
          {
             GridRow b = rows[0];
@@ -118,10 +110,11 @@ namespace EvteTo.CustomControls.Tests
             grid.Columns[1].Width = 600;
             grid.EnableGroupCollapsing = true;
             grid.ShowGroupCheckBoxes = true;
-            grid.HorizontalScrollingOffset = 5;
             grid.Refresh();
             Rectangle box = rows[0].Header.CheckBox.Bounds;
-            Point onBox = new Point(box.X + box.Width / 2 - grid.HorizontalScrollingOffset, box.Y + box.Height / 2);
+            grid.HorizontalScrollingOffset = box.X + box.Width / 2 - 3;
+            grid.Refresh();
+            Point onBox = new Point(3, box.Y + box.Height / 2);
 
             grid.ClickAt(onBox);
             grid.DoubleClickAt(onBox);
@@ -172,7 +165,7 @@ namespace EvteTo.CustomControls.Tests
       [Fact]
       public void CellKeepsItsMouseDownHandled()
       {
-         using (TestGrid grid = new TestGrid(Plain("a"), new TextColumn("Kind") { CellTemplate = new HandlingCell() }))
+         using (TestGrid grid = new TestGrid(GroupRows.Plain("a"), new TextColumn("Kind") { CellTemplate = new HandlingCell() }))
          {
             Point p = grid.At(2, 0);
             grid.Down(p);
