@@ -25,6 +25,7 @@ namespace Example
 
          AddBasicControls();
          AddMenuControls();
+         AddGridViewEx();
       }
 
       /// <summary>Places a control in a titled box on the form.</summary>
