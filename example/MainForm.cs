@@ -25,6 +25,7 @@ namespace Example
 
          AddBasicControls();
          AddMenuControls();
+         AddViewControls();
          AddGridViewEx();
       }
 
