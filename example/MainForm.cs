@@ -24,6 +24,7 @@ namespace Example
          Controls.Add(m_status);
 
          AddBasicControls();
+         AddSmallControls();
       }
 
       /// <summary>Places a control in a titled box on the form.</summary>
