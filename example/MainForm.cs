@@ -25,6 +25,8 @@ namespace Example
 
          AddBasicControls();
          AddSmallControls();
+         AddMenuControls();
+         AddGridViewEx();
       }
 
       /// <summary>Places a control in a titled box on the form.</summary>
