@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using EvteTo.CustomControls;
+using EvteTo.CustomControls.Localization;
 using EvteTo.CustomControls.Util;
 
 namespace Example
@@ -46,6 +47,17 @@ namespace Example
          menuTarget.Text = "Right-click for the ContextMenuEx";
          menuTarget.ContextMenu = CreateContextMenuEx();
          AddBox("ContextMenuEx", menuTarget, 220, 50);
+
+         Panel tabs = new Panel();
+         ScrollTabBtn scroll = new ScrollTabBtn();
+         scroll.Init(tabs, Resource.GetImages());
+         int position = 0;
+         scroll.ScrollTab += delegate(int direction)
+         {
+            position += direction;
+            ShowStatus("ScrollTabBtn: " + direction + ", position " + position);
+         };
+         AddBox("ScrollTabBtn", tabs, 100, 50);
 
          Button window = new Button();
          window.Text = "Ask WindowA";

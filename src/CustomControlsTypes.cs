@@ -187,13 +187,6 @@ namespace EvteTo.CustomControls
         Flat = 1,
     }
 
-    public enum HitTestScrollBtn
-    {
-        None = 0,
-        Left = 1,
-        Right = 2,
-    }
-
     public delegate void ImageClickedEventHandler(object sender);
 
     /// <summary>
@@ -290,8 +283,6 @@ namespace EvteTo.CustomControls
     }
 
     public delegate void RadioButtonStateChangedEventHandler(object sender, RadioButtonStateChangedEventArgs e);
-
-    public delegate void ScrollTabBtnEventHandler(int scroll);
 
     public delegate void StringEventHandler(object sender, StringEventArgs e);
 

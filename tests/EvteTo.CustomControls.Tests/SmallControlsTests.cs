@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
+using EvteTo.CustomControls.Localization;
 using EvteTo.CustomControls.Util;
 using Xunit;
 
@@ -57,6 +59,22 @@ namespace EvteTo.CustomControls.Tests
                Assert.Equal(Color.Lime.ToArgb(), bmp.GetPixel(165, 5).ToArgb());
                Assert.Equal(Color.FromArgb(210, 210, 210).ToArgb(), bmp.GetPixel(195, 5).ToArgb());
             }
+         }
+      }
+
+      [Fact]
+      public void ScrollTabBtnArrowsScrollLeftPlusOneRightMinusOne()
+      {
+         using (var form = new Form())
+         {
+            var btn = new ScrollTabBtn();
+            btn.Init(form, Resource.GetImages());
+            var scrolls = new List<int>();
+            btn.ScrollTab += scrolls.Add;
+            MethodInfo down = typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance);
+            down.Invoke(btn, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0) });
+            down.Invoke(btn, new object[] { new MouseEventArgs(MouseButtons.Left, 1, btn.Width - 2, 2, 0) });
+            Assert.Equal(new[] { 1, -1 }, scrolls);
          }
       }
 
