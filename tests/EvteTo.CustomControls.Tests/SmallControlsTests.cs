@@ -119,9 +119,12 @@ namespace EvteTo.CustomControls.Tests
          var menu = new ContextMenuEx();
          var strip = new Bitmap(160, 16);
          using (Graphics g = Graphics.FromImage(strip))
+         {
             g.FillRectangle(Brushes.Blue, 0, 0, 16, 16);
+            g.FillRectangle(Brushes.Red, 128, 0, 16, 16);
+         }
          menu.SetImageList(strip, 10, Color.Magenta);
-         var item = new MenuItemEx("Open", null) { m_imageIndex = 0, ShortcutText = "Ctrl+O", Shortcut = Shortcut.CtrlO };
+         var item = new MenuItemEx("Open", null) { m_imageIndex = 0, ShortcutText = "Ctrl+O" };
          menu.MenuItems.Add(item);
          item.PostInit();
 
@@ -136,6 +139,12 @@ namespace EvteTo.CustomControls.Tests
             Assert.True(Inked(bmp, 120, 150), "item text");
             Assert.True(Inked(bmp, 250, 300), "shortcut near the right edge");
             Assert.False(Inked(bmp, 170, 250), "nothing between text and shortcut");
+
+            // A checked item without an image of its own shows the check image, index 8.
+            g.Clear(Color.White);
+            menu.OnDrawItem(new MenuItemEx("Wrap", null), new DrawItemEventArgsEx(g, SystemInformation.MenuFont, bounds, 1,
+                                                         DrawItemState.Checked, Color.Black, Color.White));
+            Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(108, 8).ToArgb());
          }
       }
 
