@@ -21,6 +21,7 @@ namespace EvteTo.CustomControls.Tests
 
       public string Name { get; set; }
       public string Kind { get; set; }
+      public CheckState Mark { get; set; }
       internal GroupHeaderElement Header;
       internal bool Expanded = true;
    }

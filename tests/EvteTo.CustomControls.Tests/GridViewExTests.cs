@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using EvteTo.CustomControls.GridViewEx;
 using EvteTo.CustomControls.GridViewEx.Columns;
+using EvteTo.CustomControls.GridViewEx.Controls.Editors;
 using Xunit;
 
 namespace EvteTo.CustomControls.Tests
@@ -184,6 +185,59 @@ namespace EvteTo.CustomControls.Tests
 
          Assert.Same(column.DefaultImage, clone.DefaultImage);
          Assert.Equal(EvteTo.CustomControls.GridViewEx.Painters.PaintPosition.Left, column.HeaderTextPosition);
+      }
+
+      private class ClickableCheckBoxCell : GridViewExCheckBoxCell
+      {
+         public void ClickContent() { OnContentClick(new DataGridViewCellEventArgs(ColumnIndex, RowIndex)); }
+      }
+
+      [Fact]
+      public void ThreeStateCheckBoxClickSkipsIndeterminate()
+      {
+         DataGridViewCheckBoxColumn column = new DataGridViewCheckBoxColumn();
+         column.CellTemplate = new ClickableCheckBoxCell();
+         column.ThreeState = true;
+         column.DataPropertyName = "Mark";
+         GroupRows rows = GroupRows.Plain("a");
+         rows[0].Mark = CheckState.Checked;
+         using (TestGrid grid = new TestGrid(rows, column))
+         {
+            ClickableCheckBoxCell cell = (ClickableCheckBoxCell)grid.Rows[0].Cells[2];
+            grid.CurrentCell = cell;
+            cell.ClickContent();
+            Assert.Equal(CheckState.Unchecked, rows[0].Mark);
+         }
+      }
+
+      private class IntEditor : IGenericDataEditor<int>
+      {
+         public int Data;
+         public event DataChangedEventHandler DataChanged;
+         public Control Control { get { return null; } }
+         public bool Readonly { get; set; }
+         public void SetData(int data) { Data = data; }
+         public int GetData() { return Data; }
+         public void Change() { DataChanged(); }
+      }
+
+      [Fact]
+      public void DataEditorAdapterConvertsValuesAndForwardsChanges()
+      {
+         IntEditor editor = new IntEditor();
+         IDataEditor adapter = new IGenericDataEditorToDataEditor<int>(editor);
+         int changes = 0;
+         adapter.DataChanged += () => changes++;
+
+         adapter.SetData("42");
+         Assert.Equal(42, adapter.GetData());
+         adapter.SetData(null);
+         Assert.Equal(0, editor.Data);
+         adapter.SetData(new object());
+         Assert.Equal(0, editor.Data);
+         editor.Change();
+         Assert.Equal(1, changes);
+         Assert.Throws<ArgumentNullException>(() => new IGenericDataEditorToDataEditor<int>(null));
       }
    }
 }
