@@ -187,6 +187,29 @@ namespace EvteTo.CustomControls
         Flat = 1,
     }
 
+    public enum HitTestScrollBtn
+    {
+        None = 0,
+        Left = 1,
+        Right = 2,
+    }
+
+    /// <summary>
+    /// Lets a caller walk views without knowing how they are stored: ViewCount gives the count,
+    /// ActiveViewIndex picks one, and the traverser enumerates the active view.
+    /// </summary>
+    public interface IViewTraverseStrategy
+    {
+        int ViewCount { get; }
+
+        int ActiveViewIndex { get; set; }
+
+        /// <summary>
+        /// Returns the non-generic IEnumerator, so callers cast each element themselves.
+        /// </summary>
+        IEnumerator GetActiveViewTraverser();
+    }
+
     public delegate void ImageClickedEventHandler(object sender);
 
     /// <summary>
@@ -283,6 +306,8 @@ namespace EvteTo.CustomControls
     }
 
     public delegate void RadioButtonStateChangedEventHandler(object sender, RadioButtonStateChangedEventArgs e);
+
+    public delegate void ScrollTabBtnEventHandler(int scroll);
 
     public delegate void StringEventHandler(object sender, StringEventArgs e);
 
