@@ -24,6 +24,7 @@ namespace Example
          Controls.Add(m_status);
 
          AddBasicControls();
+         AddSmallControls();
          AddMenuControls();
          AddViewControls();
          AddGridViewEx();
