@@ -48,6 +48,12 @@ namespace Example
          capacity.FreeCapacity = 66.666668f;
          AddBox("DiskCapacity", capacity, 250, 90);
 
+         DiskCapControl size = new DiskCapControl();
+         size.Maximum = 500L * 1024 * 1024 * 1024;
+         size.ValueChanged += delegate { ShowStatus("DiskCapControl: " + size.Value + " bytes, " + size.ValueString); };
+         size.ValueAutocorrected += delegate { ShowStatus("DiskCapControl: pulled into range, " + size.ValueString); };
+         AddBox("DiskCapControl (max 500 GB)", size, 180, 50);
+
          ListBox hosted = new ListBox();
          hosted.Items.AddRange(new object[] { "Host: esx-01", "CPU: 4", "Memory: 8 GB" });
          hosted.Size = new Size(150, 60);

@@ -38,5 +38,65 @@ namespace EvteTo.CustomControls.Tests
             Assert.Equal(disk.UsedColor, disk.Controls["mUsedLegend"].BackColor);
          }
       }
+
+      private const long MB = 1024 * 1024, GB = 1024 * MB, TB = 1024 * GB;
+
+      [Fact]
+      public void DiskCapControlGivesBytesFromNumberAndUnit()
+      {
+         using (DiskCapControl disk = new DiskCapControl())
+         {
+            NumericUpdownEx number = (NumericUpdownEx)disk.Controls["nudex"];
+            ComboBox unit = (ComboBox)disk.Controls["cmb"];
+            int changes = 0;
+            disk.ValueChanged += delegate { changes++; };
+            Assert.Equal(4 * GB, disk.Value);
+
+            unit.SelectedIndex = 0;
+            Assert.Equal(1, changes);
+            number.Text = "512";
+            Assert.Equal(512 * MB, disk.Value);
+            Assert.Equal("512 MB", disk.ValueString);
+            Assert.Equal(2, changes);
+
+            disk.Value = 3 * TB / 2;
+            Assert.Equal("TB", unit.Text);
+            Assert.Equal(1.5m, number.Value);
+            Assert.Equal("1.5 TB", disk.ValueString);
+         }
+      }
+
+      [Fact]
+      public void TypedValueOutOfRangeIsPulledIntoRange()
+      {
+         using (DiskCapControl disk = new DiskCapControl())
+         {
+            NumericUpdownEx number = (NumericUpdownEx)disk.Controls["nudex"];
+            disk.Maximum = 8 * GB;
+            string typed = null;
+            int corrected = 0;
+            number.ValueAutocorrected += delegate(object sender, StringEventArgs e) { typed = e.String; };
+            disk.ValueAutocorrected += delegate { corrected++; };
+
+            number.Text = "20";
+            Assert.Equal(8 * GB, disk.Value);
+            Assert.Equal("20", typed);
+            Assert.Equal(1, corrected);
+            Assert.Equal(8m, number.Value);
+         }
+      }
+
+      [Fact]
+      public void RangeRules()
+      {
+         using (DiskCapControl disk = new DiskCapControl())
+         {
+            Assert.ThrowsAny<System.Exception>(() => disk.Value = 5000 * GB);
+            Assert.ThrowsAny<System.Exception>(() => disk.Minimum = 5000 * GB);
+            // Raising Minimum above the value pulls the value up with it.
+            disk.Minimum = 10 * GB;
+            Assert.Equal(10 * GB, disk.Value);
+         }
+      }
    }
 }
