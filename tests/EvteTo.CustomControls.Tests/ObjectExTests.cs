@@ -300,7 +300,8 @@ namespace EvteTo.CustomControls.Tests
          MeterObject obj = new MeterObject();
          obj.Level = 250;
          obj.TotalRange = 100;
-         obj.Bounds = new Rectangle(0, 0, 300, 20);
+         // The cell leaves the bar less room than its image: the fill still covers the bar.
+         obj.Bounds = new Rectangle(0, 0, 54, 20);
 
          obj.ForeColor = Color.Black;
          Bitmap bmp = Draw(obj, Info(Images(Color.Gray, Color.Red)));
