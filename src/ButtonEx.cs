@@ -260,21 +260,11 @@ namespace EvteTo.CustomControls
          set { m_imageIndex = value; Invalidate(); }
       }
 
-      /// <summary>
-      /// Name of an image of the library's images; setting it loads that image as Image.
-      /// </summary>
       [Category("Extended Properties")]
       public string ImageResid
       {
          get { return m_imageResid; }
-         set
-         {
-            m_imageResid = value;
-            if (!string.IsNullOrEmpty(value))
-            {
-               Image = Localization.Resource.GetImage(value);
-            }
-         }
+         set { m_imageResid = value; }
       }
 
       /// <summary>

@@ -87,26 +87,12 @@ namespace EvteTo.CustomControls
       {
          status.Owner = this;
          m_status.Add(status);
-         PerformLayout();
          InvalidateStatus();
       }
 
       private int StatusHeight
       {
          get { return m_status.Count > 0 ? Font.Height + 6 : 0; }
-      }
-
-      /// <summary>
-      /// Children docked in the view leave the status strip free.
-      /// </summary>
-      public override Rectangle DisplayRectangle
-      {
-         get
-         {
-            Rectangle rc = base.DisplayRectangle;
-            rc.Height -= StatusHeight;
-            return rc;
-         }
       }
 
       /// <summary>

@@ -9,7 +9,7 @@ namespace EvteTo.CustomControls.Tests
    {
       private class ClickableLink : LinkLabelPopUp
       {
-         public void Click()
+         public void ClickLink()
          {
             OnClick(EventArgs.Empty);
          }
@@ -26,18 +26,18 @@ namespace EvteTo.CustomControls.Tests
             link.ControlToBePutIntoPopUp = hosted;
             link.PopUpWrapsToControls = true;
 
-            link.Click();
+            link.ClickLink();
             PopUpControl popUp = (PopUpControl)hosted.Parent;
             Form window = popUp.FindForm();
             Assert.True(hosted.Visible);
             Assert.Equal(new Size(120, 40), popUp.ClientSize);
             Assert.Equal(new Point(Cursor.Position.X, Cursor.Position.Y + 10), window.Location);
 
-            link.Click();
+            link.ClickLink();
             Assert.False(popUp.Visible);
             Assert.False(window.Visible);
 
-            link.Click();
+            link.ClickLink();
             Assert.True(window.Visible);
             Assert.Same(popUp, hosted.Parent);
             popUp.Dispose();
@@ -53,7 +53,7 @@ namespace EvteTo.CustomControls.Tests
             link.Text = "Details";
             link.LinkArea = new LinkArea(0, 0);
             link.ControlToBePutIntoPopUp = hosted;
-            link.Click();
+            link.ClickLink();
             Assert.Null(hosted.Parent);
          }
       }

@@ -168,7 +168,6 @@ namespace EvteTo.CustomControls.Tests
             status.Text = "a much longer status text";
             Assert.True(paints > 0);
             Assert.True(status.BoundingRectangle.Width > width);
-            Assert.True(view.DisplayRectangle.Bottom <= status.BoundingRectangle.Top);
 
             Rectangle rc = status.BoundingRectangle;
             Call(view, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, rc.X + 2, rc.Y + 2, 0));
@@ -212,7 +211,7 @@ namespace EvteTo.CustomControls.Tests
          ViewExCollection views = new ViewExCollection();
          Assert.Equal(0, views.Add(view));
          Assert.Equal(0, views.Add(view));
-         Assert.Equal(1, views.Count);
+         Assert.Single(views);
       }
 
       [Fact]
