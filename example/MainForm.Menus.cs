@@ -20,7 +20,9 @@ namespace Example
          file.DropDownItems.Add(open);
          file.DropDownItems.Add(save);
          m_menu.Items.Add(file);
-         m_menu.Items.Add(new ToolStripMenuItemEx("&Help"));
+         ToolStripMenuItemEx help = new ToolStripMenuItemEx("&Help", null, null, 3);
+         help.ItemSelected += delegate { ShowStatus("Help selected, Id " + help.Id); };
+         m_menu.Items.Add(help);
          m_menu.SelectedItemChanged += delegate(object sender, ToolStripItem item)
          {
             ShowStatus("Selected " + item.Text + "; File|Save exists " + m_menu.MenuItemExists("File|Save")

@@ -1105,8 +1105,8 @@ namespace EvteTo.CustomControls
             get { return m_hdrColumnImageCount; }
             set 
             { 
-                // Checkbox style always forces 3 frames, one per CheckBoxState. Any other value
-                // below 1 is raised to 1 so the width division stays valid.
+                // Checkbox style always forces 3 frames: unchecked, checked, tri-state. Any
+                // other value below 1 is raised to 1 so the width division stays valid.
                 m_hdrColumnImageCount = value;
                 if (this.ColumnStyle == ColumnStyle.Checkbox)
                 {
