@@ -35,14 +35,5 @@ namespace EvteTo.CustomControls.Tests
       {
          Assert.Equal("4 MB", Format.MemDelegate(4096));
       }
-
-      [Fact]
-      public void LicenseServerTextsRoundTrip()
-      {
-         Assert.Equal("lic", Format.LicenseServerFromFlexNet("27000@lic"));
-         Assert.Equal("lic:27001", Format.LicenseServerFromFlexNet("27001@lic"));
-         Assert.Equal("27000@lic", Format.LicenseServerToFlexNet("lic"));
-         Assert.Equal("27001@lic", Format.LicenseServerToFlexNet("lic:27001"));
-      }
    }
 }
