@@ -40,13 +40,14 @@ namespace EvteTo.CustomControls.Tests
             mc.GosRecMB = 1024;
             mc.GosMaxMB = 8192;
             mc.PolicyMaxMB = 4096;
+            mc.Increment = 4;
             NumericUpDown box = Child<NumericUpDown>(mc, "mUpDownMemory");
             ComboBox units = Child<ComboBox>(mc, "mCmbUnits");
             Label message = Child<Label>(mc, "mLblMemoryMessage");
 
-            box.Value = 3000;
+            box.Value = 3001;
             Assert.Equal(3000UL, mc.ValueMB);
-            Assert.Equal("", message.Text);
+            Assert.Equal("The memory size must be a multiple of the increment. It was rounded to 3000 MB.", message.Text);
             box.Value = 5000;
             Assert.Equal(4096UL, mc.ValueMB);
             Assert.Equal("The memory size cannot be more than 4 GB. The maximum was used.", message.Text);
