@@ -102,6 +102,7 @@ namespace Example
             HeaderText = header;
             Width = width;
             HeaderImage = headerImage;
+            ReadOnly = true;
          }
       }
 
@@ -180,13 +181,16 @@ namespace Example
             Rebuild();
          }
 
+         /// <summary>
+         /// Brings the list to the wanted rows by removing and inserting single rows, so the grid
+         /// keeps its rows and current cell.
+         /// </summary>
          private void Rebuild()
          {
-            RaiseListChangedEvents = false;
-            ClearItems();
+            List<GridItem> wanted = new List<GridItem>();
             foreach (GridGroup group in mGroups)
             {
-               Add(group.HeaderItem);
+               wanted.Add(group.HeaderItem);
                if (!group.Expanded)
                   continue;
                List<GridItem> items = group.Items.FindAll(Matches);
@@ -198,11 +202,20 @@ namespace Example
                      return mSortDirection == ListSortDirection.Ascending ? result : -result;
                   });
                }
-               foreach (GridItem item in items)
-                  Add(item);
+               wanted.AddRange(items);
             }
-            RaiseListChangedEvents = true;
-            ResetBindings();
+            for (int i = Count - 1; i >= 0; i--)
+            {
+               if (!wanted.Contains(this[i]))
+                  RemoveAt(i);
+            }
+            for (int i = 0; i < wanted.Count; i++)
+            {
+               if (i < Count && this[i] == wanted[i])
+                  continue;
+               Remove(wanted[i]);
+               Insert(i, wanted[i]);
+            }
          }
 
          private bool Matches(GridItem item)
