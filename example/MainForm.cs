@@ -26,6 +26,7 @@ namespace Example
          AddBasicControls();
          AddSmallControls();
          AddMenuControls();
+         AddViewControls();
          AddGridViewEx();
       }
 
