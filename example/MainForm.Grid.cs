@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using EvteTo.CustomControls.GridViewEx;
 using EvteTo.CustomControls.GridViewEx.Columns;
 using EvteTo.CustomControls.GridViewEx.ContextMenu;
+using EvteTo.CustomControls.GridViewEx.Controls;
 using EvteTo.CustomControls.GridViewEx.Data;
 using EvteTo.CustomControls.GridViewEx.Painters;
 using EvteTo.CustomControls.GridViewEx.Visuals;
@@ -78,7 +79,12 @@ namespace Example
          menu.MenuDisplayed += delegate(object sender, MenuEventArgs e) { ShowStatus("Menu shown"); };
          grid.ContextMenuManager = menu;
 
-         AddBox("GridViewEx", grid, 420, 260);
+         FilterController filter = new FilterController(grid, list);
+         filter.SetFilterableColumns(new DataGridViewColumn[] { grid.Columns[0], grid.Columns[1], grid.Columns[2] });
+         filter.SelectColumnsForFiltering(new DataGridViewColumn[] { grid.Columns[0], grid.Columns[1] });
+         filter.FilterVisible = true;
+
+         AddBox("GridViewEx", grid, 520, 290);
       }
 
       private static Image MakeIcon(Color color)
