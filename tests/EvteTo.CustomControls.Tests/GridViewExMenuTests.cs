@@ -10,8 +10,10 @@ namespace EvteTo.CustomControls.Tests
    {
       private class TrackedCommand : MenuCommand
       {
+         public bool InMenu;
          public TrackedCommand(string text) : base(text, null) { }
-         public bool InMenu { get { return Menu != null; } }
+         public override void OnAddedToMenu(ToolStripDropDown menu) { InMenu = true; }
+         public override void OnRemovedFromMenu() { InMenu = false; }
       }
 
       private static ContextMenuStrip RightClick(TestGrid grid, GridViewExContextMenuManager menu, Point p)

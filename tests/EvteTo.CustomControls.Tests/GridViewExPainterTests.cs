@@ -19,9 +19,21 @@ namespace EvteTo.CustomControls.Tests
       /// <summary>The x of the first red pixel on the middle line, or -1.</summary>
       private static int RedX(Bitmap bitmap)
       {
+         return FirstX(bitmap, c => c.ToArgb() == Color.Red.ToArgb());
+      }
+
+      /// <summary>The x of the first pixel of the text, dark on the light header.</summary>
+      private static int TextX(Bitmap bitmap)
+      {
+         return FirstX(bitmap, c => c.R + c.G + c.B < 250);
+      }
+
+      private static int FirstX(Bitmap bitmap, System.Predicate<Color> match)
+      {
          for (int x = 0; x < bitmap.Width; x++)
-            if (bitmap.GetPixel(x, bitmap.Height / 2).ToArgb() == Color.Red.ToArgb())
-               return x;
+            for (int y = 2; y < bitmap.Height - 2; y++)
+               if (match(bitmap.GetPixel(x, y)))
+                  return x;
          return -1;
       }
 
@@ -68,6 +80,9 @@ namespace EvteTo.CustomControls.Tests
          using (new TestGrid(GroupRows.Plain("a"), column))
          {
             Assert.InRange(RedX(cell.Render("Name")), 0, 10);
+            Assert.InRange(TextX(cell.Render("Name")), 10, 20);
+            column.HeaderTextPosition = PaintPosition.Right;
+            Assert.InRange(TextX(cell.Render("Name")), 60, 120);
             column.HeaderImagePosition = PaintPosition.Right;
             Assert.InRange(RedX(cell.Render("Name")), 100, 120);
 

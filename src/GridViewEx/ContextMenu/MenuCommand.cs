@@ -19,7 +19,6 @@ namespace EvteTo.CustomControls.GridViewEx.ContextMenu
       private CheckState mCheckState = CheckState.Unchecked;
       private bool mCloseMenuOnClick = true;
       private readonly List<MenuCommand> mChildItems = new List<MenuCommand>();
-      private ToolStripDropDown mMenu;
 
       /// <summary>
       /// Raised when the command's menu item is clicked.
@@ -83,21 +82,18 @@ namespace EvteTo.CustomControls.GridViewEx.ContextMenu
       }
 
       /// <summary>
-      /// The menu that shows the command now, or null while it is in no menu.
+      /// Called when the command is put into a menu, with the drop-down that holds it; a derived
+      /// command overrides it to follow the menu.
       /// </summary>
-      protected ToolStripDropDown Menu
-      {
-         get { return mMenu; }
-      }
-
       public virtual void OnAddedToMenu(ToolStripDropDown menu)
       {
-         mMenu = menu;
       }
 
+      /// <summary>
+      /// Called when the menu that held the command is rebuilt for another request.
+      /// </summary>
       public virtual void OnRemovedFromMenu()
       {
-         mMenu = null;
       }
 
       public void PerformExecute()

@@ -17,7 +17,7 @@ namespace EvteTo.CustomControls.GridViewEx.Visuals
 
       private readonly ExpandCollapseButton mExpandCollapseButton;
       private readonly CheckBoxElement mCheckBox;
-      private string mText;
+      private readonly string mText;
 
       public GroupHeaderElement(string text)
       {
@@ -25,25 +25,13 @@ namespace EvteTo.CustomControls.GridViewEx.Visuals
          Padding = new Padding(2, 0, 2, 0);
          mExpandCollapseButton = new ExpandCollapseButton();
          mExpandCollapseButton.Padding = new Padding(2, 0, 2, 0);
-         mExpandCollapseButton.Invalidated += OnPartInvalidated;
          mCheckBox = new CheckBoxElement();
          mCheckBox.Padding = new Padding(2, 0, 2, 0);
-         mCheckBox.Invalidated += OnPartInvalidated;
       }
 
       public string Text
       {
          get { return mText; }
-         set
-         {
-            if (mText == value)
-            {
-               return;
-            }
-            mText = value;
-            OnPropertyChanged("Text");
-            Invalidate();
-         }
       }
 
       public CheckBoxElement CheckBox
@@ -119,11 +107,6 @@ namespace EvteTo.CustomControls.GridViewEx.Visuals
          part.Bounds = new Rectangle(area.X, area.Y, width, area.Height);
          part.Paint(context);
          return new Rectangle(area.X + width, area.Y, area.Width - width, area.Height);
-      }
-
-      private void OnPartInvalidated(object sender, EventArgs e)
-      {
-         Invalidate();
       }
    }
 }
