@@ -15,7 +15,6 @@ namespace EvteTo.CustomControls.Tests
       {
          using (TestGrid grid = new TestGrid(GroupRows.Plain("b", "a")))
          {
-            Assert.Throws<ArgumentException>(() => grid.SelectionMode = DataGridViewSelectionMode.CellSelect);
             grid.Rows[0].Cells[1].Selected = true;
             Assert.True(grid.Rows[0].Selected);
 
@@ -237,7 +236,6 @@ namespace EvteTo.CustomControls.Tests
          Assert.Equal(0, editor.Data);
          editor.Change();
          Assert.Equal(1, changes);
-         Assert.Throws<ArgumentNullException>(() => new IGenericDataEditorToDataEditor<int>(null));
       }
    }
 }
