@@ -854,7 +854,7 @@ namespace EvteTo.CustomControls
         /// </summary>
         public Rectangle GetLastItemRect()
         {
-            for (int index = m_listView.Columns.Count - 1; index >= 0; index--)
+            for (int index = m_listView.m_columns.Count - 1; index >= 0; index--)
             {
                 if (!m_listView.m_columns[index].Hidden)
                 {
@@ -918,7 +918,7 @@ namespace EvteTo.CustomControls
         /// </summary>
         public int IndexToOrder(int index)
         {
-            for (int order = 0; order < m_listView.Columns.Count; order++)
+            for (int order = 0; order < m_listView.m_columns.Count; order++)
             {
                 if (index == OrderToIndex(order))
                 {
@@ -1435,20 +1435,9 @@ namespace EvteTo.CustomControls
 
                 if (m_listView != null)
                 {
-                    if (m_listView.InDesignMode)
+                    if (m_listView.m_columns.Count > 0)
                     {
-                        // In design mode, m_columns is counted instead of the designer's Columns.
-                        if (m_listView.m_columns.Count > 0)
-                        {
-                            lastCol = m_listView.m_columns.Count - 1;
-                        }
-                    }
-                    else
-                    {
-                        if (m_listView.Columns.Count > 0)
-                        {
-                            lastCol = m_listView.Columns.Count - 1;
-                        }
+                        lastCol = m_listView.m_columns.Count - 1;
                     }
 
                     if (lastCol != -1)
@@ -1683,7 +1672,7 @@ namespace EvteTo.CustomControls
                                 left1 = 0;
                             }
                             int top1 = rc.Bottom - (int)itemSize.Height - 4 + 1;
-                            Rectangle newRect = new Rectangle(left1, top1, (int)itemSize.Width + 1, (int)itemSize.Height);
+                            Rectangle newRect = new Rectangle(rc.Left + left1, top1, (int)itemSize.Width + 1, (int)itemSize.Height);
                             DrawA.DrawString(g, itemFont, text, newRect, itemForeColor, AntiAliasedText(index), format);
 
                             SizeF itemSize1 = g.MeasureString(text1, itemFont, new PointF(0, 0), format);

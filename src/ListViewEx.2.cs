@@ -5,10 +5,10 @@ using System.Drawing.Drawing2D;
 using System.Collections;
 using System.Collections.Specialized;
 using System.Collections.Generic;
+using System.Text;
 using System.Windows.Forms;
 using System.Windows.Forms.VisualStyles;
 
-using EvteTo.Utils;
 using EvteTo.CustomControls.Win32;
 
 namespace EvteTo.CustomControls
@@ -51,7 +51,7 @@ namespace EvteTo.CustomControls
       [Category("Extended Properties"), Description("Colection of header columns with extended properties."),
       DesignerSerializationVisibility(DesignerSerializationVisibility.Content),
       Editor(typeof(System.ComponentModel.Design.CollectionEditor), typeof(System.Drawing.Design.UITypeEditor))]
-      public ColumnHeaderCollection ColumnsEx
+      public EvteTo.CustomControls.ColumnHeaderCollection ColumnsEx
       
       {
          get
@@ -1361,6 +1361,1151 @@ namespace EvteTo.CustomControls
       {
       }
       #endregion
+
+      //*************************************************************************
+      // Header layout and saved properties
+      //*************************************************************************
+      private const string PROP_KEY = @"Software\EvteTo\CustomControls\ListViewEx";
+      private string m_headerColumnsWidthProp = string.Empty;
+      private string m_propSubkey;
+
+      /// <summary>
+      /// The column layout as "width,order,hidden" per column, separated by ';'. A hidden column
+      /// keeps the width it is shown again with.
+      /// </summary>
+      [Category("Extended Properties"), Description("Column widths, order and hidden state.")]
+      public string HeaderColumnsWidthProp
+      {
+         get { return m_headerColumnsWidthProp; }
+         set { m_headerColumnsWidthProp = value; }
+      }
+
+      [Browsable(false)]
+      public int CountVisibleRows
+      {
+         get
+         {
+            int rowHeight = Items.Count > 0 ? GetItemRect(0).Height : m_itemHeight;
+            int top = (Items.Count > 0 && TopItem != null) ? TopItem.Bounds.Top : m_headerControlHeight;
+            if (rowHeight <= 0)
+               return 0;
+            return Math.Max(0, (ClientSize.Height - HScrollBarHeight - top) / rowHeight);
+         }
+      }
+
+      /// <summary>
+      /// The registry subkey is the form and control name, taken once so that saving on dispose
+      /// uses the same key as loading did. Without a control name nothing is stored.
+      /// </summary>
+      private string PropSubkey
+      {
+         get
+         {
+            if (m_propSubkey == null && !String.IsNullOrEmpty(Name))
+            {
+               Form form = FindForm();
+               m_propSubkey = (form != null ? form.Name + "." : string.Empty) + Name;
+            }
+            return m_propSubkey;
+         }
+      }
+
+      private void CreateHeaderControl()
+      {
+         bool created = false;
+         if (m_headerControl == null)
+         {
+            m_headerControl = new HeaderControl(this);
+            created = true;
+         }
+         if (IsHandleCreated && m_headerControl.Handle == IntPtr.Zero)
+         {
+            // LVM_GETHEADER
+            m_hHeaderControl = new IntPtr(WinUserCall.SendMessage(Handle, 0x101F, 0, 0));
+            if (m_hHeaderControl != IntPtr.Zero)
+            {
+               m_headerControl.AssignHandle(m_hHeaderControl);
+               created = true;
+            }
+         }
+         if (created)
+         {
+            SyncColumns();
+            HeaderControlIntegral = m_headerControlIntegral;
+         }
+      }
+
+      /// <summary>
+      /// Columns reach the list through ColumnsEx or through Columns; each side gets the columns
+      /// only the other one holds.
+      /// </summary>
+      private void SyncColumns()
+      {
+         if (m_copyingColumns)
+            return;
+         m_copyingColumns = true;
+         foreach (ColumnHeader column in Columns)
+         {
+            ColumnHeaderEx columnEx = column as ColumnHeaderEx;
+            if (columnEx != null && !((IList)m_columns).Contains(columnEx))
+               m_columns.Add(columnEx);
+         }
+         foreach (ColumnHeaderEx column in m_columns)
+         {
+            if (!Columns.Contains(column))
+               Columns.Add(column);
+         }
+         m_copyingColumns = false;
+      }
+
+      private void CreateFilterControl()
+      {
+         if (m_filterControl == null)
+         {
+            m_filterControl = new FilterControl();
+            m_filterControl.ListView = this;
+            m_filterControl.HideControl += new FilterCtrlHide(OnHideFilterControl);
+            m_filterControl.SetFilterLabelText(m_defaultFilterColumns != null ? m_defaultFilterColumns : m_columns);
+            m_filterControl.Visible = !m_filterControlHidden;
+            this.Controls.Add(m_filterControl);
+
+            OnFilterControlCreated(this);
+            if (FilterControlCreated != null)
+               FilterControlCreated(this);
+         }
+         m_filterControl.SetBounds(0, 0, ClientSize.Width, m_filterControl.Height);
+      }
+
+      /// <summary>
+      /// Hides the filter bar, clearing its filter, or shows it again; the header height follows.
+      /// </summary>
+      private void OnHideFilterControl()
+      {
+         if (m_filterControl == null)
+            return;
+
+         m_filterControlHidden = !m_filterControlHidden;
+         if (m_filterControlHidden && m_filterControl.FilterText.Length > 0)
+         {
+            m_filterControl.DoClearFilter();
+            DoResetItems();
+         }
+         m_filterControl.Visible = !m_filterControlHidden;
+         HeaderControlIntegral = m_headerControlIntegral;
+
+         if (m_savePropWhenModified)
+            SaveProp();
+         this.Invalidate();
+      }
+
+      public string HeaderColumnsWidthPropToString()
+      {
+         StringBuilder sb = new StringBuilder();
+         foreach (ColumnHeaderEx column in m_columns)
+         {
+            if (sb.Length > 0)
+               sb.Append(';');
+            sb.Append(column.Hidden ? column.WidthEx : column.Width).Append(',');
+            sb.Append(column.DisplayIndex).Append(',');
+            sb.Append(column.Hidden ? 1 : 0);
+         }
+         return sb.ToString();
+      }
+
+      /// <summary>
+      /// Restores widths, order and hidden state from the registry, or from HeaderColumnsWidthProp
+      /// when nothing is stored. A layout saved for another column count is ignored.
+      /// </summary>
+      private void GetHeaderProp()
+      {
+         if (!m_designProp)
+            return;
+
+         string val = null;
+         if (PropSubkey != null)
+            Util.RegKey.GetProp(PROP_KEY, PropSubkey, "HeaderColumns", ref val);
+         if (!String.IsNullOrEmpty(val))
+            m_headerColumnsWidthProp = val;
+         if (String.IsNullOrEmpty(m_headerColumnsWidthProp))
+            return;
+
+         string[] entries = m_headerColumnsWidthProp.Split(';');
+         if (entries.Length != m_columns.Count)
+            return;
+
+         int[] order = new int[entries.Length];
+         for (int i = 0; i < entries.Length; i++)
+         {
+            string[] parts = entries[i].Split(',');
+            int width = int.Parse(parts[0]);
+            bool hidden = parts[2] == "1";
+            order[i] = int.Parse(parts[1]);
+            m_columns[i].WidthEx = width;
+            m_columns[i].Hidden = hidden;
+            m_columns[i].Width = hidden ? 0 : width;
+         }
+         for (int pos = 0; pos < order.Length; pos++)
+         {
+            int index = Array.IndexOf(order, pos);
+            if (index != -1 && m_columns[index].ListView == this)
+               m_columns[index].DisplayIndex = pos;
+         }
+      }
+
+      public void SaveHeaderProp()
+      {
+         if (!m_designProp)
+            return;
+
+         m_headerColumnsWidthProp = HeaderColumnsWidthPropToString();
+         if (PropSubkey != null)
+            Util.RegKey.SaveProp(PROP_KEY, PropSubkey, "HeaderColumns", m_headerColumnsWidthProp);
+      }
+
+      /// <summary>
+      /// Restores the filter bar's hidden state and the sorted column.
+      /// </summary>
+      private void GetProp()
+      {
+         if (!m_designProp || PropSubkey == null)
+            return;
+
+         string val = null;
+         Util.RegKey.GetProp(PROP_KEY, PropSubkey, "FilterControlHidden", ref val);
+         if (val != null && (val == "1") != m_filterControlHidden)
+         {
+            if (m_filterControl != null)
+               OnHideFilterControl();
+            else
+               m_filterControlHidden = val == "1";
+         }
+
+         val = null;
+         Util.RegKey.GetProp(PROP_KEY, PropSubkey, "SortColumn", ref val);
+         if (!String.IsNullOrEmpty(val))
+         {
+            string[] parts = val.Split(',');
+            int col = int.Parse(parts[0]);
+            if (col >= 0 && col < m_columns.Count)
+            {
+               m_columns[col].SortOrder = (SortOrder)int.Parse(parts[1]);
+               ListViewItemSorter = new ListViewExComparer(this, col, m_columns[col].SortOrder);
+            }
+         }
+      }
+
+      private void SaveProp()
+      {
+         if (!m_designProp || (!m_savePropWhenDestroyed && !m_savePropWhenModified) || PropSubkey == null)
+            return;
+
+         Util.RegKey.SaveProp(PROP_KEY, PropSubkey, "FilterControlHidden", m_filterControlHidden ? "1" : "0");
+         SortOrder order = SortOrder.None;
+         int col = GetSortedColumn(ref order);
+         Util.RegKey.SaveProp(PROP_KEY, PropSubkey, "SortColumn", col == -1 ? string.Empty : col + "," + (int)order);
+      }
+
+      /// <summary>
+      /// The header reports a column resize (-1 while tracking) or a column shown or hidden.
+      /// </summary>
+      public void HeaderLayoutChanged(int index)
+      {
+         RemoveTextBox();
+         if (index != -1)
+         {
+            ShowHideObjects();
+            DoAutoSizeLastCol();
+         }
+
+         bool visible = HScrollBarVisible();
+         if (visible != m_hScrollBarVisible)
+         {
+            m_hScrollBarVisible = visible;
+            if (HScrollBarVisibleChanged != null)
+               HScrollBarVisibleChanged();
+         }
+         this.Invalidate();
+      }
+      private bool m_hScrollBarVisible;
+
+      /// <summary>
+      /// Sizes the column to its widest cell or its heading, as a divider double-click does.
+      /// </summary>
+      public void StretchColumnEx(int index, bool saveProp)
+      {
+         if (index < 0 || index >= m_columns.Count || !m_headerControl.CanResize(index) || m_columns[index].Hidden)
+            return;
+
+         int width;
+         using (Graphics g = CreateGraphics())
+         {
+            width = (int)g.MeasureString(m_columns[index].Text, m_headerControl.GetItemFont(index)).Width + 8;
+            if (m_columns[index].SortOrder != SortOrder.None)
+               width += 18;
+            foreach (ListViewItem item in Items)
+            {
+               if (index >= item.SubItems.Count || IsExtendedItem(item))
+                  continue;
+               ObjectEx obj = GetObject(item.SubItems[index]);
+               int w = (int)g.MeasureString(GetSubItemText(item, index), item.Font).Width + 8;
+               if (obj != null)
+                  w += obj.OffsetText;
+               width = Math.Max(width, w);
+            }
+         }
+         m_columns[index].Width = width;
+         m_columns[index].WidthEx = width;
+         HeaderLayoutChanged(index);
+         if (saveProp)
+            SaveHeaderProp();
+      }
+
+      /// <summary>
+      /// The right-most visible column fills what the other visible columns leave of the width.
+      /// </summary>
+      private void DoAutoSizeLastCol()
+      {
+         if (!m_autoSizeLastCol || m_columns.Count == 0)
+            return;
+
+         int last = -1;
+         int used = 0;
+         for (int i = 0; i < m_columns.Count; i++)
+         {
+            if (m_columns[i].Hidden)
+               continue;
+            if (last == -1 || m_columns[i].DisplayIndex > m_columns[last].DisplayIndex)
+            {
+               if (last != -1)
+                  used += m_columns[last].Width;
+               last = i;
+            }
+            else
+               used += m_columns[i].Width;
+         }
+         int width = ClientSize.Width - used;
+         if (last != -1 && width > 0 && width != m_columns[last].Width)
+            m_columns[last].Width = width;
+      }
+
+      /// <summary>
+      /// The visible columns are scaled together to fill the width; the last one takes the rest.
+      /// </summary>
+      private void DoAutoSizeColumn()
+      {
+         if (!m_autoSizeColumn)
+            return;
+
+         int total = 0;
+         int last = -1;
+         for (int i = 0; i < m_columns.Count; i++)
+         {
+            if (!m_columns[i].Hidden)
+            {
+               total += m_columns[i].Width;
+               last = i;
+            }
+         }
+         if (total <= 0 || ClientSize.Width <= 0)
+            return;
+
+         int used = 0;
+         for (int i = 0; i < last; i++)
+         {
+            if (!m_columns[i].Hidden)
+            {
+               m_columns[i].Width = m_columns[i].Width * ClientSize.Width / total;
+               used += m_columns[i].Width;
+            }
+         }
+         m_columns[last].Width = Math.Max(0, ClientSize.Width - used);
+      }
+
+      protected override void OnResize(EventArgs e)
+      {
+         base.OnResize(e);
+         if (!IsHandleCreated)
+            return;
+         DoAutoSizeLastCol();
+         DoAutoSizeColumn();
+         if (m_filterControl != null)
+            m_filterControl.Width = ClientSize.Width;
+         SetInViewItemsIndices(false);
+      }
+
+      private ColumnHeaderEx FindCollapseExpandColumn()
+      {
+         foreach (ColumnHeaderEx column in m_columns)
+         {
+            if (column.CanCollapseExpand)
+               return column;
+         }
+         return null;
+      }
+
+      private bool CollapseExpandColumnFound()
+      {
+         if (m_collapseExpandColumn == null)
+            m_collapseExpandColumn = FindCollapseExpandColumn();
+         return m_collapseExpandColumn != null;
+      }
+
+      private bool ListHasTextWrapIntegralHeightColumns()
+      {
+         foreach (ColumnHeaderEx column in m_columns)
+         {
+            if (column.TextWrap && column.IntegralHeight)
+               return true;
+         }
+         return false;
+      }
+
+      private int VisibleColumnsWidth()
+      {
+         int width = 0;
+         foreach (ColumnHeaderEx column in m_columns)
+         {
+            if (!column.Hidden)
+               width += column.Width;
+         }
+         return width;
+      }
+
+      public bool HScrollBarVisible()
+      {
+         return VisibleColumnsWidth() > ClientSize.Width;
+      }
+
+      public bool VScrollBarVisible()
+      {
+         if (Items.Count == 0)
+            return false;
+         int top = TopItem != null ? TopItem.Bounds.Top : m_headerControlHeight;
+         return Items.Count * GetItemRect(0).Height > ClientSize.Height - top;
+      }
+
+      private void SetPageSize()
+      {
+         m_visibleCount = CountVisibleRows;
+         m_pageSize = Math.Max(m_visibleCount, m_pageSizeHint);
+      }
+
+      /// <summary>
+      /// Marks the rows in view with ItemInfo.InView and raises InViewItemsChanged with the rows
+      /// that came in and went out, when the range moved or forceChange is set.
+      /// </summary>
+      private void SetInViewItemsIndices(bool forceChange)
+      {
+         if (!m_enableShowInView || !IsHandleCreated)
+            return;
+
+         int start = Items.Count > 0 && TopItem != null ? TopItem.Index : 0;
+         int end = Math.Min(start + CountVisibleRows, Items.Count) - 1;
+         if (!forceChange && start == m_inViewItemsStartIndex && end == m_inViewItemsEndIndex)
+            return;
+
+         for (int i = m_inViewItemsStartIndex; i <= m_inViewItemsEndIndex && i < Items.Count; i++)
+         {
+            ItemInfo itemInfo = Items[i].Tag as ItemInfo;
+            if (itemInfo != null)
+               itemInfo.InView = false;
+         }
+         for (int i = start; i <= end; i++)
+         {
+            ItemInfo itemInfo = Items[i].Tag as ItemInfo;
+            if (itemInfo != null)
+               itemInfo.InView = true;
+         }
+
+         InViewItemsChangedEventArgs e = new InViewItemsChangedEventArgs();
+         e.StartIndexIn = start;
+         e.EndIndexIn = end;
+         e.StartIndexOut = m_inViewItemsStartIndex;
+         e.EndIndexOut = m_inViewItemsEndIndex;
+         e.ForceChange = forceChange;
+         m_inViewItemsStartIndex = start;
+         m_inViewItemsEndIndex = end;
+         if (InViewItemsChanged != null)
+            InViewItemsChanged(this, e);
+      }
+
+      /// <summary>
+      /// Gives each row as many integral rows as its wrapped text-wrap cells need lines.
+      /// </summary>
+      private void InvalidateIntegralHeightItems()
+      {
+         if (!IsHandleCreated || !ListHasTextWrapIntegralHeightColumns())
+            return;
+
+         SetRedraw(0);
+         using (Graphics g = CreateGraphics())
+         {
+            for (int i = 0; i < Items.Count; i++)
+            {
+               ListViewItem item = Items[i];
+               if (IsExtendedItem(item) || !(item.Tag is ItemInfo))
+                  continue;
+               int lines = 1;
+               for (int col = 0; col < m_columns.Count && col < item.SubItems.Count; col++)
+               {
+                  ObjectEx obj = GetObject(item.SubItems[col]);
+                  if (!m_columns[col].TextWrap || !m_columns[col].IntegralHeight || m_columns[col].Hidden ||
+                      obj == null || !obj.TextWrap || obj.TextListCount == 0)
+                     continue;
+                  obj.Bounds = GetSubItemRect(i, col);
+                  obj.FormatText(g, item.Font, m_antiAliasedText);
+                  lines = Math.Max(lines, obj.LinkedFormattedObjectsCount);
+               }
+               SetIntegralChildItemCount(item, lines - 1);
+               i += ((ItemInfo)item.Tag).IntegralChildItemCount;
+            }
+         }
+         SetRedraw(1);
+      }
+
+      private void SetIntegralChildItemCount(ListViewItem item, int count)
+      {
+         ItemInfo itemInfo = (ItemInfo)item.Tag;
+         while (itemInfo.IntegralChildItemCount > count)
+         {
+            ListViewItem row = (ListViewItem)itemInfo.IntegralChildItems[itemInfo.IntegralChildItemCount - 1];
+            itemInfo.RemoveIntegralChildItem(row);
+            Items.Remove(row);
+         }
+         while (itemInfo.IntegralChildItemCount < count)
+         {
+            ListViewItem row = new ListViewItem(new string[Math.Max(1, Columns.Count)]);
+            ItemInfo rowInfo = new ItemInfo();
+            rowInfo.Style = ItemStyle.Integral;
+            rowInfo.IntegralItemParent = item;
+            row.Tag = rowInfo;
+            Items.Insert(item.Index + 1 + itemInfo.IntegralChildItemCount, row);
+            itemInfo.AddIntegralChildItem(row);
+         }
+      }
+
+      //*************************************************************************
+      // Row kinds and the tree
+      //*************************************************************************
+      private bool IsIntegralItem(ListViewItem item)
+      {
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         return itemInfo != null && itemInfo.IntegralItemParent != null;
+      }
+
+      private ListViewItem GetIntegralItemParent(ListViewItem item)
+      {
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         return itemInfo != null ? itemInfo.IntegralItemParent : null;
+      }
+
+      /// <summary>
+      /// An integral row stands for the row it belongs to.
+      /// </summary>
+      private ListViewItem CheckIntegralItem(ListViewItem item)
+      {
+         if (IsIntegralItem(item))
+            return GetIntegralItemParent(item);
+         return item;
+      }
+
+      private bool HasIntegralChildItems(ListViewItem item)
+      {
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         return itemInfo != null && itemInfo.IntegralChildItemCount > 0;
+      }
+
+      private void ClearIntegralChildItems(ListViewItem item)
+      {
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         if (itemInfo == null || itemInfo.IntegralChildItemCount == 0)
+            return;
+
+         ListViewItem[] rows = new ListViewItem[itemInfo.IntegralChildItemCount];
+         itemInfo.IntegralChildItems.CopyTo(rows);
+         foreach (ListViewItem row in rows)
+         {
+            if (row.ListView == this)
+               Items.Remove(row);
+            itemInfo.RemoveIntegralChildItem(row);
+         }
+      }
+
+      private int GetItemIntegralHeight(ListViewItem item, ItemInfo itemInfo)
+      {
+         if (itemInfo == null || itemInfo.IntegralChildItemCount == 0)
+            return 0;
+         return itemInfo.IntegralChildItemCount * item.Bounds.Height;
+      }
+
+      /// <summary>
+      /// The rectangle of a row together with its integral rows, from an integral row or its owner.
+      /// </summary>
+      private Rectangle GetIntegralItemRect(ListViewItem item)
+      {
+         ListViewItem parent = CheckIntegralItem(item);
+         Rectangle rc = parent.Bounds;
+         rc.Height += GetItemIntegralHeight(parent, parent.Tag as ItemInfo);
+         return rc;
+      }
+
+      /// <summary>
+      /// A row and its integral rows are selected together.
+      /// </summary>
+      private void DoSelectIntegralItems(ListViewItem item, bool isSelected)
+      {
+         ListViewItem parent = CheckIntegralItem(item);
+         ItemInfo itemInfo = parent.Tag as ItemInfo;
+         if (itemInfo == null || itemInfo.IntegralChildItemCount == 0)
+            return;
+
+         m_integralItemSelectionChanging = true;
+         if (parent.Selected != isSelected)
+            parent.Selected = isSelected;
+         foreach (ListViewItem row in itemInfo.IntegralChildItems)
+         {
+            if (row.ListView == this && row.Selected != isSelected)
+               row.Selected = isSelected;
+         }
+         m_integralItemSelectionChanging = false;
+         this.Invalidate(GetIntegralItemRect(parent));
+      }
+
+      private bool IsCategoryItem(ListViewItem item)
+      {
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         return itemInfo != null && itemInfo.Style == ItemStyle.Category;
+      }
+
+      /// <summary>
+      /// Category, separator and integral rows are not data rows.
+      /// </summary>
+      private bool IsExtendedItem(ListViewItem item)
+      {
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         return itemInfo != null &&
+                (itemInfo.Style == ItemStyle.Category ||
+                 itemInfo.Style == ItemStyle.Separator ||
+                 itemInfo.IntegralItemParent != null);
+      }
+
+      private bool ItemEnabled(ListViewItem item)
+      {
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         return itemInfo == null || itemInfo.Enabled;
+      }
+
+      /// <summary>
+      /// False for a collapsed row, whose child rows are not in Items.
+      /// </summary>
+      public bool GetItemExpandState(ListViewItem item)
+      {
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         return itemInfo == null || itemInfo.Expanded;
+      }
+
+      /// <summary>
+      /// Expands a row, inserting its child rows (and their expanded children) after it, or
+      /// collapses it, taking them out. Before/AfterExpand and Before/AfterCollapse are raised; a
+      /// Before handler can cancel.
+      /// </summary>
+      public void SetItemExpandState(ListViewItem item, bool expand)
+      {
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         if (itemInfo == null || itemInfo.ChildItemCount == 0 || itemInfo.Expanded == expand)
+            return;
+
+         TLViewCancelEventArgs e = new TLViewCancelEventArgs();
+         e.Item = item;
+         if (CollapseExpandColumnFound() && m_collapseExpandColumn.Index >= 0 && m_collapseExpandColumn.Index < item.SubItems.Count)
+            e.TextObject = GetObject(item.SubItems[m_collapseExpandColumn.Index]);
+         if (expand)
+         {
+            OnBeforeExpand(this, e);
+            if (BeforeExpand != null)
+               BeforeExpand(this, e);
+         }
+         else
+         {
+            OnBeforeCollapse(this, e);
+            if (BeforeCollapse != null)
+               BeforeCollapse(this, e);
+         }
+         if (e.Cancel)
+            return;
+
+         RemoveTextBox();
+         SetRedraw(0);
+         itemInfo.Expanded = expand;
+         if (item.ListView == this)
+         {
+            if (expand)
+               InsertChildItems(item, item.Index + 1 + itemInfo.IntegralChildItemCount);
+            else
+               RemoveChildItems(item);
+         }
+         SetRedraw(1);
+         ShowHideObjects();
+
+         if (expand)
+         {
+            OnAfterExpand(this, e);
+            if (AfterExpand != null)
+               AfterExpand(this, e);
+         }
+         else
+         {
+            OnAfterCollapse(this, e);
+            if (AfterCollapse != null)
+               AfterCollapse(this, e);
+         }
+      }
+
+      private int InsertChildItems(ListViewItem item, int index)
+      {
+         ItemInfo itemInfo = (ItemInfo)item.Tag;
+         foreach (ListViewItem child in itemInfo.ChildItems)
+         {
+            if (child.ListView == null)
+               Items.Insert(index, child);
+            index = child.Index + 1;
+            ItemInfo childInfo = child.Tag as ItemInfo;
+            if (childInfo != null)
+            {
+               index += childInfo.IntegralChildItemCount;
+               if (childInfo.Expanded && childInfo.ChildItemCount > 0)
+                  index = InsertChildItems(child, index);
+            }
+         }
+         return index;
+      }
+
+      private void RemoveChildItems(ListViewItem item)
+      {
+         ItemInfo itemInfo = (ItemInfo)item.Tag;
+         foreach (ListViewItem child in itemInfo.ChildItems)
+         {
+            ItemInfo childInfo = child.Tag as ItemInfo;
+            if (childInfo != null && childInfo.ChildItemCount > 0)
+               RemoveChildItems(child);
+            ClearIntegralChildItems(child);
+            foreach (ListViewItem.ListViewSubItem subItem in child.SubItems)
+            {
+               ObjectEx obj = GetObject(subItem);
+               if (obj != null && obj.HasControl)
+                  obj.ShowControl(false);
+            }
+            if (child.ListView == this)
+            {
+               child.Selected = false;
+               Items.Remove(child);
+            }
+         }
+      }
+
+      //*************************************************************************
+      // Objects in cells
+      //*************************************************************************
+      public ObjectEx GetObject(ListViewItem.ListViewSubItem subItem)
+      {
+         ListViewSubItemEx subItemEx = subItem as ListViewSubItemEx;
+         return subItemEx != null ? subItemEx.Object : null;
+      }
+
+      /// <summary>
+      /// Puts an object into a cell; the subitem must be a ListViewSubItemEx. The list becomes the
+      /// object's owner and handles its check box and link clicks.
+      /// </summary>
+      public void AddObject(ListViewItem.ListViewSubItem subItem, ObjectEx obj)
+      {
+         ((ListViewSubItemEx)subItem).Object = obj;
+         obj.Owner = this;
+
+         CheckBoxObject checkBoxObject = obj as CheckBoxObject;
+         if (checkBoxObject != null)
+         {
+            checkBoxObject.CheckBoxClicked -= new CheckBoxClickedEventHandler(OnCheckBoxObjectClicked);
+            checkBoxObject.CheckBoxClicked += new CheckBoxClickedEventHandler(OnCheckBoxObjectClicked);
+         }
+         LinkObject linkObject = obj as LinkObject;
+         if (linkObject != null)
+         {
+            linkObject.LinkLabelClicked -= new LinkLabelClickedEventHandler(OnLinkObjectClicked);
+            linkObject.LinkLabelClicked += new LinkLabelClickedEventHandler(OnLinkObjectClicked);
+         }
+      }
+
+      public void RemoveObject(ListViewItem.ListViewSubItem subItem)
+      {
+         ListViewSubItemEx subItemEx = subItem as ListViewSubItemEx;
+         if (subItemEx == null || subItemEx.Object == null)
+            return;
+
+         ObjectEx obj = subItemEx.Object;
+         if (obj == m_mouseOverObj)
+            ResetMouseOverObject();
+         // A cached object still serves the cached row, so it keeps its handlers.
+         if (!obj.Cached)
+         {
+            if (obj is CheckBoxObject)
+               ((CheckBoxObject)obj).CheckBoxClicked -= new CheckBoxClickedEventHandler(OnCheckBoxObjectClicked);
+            if (obj is LinkObject)
+               ((LinkObject)obj).LinkLabelClicked -= new LinkLabelClickedEventHandler(OnLinkObjectClicked);
+         }
+         subItemEx.Object = null;
+      }
+
+      private void OnCheckBoxObjectClicked(object sender)
+      {
+         OnCheckBoxClicked(sender as CheckBoxObject);
+         if (CheckBoxClicked != null)
+            CheckBoxClicked(sender);
+      }
+
+      /// <summary>
+      /// The list's link handling runs after the click has been processed, as the posted
+      /// OF_LINKLABELCLICKED message does.
+      /// </summary>
+      private void OnLinkObjectClicked(object sender, LinkLabelClickedEventArgs e)
+      {
+         LinkObject linkObject = (LinkObject)sender;
+         if (IsHandleCreated)
+            BeginInvoke(new MethodInvoker(delegate { OnLinkLabelClicked(linkObject); }));
+         else
+            OnLinkLabelClicked(linkObject);
+      }
+
+      /// <summary>
+      /// Objects of hidden columns and of rows out of view are hidden, the others shown, except
+      /// while the list scrolls horizontally.
+      /// </summary>
+      private void ShowHideObjects()
+      {
+         if (m_headerControl == null || !IsHandleCreated)
+            return;
+
+         int top = TopItem != null ? TopItem.Index : 0;
+         int bottom = top + CountVisibleRows + 1;
+         for (int i = 0; i < Items.Count; i++)
+         {
+            ListViewItem item = Items[i];
+            for (int col = 0; col < item.SubItems.Count; col++)
+            {
+               ObjectEx obj = GetObject(item.SubItems[col]);
+               if (obj == null)
+                  continue;
+               bool show = !m_horzPosChanging && !m_headerControl.Hidden(col) && i >= top && i <= bottom;
+               if (obj.HasControl)
+                  obj.ShowControl(show);
+               if (!show)
+                  obj.Visible = false;
+            }
+         }
+      }
+
+      private void ShowObjects(bool show)
+      {
+         foreach (ListViewItem item in Items)
+         {
+            foreach (ListViewItem.ListViewSubItem subItem in item.SubItems)
+            {
+               ObjectEx obj = GetObject(subItem);
+               if (obj == null)
+                  continue;
+               if (obj.HasControl)
+                  obj.ShowControl(show);
+               obj.Visible = show;
+            }
+         }
+      }
+
+      private void ResetMouseOverObject()
+      {
+         if (m_mouseOverObj != null)
+         {
+            m_resettingMouseOver = true;
+            m_mouseOverObj.ResetMouseOver();
+            m_mouseOverObj.Invalidate(true);
+            m_mouseOverObj = null;
+            m_inlineEditHintIndex = -1;
+            m_resettingMouseOver = false;
+         }
+      }
+
+      private void ResetMouseOverSubItem()
+      {
+         if (m_mouseOverSubItem != null)
+         {
+            m_mouseOverSubItem = null;
+            m_inlineEditHintIndex = -1;
+            this.Invalidate();
+         }
+      }
+
+      /// <summary>
+      /// The text shown in a cell: its object's first text, else the subitem text.
+      /// </summary>
+      private string GetSubItemText(ListViewItem item, int col)
+      {
+         if (col < 0 || col >= item.SubItems.Count)
+            return string.Empty;
+         ObjectEx obj = GetObject(item.SubItems[col]);
+         if (obj != null && obj.TextListCount > 0)
+            return obj.TextList[0] != null ? obj.TextList[0] : string.Empty;
+         return item.SubItems[col].Text;
+      }
+
+      /// <summary>
+      /// Writes a new value into a cell and its object, keeping the cached copy in step.
+      /// </summary>
+      private void SetSubItemText(ListViewItem item, int col, string text)
+      {
+         ObjectEx obj = GetObject(item.SubItems[col]);
+         if (obj != null && obj.TextListCount > 0)
+            obj.TextList[0] = text;
+         item.SubItems[col].Text = text;
+         UpdateCachedSubItem(item, col);
+         if (item.ListView == this)
+            this.Invalidate(item.Bounds);
+      }
+
+      //*************************************************************************
+      // Ellipsis button
+      //*************************************************************************
+      private void RemoveEllipsisTextBoxButton()
+      {
+         if (m_ellipsisTextBoxButton != null)
+         {
+            m_ellipsisTextBoxButton.Click -= new EventHandler(OnEllipsisTextBoxButtonClick);
+            Font font = m_ellipsisTextBoxButton.Font;
+            m_ellipsisTextBoxButton.Parent = null;
+            m_ellipsisTextBoxButton.Dispose();
+            font.Dispose();
+            m_ellipsisTextBoxButton = null;
+         }
+      }
+
+      /// <summary>
+      /// True when the cell is an editable ellipsis cell of an enabled data row.
+      /// </summary>
+      private bool EllipsisTextBoxButtonActive(ListViewItem item, int col)
+      {
+         if (item == null || col < 0 || col >= m_columns.Count || col >= item.SubItems.Count)
+            return false;
+         ObjectEx obj = GetObject(item.SubItems[col]);
+         return m_columns[col].TextBoxType == TextBoxType.EllipsisTextBox && m_columns[col].CanEdit &&
+                ItemEnabled(item) && !IsExtendedItem(item) && (obj == null || !obj.Disabled);
+      }
+
+      /// <summary>
+      /// Raises EllipsisTextBoxEdit for the selected cell; the text a handler leaves is written
+      /// back unless it cancels.
+      /// </summary>
+      private void OnEllipsisTextBoxButtonClick(object sender, EventArgs e)
+      {
+         ListViewItem item = GetSelectedItem();
+         int col = m_colIndex;
+         if (!EllipsisTextBoxButtonActive(item, col))
+            return;
+
+         EllipsisTextBoxEditEventArgs args = new EllipsisTextBoxEditEventArgs();
+         args.Item = item;
+         args.SubItem = item.SubItems[col];
+         args.ColumnIndex = col;
+         args.Text = GetSubItemText(item, col);
+         OnEllipsisTextBoxEdit(this, args);
+         if (EllipsisTextBoxEdit != null)
+            EllipsisTextBoxEdit(this, args);
+         if (!args.Cancel && args.Text != GetSubItemText(item, col))
+            SetSubItemText(item, col, args.Text);
+      }
+
+      //*************************************************************************
+      // Check boxes and radio buttons
+      //*************************************************************************
+      /// <summary>
+      /// Toggles a cell check box: Before/AfterCheckBoxStateChanged are raised (Before can cancel),
+      /// the new state goes to the other selected rows when ApplyMultiSelectionChanges is on, and
+      /// to child and parent rows when PropagateCheckboxStates is on.
+      /// </summary>
+      private void DoCheckBoxClicked(ListViewItem item, int col)
+      {
+         CheckBoxObject checkBox = GetObject(item.SubItems[col]) as CheckBoxObject;
+         if (checkBox == null || checkBox.Disabled)
+            return;
+
+         CheckBoxStateChangedEventArgs e = new CheckBoxStateChangedEventArgs();
+         e.Object = checkBox;
+         e.Item = item;
+         e.State = checkBox.CheckBoxState == CheckBoxState.Checked ? CheckBoxState.UnChecked : CheckBoxState.Checked;
+         OnBeforeCheckBoxStateChanged(this, e);
+         if (BeforeCheckBoxStateChanged != null)
+            BeforeCheckBoxStateChanged(this, e);
+         if (e.Cancel)
+            return;
+
+         SetCheckBoxState(item, col, e.State);
+         if (m_applyMultiSelectionChanges && item.Selected)
+         {
+            foreach (ListViewItem selected in SelectedItems)
+            {
+               if (selected != item && !IsExtendedItem(selected))
+                  SetCheckBoxState(selected, col, e.State);
+            }
+         }
+
+         OnAfterCheckBoxStateChanged(this, e);
+         if (AfterCheckBoxStateChanged != null)
+            AfterCheckBoxStateChanged(this, e);
+         OnCheckBoxObjectClicked(checkBox);
+         this.Invalidate();
+      }
+
+      private void SetCheckBoxState(ListViewItem item, int col, CheckBoxState state)
+      {
+         CheckBoxObject checkBox = col < item.SubItems.Count ? GetObject(item.SubItems[col]) as CheckBoxObject : null;
+         if (checkBox == null || checkBox.Disabled)
+            return;
+         checkBox.CheckBoxState = state;
+         UpdateCachedSubItem(item, col);
+
+         if (!m_propagateCheckboxStates)
+            return;
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         if (itemInfo == null)
+            return;
+         if (itemInfo.ChildItemCount > 0)
+         {
+            foreach (ListViewItem child in itemInfo.ChildItems)
+            {
+               SetChildCheckBoxState(child, col, state);
+            }
+         }
+         UpdateParentCheckBoxState(itemInfo.ParentItem, col);
+      }
+
+      private void SetChildCheckBoxState(ListViewItem item, int col, CheckBoxState state)
+      {
+         CheckBoxObject checkBox = col < item.SubItems.Count ? GetObject(item.SubItems[col]) as CheckBoxObject : null;
+         if (checkBox != null && !checkBox.Disabled)
+            checkBox.CheckBoxState = state;
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         if (itemInfo != null && itemInfo.ChildItemCount > 0)
+         {
+            foreach (ListViewItem child in itemInfo.ChildItems)
+            {
+               SetChildCheckBoxState(child, col, state);
+            }
+         }
+      }
+
+      /// <summary>
+      /// A parent is checked when all its children are, unchecked when none is, else tri-state.
+      /// </summary>
+      private void UpdateParentCheckBoxState(ListViewItem parent, int col)
+      {
+         while (parent != null)
+         {
+            ItemInfo parentInfo = parent.Tag as ItemInfo;
+            CheckBoxObject checkBox = col < parent.SubItems.Count ? GetObject(parent.SubItems[col]) as CheckBoxObject : null;
+            if (parentInfo == null || checkBox == null || checkBox.Disabled)
+               return;
+            int checkedCount = 0;
+            int uncheckedCount = 0;
+            foreach (ListViewItem child in parentInfo.ChildItems)
+            {
+               CheckBoxObject childBox = col < child.SubItems.Count ? GetObject(child.SubItems[col]) as CheckBoxObject : null;
+               if (childBox == null)
+                  continue;
+               if (childBox.CheckBoxState == CheckBoxState.Checked || childBox.CheckBoxState == CheckBoxState.CheckedDisabled)
+                  checkedCount++;
+               else if (childBox.CheckBoxState == CheckBoxState.UnChecked || childBox.CheckBoxState == CheckBoxState.Disabled)
+                  uncheckedCount++;
+               else
+                  checkedCount = uncheckedCount = 1;
+            }
+            if (checkedCount > 0 && uncheckedCount > 0)
+               checkBox.CheckBoxState = CheckBoxState.TriState;
+            else if (checkedCount > 0)
+               checkBox.CheckBoxState = CheckBoxState.Checked;
+            else if (uncheckedCount > 0)
+               checkBox.CheckBoxState = CheckBoxState.UnChecked;
+            parent = parentInfo.ParentItem;
+         }
+      }
+
+      /// <summary>
+      /// A click on a checkbox column's header checks or unchecks the whole column.
+      /// </summary>
+      private void DoCheckboxColumnClicked(int col)
+      {
+         CheckBoxState state = m_headerControl.GetCheckBoxState(col) == CheckBoxState.Checked ? CheckBoxState.UnChecked : CheckBoxState.Checked;
+         CheckBoxStateChangedEventArgs e = new CheckBoxStateChangedEventArgs();
+         e.Object = m_headerControl.GetTagEx(col);
+         e.State = state;
+         OnBeforeHdrCheckBoxStateChanged(this, e);
+         if (BeforeHdrCheckBoxStateChanged != null)
+            BeforeHdrCheckBoxStateChanged(this, e);
+         if (e.Cancel)
+            return;
+
+         m_headerControl.SetCheckBoxState(col, e.State);
+         foreach (ListViewItem item in Items)
+         {
+            if (!IsExtendedItem(item) && ItemEnabled(item))
+            {
+               CheckBoxObject checkBox = col < item.SubItems.Count ? GetObject(item.SubItems[col]) as CheckBoxObject : null;
+               if (checkBox != null && !checkBox.Disabled)
+               {
+                  checkBox.CheckBoxState = e.State;
+                  UpdateCachedSubItem(item, col);
+               }
+            }
+         }
+
+         OnAfterHdrCheckBoxStateChanged(this, e);
+         if (AfterHdrCheckBoxStateChanged != null)
+            AfterHdrCheckBoxStateChanged(this, e);
+         if (m_hHeaderControl != IntPtr.Zero)
+            WinUserCall.InvalidateRect(m_hHeaderControl, IntPtr.Zero, 1);
+         this.Invalidate();
+      }
 	}
 #endregion
+
+   /// <summary>
+   /// A subitem that carries the object drawn in its cell.
+   /// </summary>
+   public class ListViewSubItemEx : ListViewItem.ListViewSubItem
+   {
+      private ObjectEx m_object;
+
+      public ListViewSubItemEx()
+      {
+      }
+
+      public ListViewSubItemEx(ListViewItem owner, string text) : base(owner, text)
+      {
+      }
+
+      /// <summary>
+      /// Copies the text, colors, font and tag; the copy shares the source's object.
+      /// </summary>
+      public ListViewSubItemEx(ListViewSubItemEx subItem)
+      {
+         Text = subItem.Text;
+         Name = subItem.Name;
+         ForeColor = subItem.ForeColor;
+         BackColor = subItem.BackColor;
+         Font = subItem.Font;
+         Tag = subItem.Tag;
+         m_object = subItem.m_object;
+      }
+
+      public ObjectEx Object
+      {
+         get { return m_object; }
+         set { m_object = value; }
+      }
+   }
 }

@@ -2,6 +2,9 @@ using System;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Drawing;
+using System.Collections;
+using EvteTo.CustomControls.Util;
+using EvteTo.CustomControls.Localization;
 
 namespace EvteTo.CustomControls {
    public partial class ListViewEx : ListView, VimListView {
@@ -181,7 +184,7 @@ namespace EvteTo.CustomControls {
             // The built-in menu is used only when no menu is attached to the control; an attached
             // menu takes precedence.
             if (ContextMenu == null && ContextMenuStrip == null)
-               DoContextMenu(m.LParam);
+               DoContextMenuEx(m.LParam);
             else
                base.WndProc(ref m);
             break;
@@ -857,13 +860,14 @@ namespace EvteTo.CustomControls {
          Point pt = Point.Empty;
          pt.X = Win32.WinUserCall.LOWORDER(param.ToInt32());
          pt.Y = Win32.WinUserCall.HIGHORDER(param.ToInt32());
+         // The message carries a screen point; the row lookup below needs a client point.
+         if (pt.X != -1 && pt.Y != -1) pt = this.PointToClient(pt);
 
          if (pt.X != -1 && pt.Y != -1 && pt.Y > m_headerControlHeight) {
             ListViewItem item = (ListViewItem)DoGetItemAt(pt.X, pt.Y);
             if (item != null) {
                // A nested row is swapped for its parent, so the menu acts on the whole group.
-               if (IsIntegralItem(item))
-                  item = GetIntegralItemParent(item);
+               item = CheckIntegralItem(item);
 
                if (DoShowSelectedColumnContexMenu(item, pt)) return;
 
@@ -899,6 +903,911 @@ namespace EvteTo.CustomControls {
          // Invalidate context menu items when contex menu is not top-leve
          if (!m_topLevelContextMenu || handled)
             InvalidateContextMenuItem();
+      }
+
+      //*************************************************************************
+      // Painting
+      //*************************************************************************
+      /// <summary>
+      /// With UserPaint on, the list draws the rows itself: the visible rows, and in each the
+      /// columns in display order.
+      /// </summary>
+      protected override void OnPaint(PaintEventArgs e) {
+         base.OnPaint(e);
+         e.Graphics.FillRectangle(StockResources.SolidBrush(BackColor), e.ClipRectangle);
+         DoPaintItems(e.Graphics, e.ClipRectangle);
+      }
+
+      /// <summary>
+      /// Without double buffering the native control paints first and the cells are drawn over it.
+      /// </summary>
+      private void DoPaint(ref Message m) {
+         base.WndProc(ref m);
+         using (Graphics g = CreateGraphics()) {
+            DoPaintItems(g, ClientRectangle);
+         }
+      }
+
+      private void DoPaintItems(Graphics g, Rectangle clip) {
+         if (m_headerControl == null || View != View.Details || Items.Count == 0 || m_columns.Count == 0)
+            return;
+
+         int[] order = new int[m_columns.Count];
+         for (int i = 0; i < order.Length; i++)
+            order[i] = i;
+         Array.Sort(order, delegate(int a, int b) { return m_columns[a].DisplayIndex.CompareTo(m_columns[b].DisplayIndex); });
+
+         int top = TopItem != null ? TopItem.Index : 0;
+         for (int i = top; i < Items.Count; i++) {
+            ListViewItem item = Items[i];
+            Rectangle rcItem = item.Bounds;
+            if (rcItem.Top > ClientRectangle.Bottom)
+               break;
+            ItemInfo itemInfo = item.Tag as ItemInfo;
+            if (IsIntegralItem(item)) {
+               DoDrawIntegralItemBackground(g, item, rcItem, itemInfo, 0);
+               for (int pos = 0; pos < order.Length; pos++)
+                  DoDrawIntegralSubItem(g, item, GetSubItemRect(i, order[pos]), order[pos], pos, itemInfo);
+               continue;
+            }
+            Rectangle rcFull = rcItem;
+            rcFull.Height += GetItemIntegralHeight(item, itemInfo);
+            if (!rcFull.IntersectsWith(clip))
+               continue;
+            for (int pos = 0; pos < order.Length; pos++) {
+               int col = order[pos];
+               if (col < item.SubItems.Count)
+                  DoDrawSubItem(g, item, rcItem, item.SubItems[col], GetSubItemRect(i, col), col, 0);
+            }
+         }
+      }
+
+      /// <summary>
+      /// Draws the loading text, or the display message of an empty list, over the rows.
+      /// </summary>
+      private void DoDrawBackground() {
+         if (!IsHandleCreated || m_disposing)
+            return;
+         using (Graphics g = CreateGraphics()) {
+            DoDrawBackground(g);
+         }
+      }
+
+      private void DoDrawBackground(Graphics g) {
+         string text;
+         Font font;
+         if (m_loading) {
+            text = (m_displayMessage.Length > 0 ? m_displayMessage : Resource.GetString("EvteTo.CustomControls.ListViewEx.Loading")) + m_loadingProgress;
+            font = m_loadingFont;
+         } else if (Items.Count == 0 && m_displayMessage.Length > 0) {
+            text = m_displayMessage;
+            font = Font;
+         } else {
+            return;
+         }
+         if (font == null)
+            font = Font;
+
+         Rectangle rc = new Rectangle(0, m_gapTop, ClientSize.Width, Math.Max(0, ClientSize.Height - m_gapTop));
+         StringFormat format = new StringFormat();
+         format.Alignment = StringAlignment.Center;
+         format.LineAlignment = StringAlignment.Center;
+         g.DrawString(text, font, StockResources.SolidBrush(SystemColors.GrayText), rc, format);
+         format.Dispose();
+      }
+
+      /// <summary>
+      /// Hands the column's drawing settings to the object in a SubitemInfo and lets it draw.
+      /// </summary>
+      private void DoDrawObject(Graphics g, ObjectEx obj, int col, ListViewItem item) {
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         SubitemInfo si = new SubitemInfo();
+         si.m_antiAliasedText = m_antiAliasedText && m_headerControl.AntiAliasedText(col);
+         si.m_centerDraw = m_centerDraw;
+         si.m_hasRadioButton = m_headerControl.HasRadioButton(col) || (itemInfo != null && itemInfo.HasRadioButton);
+         si.m_showLines = m_showLines;
+         si.m_lastChild = itemInfo != null && itemInfo.LastChildItem;
+         si.m_root = itemInfo == null || itemInfo.ParentItem == null;
+         si.m_hasExpandableSibling = HasExpandableSibling(item);
+         si.m_imageOffset = m_headerControl.ImageOffset(col);
+         if (IsCategoryItem(item) && m_categoryFont != null)
+            si.m_font = m_categoryFont;
+         else if (m_columns[col].Font != null && !(itemInfo != null && itemInfo.Style == ItemStyle.UseItemFont))
+            si.m_font = m_columns[col].Font;
+         else
+            si.m_font = item.SubItems[col].Font;
+         si.m_linkColor = m_useDefaultLinkColor ? Color.FromArgb(0, 102, 255) : m_headerControl.LinkColor(col);
+         si.m_imageList = m_headerControl.GetColumnImageList(col);
+         if (si.m_imageList == null && SmallImageList != null && !"dummy".Equals(SmallImageList.Tag) &&
+             (m_defaultImageColumn == -1 || m_defaultImageColumn == col))
+            si.m_imageList = SmallImageList;
+         si.m_imageListEx = m_headerControl.GetColumnImageListEx(col);
+         si.m_collapseExpandImageList = m_headerControl.GetCollapseExpandImageList(col);
+         si.m_checkBoxImageList = m_headerControl.GetCheckBoxImageList(col);
+         si.m_radioButtonImageList = m_headerControl.GetRadioButtonImageList(col);
+         si.m_stringAlignment = m_headerControl.GetStringAlignment(col);
+         si.m_linkBehavior = m_headerControl.LinkBehavior(col);
+
+         obj.CalcOffsets(si);
+         obj.DoDraw(g, itemInfo, si);
+      }
+
+      /// <summary>
+      /// True when a sibling of the row (or, for a top row, another top row) has child rows, so
+      /// the row is indented like its expandable siblings.
+      /// </summary>
+      private bool HasExpandableSibling(ListViewItem item) {
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         ItemInfo parentInfo = itemInfo != null && itemInfo.ParentItem != null ? itemInfo.ParentItem.Tag as ItemInfo : null;
+         IEnumerable siblings = parentInfo != null ? (IEnumerable)parentInfo.ChildItems : Items;
+         foreach (ListViewItem sibling in siblings) {
+            ItemInfo siblingInfo = sibling.Tag as ItemInfo;
+            if (siblingInfo != null && siblingInfo.ChildItemCount > 0 &&
+                (parentInfo != null || siblingInfo.ParentItem == null))
+               return true;
+         }
+         return false;
+      }
+
+      /// <summary>
+      /// Fills a cell; an unselected cell of the sorted column takes the sorted-column color.
+      /// </summary>
+      private void DoDrawBackground(Graphics g, Rectangle rc, Color color, bool selected,
+                                    SortOrder order, int marginLeft) {
+         Rectangle rcFill = new Rectangle(rc.Left + marginLeft, rc.Top, rc.Width - marginLeft, rc.Height);
+         if (rcFill.Width <= 0)
+            return;
+         if (!selected && order != SortOrder.None)
+            color = m_sortedColumnBackColor;
+         if (color.IsEmpty)
+            color = BackColor;
+         g.FillRectangle(StockResources.SolidBrush(color), rcFill);
+      }
+
+      private void DoDrawBorder(Graphics g, Rectangle rc, Color color, int offset) {
+         g.DrawRectangle(StockResources.Pen(color), rc.Left + offset, rc.Top, rc.Width - offset - 1, rc.Height - 1);
+      }
+
+      /// <summary>
+      /// A marked column or cell is framed left and right; the top line closes the first row and
+      /// the bottom line the last.
+      /// </summary>
+      private void DoDrawSelectedColumnBorder(Graphics g, Rectangle rc, Color color, int marginLeft,
+                                              bool firstRowSelected, bool lastRowSelected) {
+         Pen pen = StockResources.Pen(color);
+         int left = rc.Left + marginLeft;
+         int right = rc.Right - 1;
+         int bottom = rc.Bottom - 1;
+         g.DrawLine(pen, left, rc.Top, left, bottom);
+         g.DrawLine(pen, right, rc.Top, right, bottom);
+         if (firstRowSelected)
+            g.DrawLine(pen, left, rc.Top, right, rc.Top);
+         if (lastRowSelected)
+            g.DrawLine(pen, left, bottom, right, bottom);
+      }
+
+      private void DoDrawSortedColumnBackground(Graphics g, Rectangle rc) {
+         g.FillRectangle(StockResources.SolidBrush(m_sortedColumnBackColor), rc);
+      }
+
+      private void DoDrawString(Graphics g, string text, Rectangle rc, ColumnStyle columnStyle,
+                                Color color, int col, ListViewItem item) {
+         if (String.IsNullOrEmpty(text))
+            return;
+         if (columnStyle == ColumnStyle.Date)
+            Util.StringA.FormatDate(ref text);
+
+         Font font = item.SubItems[col].Font;
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         if (IsCategoryItem(item) && m_categoryFont != null)
+            font = m_categoryFont;
+         else if (m_columns[col].Font != null && !(itemInfo != null && itemInfo.Style == ItemStyle.UseItemFont))
+            font = m_columns[col].Font;
+
+         StringFormat format = new StringFormat();
+         format.Alignment = m_matrixView && col == 0 ? StringAlignment.Far : m_headerControl.GetStringAlignment(col);
+         format.LineAlignment = StringAlignment.Center;
+         format.FormatFlags = StringFormatFlags.NoWrap;
+         format.Trimming = StringTrimming.EllipsisCharacter;
+         Rectangle rcText = new Rectangle(rc.Left + 4, rc.Top, Math.Max(0, rc.Width - 8), rc.Height);
+         DrawA.DrawString(g, font, text, rcText, color, m_antiAliasedText && m_headerControl.AntiAliasedText(col), format);
+         format.Dispose();
+      }
+
+      /// <summary>
+      /// Matrix view: the cell under the mouse or the selected cell is framed.
+      /// </summary>
+      private void DoDrawSubitemHint(Graphics g, Rectangle rc, Color color, bool selected) {
+         Color frame = selected ? Color.SteelBlue : ControlPaint.Dark(color.IsEmpty ? BackColor : color);
+         g.DrawRectangle(StockResources.Pen(frame), rc.Left, rc.Top, rc.Width - 1, rc.Height - 1);
+      }
+
+      /// <summary>
+      /// Shows that a cell can be edited: a frame, with a drop-down arrow for the combo box
+      /// editors and "..." for the ellipsis editor. BeforeInlineEditHint can cancel the hint and
+      /// BeforeInlineEditHintType can change the editor kind it shows.
+      /// </summary>
+      private void DoDrawInlineEditHint(Graphics g, ListViewItem item, Rectangle rc, int col,
+                                        int marginLeft, Color color, bool selected) {
+         if (m_beforeInlineEditHintEventArgs == null)
+            m_beforeInlineEditHintEventArgs = new BeforeInlineEditHintEventArgs();
+         m_beforeInlineEditHintEventArgs.Item = item;
+         m_beforeInlineEditHintEventArgs.ColumnIndex = col;
+         m_beforeInlineEditHintEventArgs.Cancel = false;
+         if (BeforeInlineEditHint != null)
+            BeforeInlineEditHint(this, m_beforeInlineEditHintEventArgs);
+         if (m_beforeInlineEditHintEventArgs.Cancel)
+            return;
+
+         if (m_beforeInlineEditHintTypeEventArgs == null)
+            m_beforeInlineEditHintTypeEventArgs = new BeforeInlineEditHintTypeEventArgs();
+         m_beforeInlineEditHintTypeEventArgs.Item = item;
+         m_beforeInlineEditHintTypeEventArgs.ColumnIndex = col;
+         m_beforeInlineEditHintTypeEventArgs.TextBoxType = m_columns[col].TextBoxType;
+         if (BeforeInlineEditHintType != null)
+            BeforeInlineEditHintType(this, m_beforeInlineEditHintTypeEventArgs);
+
+         Rectangle rcHint = new Rectangle(rc.Left + marginLeft, rc.Top, rc.Width - marginLeft, rc.Height);
+         if (rcHint.Width <= 2)
+            return;
+         Pen pen = StockResources.Pen(selected ? Color.SteelBlue : SystemColors.ControlDark);
+         g.DrawRectangle(pen, rcHint.Left, rcHint.Top, rcHint.Width - 1, rcHint.Height - 1);
+
+         switch (m_beforeInlineEditHintTypeEventArgs.TextBoxType) {
+         case TextBoxType.ComboBox:
+         case TextBoxType.TextComboBox:
+         case TextBoxType.AutoSuggestComboBox: {
+               int x = rcHint.Right - 8;
+               int y = rcHint.Top + rcHint.Height / 2 - 1;
+               g.FillPolygon(StockResources.SolidBrush(SystemColors.ControlText),
+                  new Point[] { new Point(x - 3, y), new Point(x + 4, y), new Point(x, y + 4) });
+            }
+            break;
+         case TextBoxType.EllipsisTextBox:
+            g.DrawString("...", Font, StockResources.SolidBrush(SystemColors.ControlText),
+               new RectangleF(rcHint.Right - ELLIPSIS_BUTTON_WIDTH, rcHint.Top, ELLIPSIS_BUTTON_WIDTH, rcHint.Height));
+            break;
+         }
+      }
+
+      /// <summary>
+      /// Matrix view: the row's cell in the flat column is highlighted.
+      /// </summary>
+      private void DoDrawFlatColumnHint(Graphics g, ListViewItem item, Color color, bool selected) {
+         if (m_flatColumnIndex < 0 || m_flatColumnIndex >= m_columns.Count)
+            return;
+         Rectangle rc = GetSubItemRect(item.Index, m_flatColumnIndex);
+         g.FillRectangle(StockResources.SolidBrush(Color.FromArgb(96, color)), rc);
+         if (selected)
+            g.DrawRectangle(StockResources.Pen(Color.SteelBlue), rc.Left, rc.Top, rc.Width - 1, rc.Height - 1);
+      }
+
+      private void DoDrawFlatColumnHint(Graphics g, ListViewItem item, Color color) {
+         DoDrawFlatColumnHint(g, item, color, true);
+      }
+
+      /// <summary>
+      /// Grid lines on the right and bottom of a cell, below all of a wrapped object's lines.
+      /// </summary>
+      private void DoDrawGrid(Graphics g, Rectangle rc, Color color, ListViewItem item, int col, ObjectEx obj) {
+         int bottom = rc.Bottom - 1 + (obj != null ? obj.GetObjectIntegralHeight() : 0);
+         Pen pen = StockResources.Pen(color);
+         g.DrawLine(pen, rc.Right - 1, rc.Top, rc.Right - 1, bottom);
+         g.DrawLine(pen, rc.Left, bottom, rc.Right - 1, bottom);
+      }
+
+      /// <summary>
+      /// The cell's rectangle in client coordinates; column 0 gives only its own cell, not the row.
+      /// </summary>
+      public Rectangle GetSubItemRect(int row, int col) {
+         Rectangle rcItem = Items[row].Bounds;
+         int left = rcItem.Left;
+         ColumnHeader column = Columns[col];
+         foreach (ColumnHeader other in Columns) {
+            if (other.DisplayIndex < column.DisplayIndex)
+               left += other.Width;
+         }
+         return new Rectangle(left, rcItem.Top, column.Width, rcItem.Height);
+      }
+
+      public void InvalidateColumn(int col) {
+         if (Items.Count == 0 || col < 0 || col >= Columns.Count)
+            return;
+         Rectangle rc = GetSubItemRect(TopItem != null ? TopItem.Index : 0, col);
+         this.Invalidate(new Rectangle(rc.Left, 0, rc.Width, ClientSize.Height));
+      }
+
+      /// <summary>
+      /// A row counts as selected when it or the row its integral row belongs to is selected.
+      /// </summary>
+      private bool Selected(int index) {
+         ListViewItem item = Items[index];
+         return item.Selected || CheckIntegralItem(item).Selected;
+      }
+
+      public bool InEditMode() {
+         return m_textBox != null || m_comboBox != null;
+      }
+
+      /// <summary>
+      /// Returns the sorted column and its order, or -1 with SortOrder.None.
+      /// </summary>
+      private int GetSortedColumn(ref SortOrder order) {
+         for (int i = 0; i < m_columns.Count; i++) {
+            if (m_columns[i].SortOrder != SortOrder.None) {
+               order = m_columns[i].SortOrder;
+               return i;
+            }
+         }
+         order = SortOrder.None;
+         return -1;
+      }
+
+      //*************************************************************************
+      // Mouse and keyboard
+      //*************************************************************************
+      private static Point PointFromLParam(IntPtr lParam) {
+         int value = lParam.ToInt32();
+         return new Point((short)(value & 0xFFFF), (short)((value >> 16) & 0xFFFF));
+      }
+
+      private ListViewItem DoGetItemAt(int x, int y) {
+         if (y < m_gapTop - 2 && m_hHeaderControl != IntPtr.Zero)
+            return null;
+         return GetItemAt(x, y);
+      }
+
+      private ListViewItem GetSelectedItem() {
+         if (SelectedIndices.Count == 0)
+            return null;
+         return CheckIntegralItem(Items[SelectedIndices[0]]);
+      }
+
+      /// <summary>
+      /// The number of selected rows, integral rows not counted.
+      /// </summary>
+      private int MultipleItemsSelection() {
+         int count = 0;
+         foreach (int index in SelectedIndices) {
+            if (!IsIntegralItem(Items[index]))
+               count++;
+         }
+         return count;
+      }
+
+      private void RemoveSelections() {
+         for (int i = SelectedIndices.Count - 1; i >= 0; i--) {
+            if (i < SelectedIndices.Count)
+               Items[SelectedIndices[i]].Selected = false;
+         }
+      }
+
+      /// <summary>
+      /// Selects a row as a click does, raising BeforeSelect (cancelable) and AfterSelect. Shift
+      /// extends the selection, Ctrl toggles the row, in a multi-select list.
+      /// </summary>
+      private bool DoSelectItem(ListViewItem item) {
+         ListViewItem itemOld = GetSelectedItem();
+         if (item.Selected && item == itemOld && SelectedIndices.Count == 1 && !m_alwaysFireBeforeAfterSelectEvent)
+            return true;
+
+         ListViewCancelEventArgs ce = new ListViewCancelEventArgs();
+         ce.ItemOld = itemOld;
+         ce.ItemNew = item;
+         if (BeforeSelect != null)
+            BeforeSelect(this, ce);
+         if (ce.Cancel)
+            return false;
+
+         Keys modifiers = ModifierKeys;
+         if (MultiSelect && (modifiers & Keys.Shift) != 0 && FocusedItem != null) {
+            int from = Math.Min(FocusedItem.Index, item.Index);
+            int to = Math.Max(FocusedItem.Index, item.Index);
+            RemoveSelections();
+            for (int i = from; i <= to; i++)
+               Items[i].Selected = true;
+         } else if (MultiSelect && (modifiers & Keys.Control) != 0) {
+            item.Selected = !item.Selected;
+         } else {
+            RemoveSelections();
+            item.Selected = true;
+         }
+         item.Focused = true;
+         m_clickedItem = item;
+
+         ListViewEventArgs e = new ListViewEventArgs();
+         e.Item = item;
+         if (AfterSelect != null)
+            AfterSelect(this, e);
+         return true;
+      }
+
+      /// <summary>
+      /// Keys the list handles itself; the others go to the native control. Returns false when the
+      /// key was used here.
+      /// </summary>
+      private bool DoProcessKeydown(ref Message m) {
+         Keys key = (Keys)(m.WParam.ToInt32() & 0xFFFF);
+         bool ctrl = (ModifierKeys & Keys.Control) != 0;
+         ListViewItem item = GetSelectedItem();
+         if (item == null)
+            item = FocusedItem != null ? CheckIntegralItem(FocusedItem) : null;
+
+         switch (key) {
+         case Keys.F2:
+            if (item != null && m_enableRename) {
+               int col = m_colIndex != -1 ? m_colIndex : m_defaultInlineEditColumnIndex;
+               if (col != -1) {
+                  EditSubItem(item, col);
+                  return false;
+               }
+            }
+            break;
+         case Keys.Space:
+            if (item != null) {
+               int col = m_defaultImageColumnIndex != -1 ? m_defaultImageColumnIndex : m_colIndex;
+               if (col != -1 && col < item.SubItems.Count && GetObject(item.SubItems[col]) is CheckBoxObject) {
+                  DoCheckBoxClicked(item, col);
+                  return false;
+               }
+            }
+            break;
+         case Keys.Delete:
+            if (m_enableDelete && SelectedItems.Count > 0 && !m_loading) {
+               ListViewItem[] items = new ListViewItem[SelectedItems.Count];
+               SelectedItems.CopyTo(items, 0);
+               foreach (ListViewItem selected in items) {
+                  if (!IsIntegralItem(selected) && selected.ListView == this)
+                     RemoveItem(selected, true);
+               }
+               return false;
+            }
+            break;
+         case Keys.C:
+            if (ctrl) {
+               DoClipboardCopy();
+               return false;
+            }
+            break;
+         case Keys.I:
+            if (ctrl && m_enableShowInViewColor) {
+               m_showInViewColor = !m_showInViewColor;
+               this.Invalidate();
+               return false;
+            }
+            break;
+         case Keys.Add:
+         case Keys.Oemplus:
+         case Keys.Right:
+         case Keys.Subtract:
+         case Keys.OemMinus:
+         case Keys.Left:
+            if (item != null && !ctrl) {
+               ItemInfo itemInfo = item.Tag as ItemInfo;
+               bool expand = key == Keys.Add || key == Keys.Oemplus || key == Keys.Right;
+               if (itemInfo != null && itemInfo.ChildItemCount > 0 && itemInfo.Expanded != expand) {
+                  SetItemExpandState(item, expand);
+                  return false;
+               }
+               // Left on a child row goes to its parent.
+               if (key == Keys.Left && itemInfo != null && itemInfo.ParentItem != null && itemInfo.ParentItem.ListView == this) {
+                  DoSelectItem(itemInfo.ParentItem);
+                  itemInfo.ParentItem.EnsureVisible();
+                  return false;
+               }
+            }
+            break;
+         }
+
+         base.WndProc(ref m);
+         return true;
+      }
+
+      private bool DoProcessVScroll(ref Message m) {
+         int code = m.WParam.ToInt32() & 0xFFFF;
+         // SB_LINEDOWN, SB_PAGEDOWN
+         m_scrollingDown = code == 1 || code == 3;
+         base.WndProc(ref m);
+         ShowHideObjects();
+         SetInViewItemsIndices(false);
+         return true;
+      }
+
+      /// <summary>
+      /// Tracks the object and cell under the mouse: links get their hover state, and an editable
+      /// cell shows the inline edit hint.
+      /// </summary>
+      private void DoMouseMove(ref Message m) {
+         if (m_loading || m_hitTestSizing != HitTestSizing.None)
+            return;
+
+         Point pt = PointFromLParam(m.LParam);
+         ListViewItem item = DoGetItemAt(pt.X, pt.Y);
+         int col = -1;
+         ObjectEx obj = null;
+         ListViewItem.ListViewSubItem subItem = null;
+         if (item != null) {
+            item = CheckIntegralItem(item);
+            Rectangle rc = Rectangle.Empty;
+            col = DoHitTest(item, pt.X, pt.Y, ref rc);
+            if (col != -1) {
+               subItem = item.SubItems[col];
+               obj = GetObject(subItem);
+            }
+         }
+
+         if (obj != m_mouseOverObj)
+            ResetMouseOverObject();
+         if (subItem != m_mouseOverSubItem)
+            ResetMouseOverSubItem();
+         if (obj == null && subItem == null)
+            return;
+
+         if (obj != null && obj.OnMouseMove(pt.X, pt.Y) != ObjectHitTest.NoWhere)
+            m_mouseOverObj = obj;
+
+         if (m_mouseOverSubItem == null && CanEditSubItem(item, col)) {
+            m_mouseOverSubItem = subItem;
+            m_inlineEditHintIndex = col;
+            if (obj != null)
+               m_mouseOverObj = obj;
+            this.Invalidate(item.Bounds);
+         }
+
+         if (obj != null && obj.UsesCustomToolTip) {
+            if (m_tooltip.GetToolTip(this) != obj.CustomToolTipText)
+               m_tooltip.SetToolTip(this, obj.CustomToolTipText);
+         } else if (m_tooltip.GetToolTip(this).Length > 0) {
+            m_tooltip.SetToolTip(this, string.Empty);
+         }
+      }
+
+      /// <summary>
+      /// A click selects the row (with Before/AfterSelect) and acts on the object under it:
+      /// expand button, check box, radio button, image or link. Ctrl+click on a cell of an
+      /// unselected row marks the cell.
+      /// </summary>
+      private void DoLButtonDown(ref Message m) {
+         if (m_loading)
+            return;
+         if (!this.Focused)
+            this.Focus();
+
+         Point pt = PointFromLParam(m.LParam);
+         ListViewItem item = DoGetItemAt(pt.X, pt.Y);
+         if (item == null) {
+            if (m_removeSelectionOnClick)
+               RemoveSelections();
+            m_colIndex = -1;
+            return;
+         }
+         item = CheckIntegralItem(item);
+
+         Rectangle rc = Rectangle.Empty;
+         int col = DoHitTest(item, pt.X, pt.Y, ref rc);
+         bool ctrl = (ModifierKeys & Keys.Control) != 0;
+         if (ctrl && col != -1 && m_canSelectSubItem && !item.Selected && !IsExtendedItem(item)) {
+            m_columns[col].ToggleSelectedListViewItemIndex(item.Index);
+            this.Invalidate(GetIntegralItemRect(item));
+            return;
+         }
+
+         ObjectEx obj = col != -1 ? GetObject(item.SubItems[col]) : null;
+         if (obj != null && ItemEnabled(item)) {
+            switch (obj.OnLButtonDown(pt.X, pt.Y)) {
+            case ObjectHitTest.OnCollapseExpand:
+               SetItemExpandState(item, !GetItemExpandState(item));
+               return;
+            case ObjectHitTest.OnCheckBox:
+            case ObjectHitTest.OnCheckBoxEx:
+               DoCheckBoxClicked(item, col);
+               return;
+            case ObjectHitTest.OnRadioButton:
+               DoRadioButtonClicked(item, col);
+               return;
+            case ObjectHitTest.OnImage:
+               OnImageClicked(obj as ImageObject);
+               if (ImageClicked != null)
+                  ImageClicked(obj);
+               return;
+            case ObjectHitTest.OnLink:
+               return;
+            }
+         }
+
+         if (!IsCategoryItem(item) && DoSelectItem(item))
+            ShowSubitemSelection(item, pt.X, pt.Y);
+      }
+
+      private bool CanRemoveSelectionOnClick(ref Message m) {
+         Point pt = PointFromLParam(m.LParam);
+         return m_removeSelectionOnClick || DoGetItemAt(pt.X, pt.Y) != null;
+      }
+
+      /// <summary>
+      /// A double-click toggles a row with child rows, or starts editing an editable cell.
+      /// </summary>
+      private void DoLButtonDblClick(ref Message m) {
+         Point pt = PointFromLParam(m.LParam);
+         ListViewItem item = DoGetItemAt(pt.X, pt.Y);
+         if (item == null)
+            return;
+         item = CheckIntegralItem(item);
+         Rectangle rc = Rectangle.Empty;
+         int col = DoHitTest(item, pt.X, pt.Y, ref rc);
+         ObjectEx obj = col != -1 ? GetObject(item.SubItems[col]) : null;
+         if (obj != null && obj.OnLButtonDblClick(pt.X, pt.Y) == ObjectHitTest.OnCollapseExpand) {
+            SetItemExpandState(item, !GetItemExpandState(item));
+            return;
+         }
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         if (itemInfo != null && itemInfo.ChildItemCount > 0 &&
+             (col == -1 || (m_collapseExpandColumn != null && col == m_collapseExpandColumn.Index))) {
+            SetItemExpandState(item, !itemInfo.Expanded);
+            return;
+         }
+         if (col != -1 && m_columns[col].TextBoxType != TextBoxType.EllipsisTextBox && CanEditSubItem(item, col)) {
+            m_colIndex = col;
+            EditSubItem(item, col);
+         }
+      }
+
+      private void DoRButtonDown(ref Message m) {
+         if (m_loading || !m_changeSelectionOnRightClick)
+            return;
+         Point pt = PointFromLParam(m.LParam);
+         ListViewItem item = DoGetItemAt(pt.X, pt.Y);
+         if (item == null)
+            return;
+         item = CheckIntegralItem(item);
+         if (!item.Selected && !IsCategoryItem(item) && DoSelectItem(item))
+            ShowSubitemSelection(item, pt.X, pt.Y);
+      }
+
+      /// <summary>
+      /// A click on a control embedded in a cell selects the cell's row.
+      /// </summary>
+      private void DoParentNotify(ref Message m) {
+         int msg = m.WParam.ToInt32() & 0xFFFF;
+         if (msg != 0x0201 && msg != 0x0204)  // WM_LBUTTONDOWN, WM_RBUTTONDOWN
+            return;
+         Point pt = PointFromLParam(m.LParam);
+         ListViewItem item = DoGetItemAt(pt.X, pt.Y);
+         if (item != null) {
+            item = CheckIntegralItem(item);
+            if (!item.Selected && !IsCategoryItem(item))
+               DoSelectItem(item);
+         }
+      }
+
+      /// <summary>
+      /// Raises ShowingContextMenu; a handler takes over by setting Cancel. Otherwise the list's
+      /// own menu is shown. Returns true when the handler took over.
+      /// </summary>
+      private bool DoShowingContextMenu(ListViewItem item, Point pt) {
+         ContextMenuEventArgs e = new ContextMenuEventArgs();
+         e.Item = item;
+         e.Location = pt;
+         if (ShowingContextMenu != null) {
+            ShowingContextMenu(this, e);
+            if (e.Cancel)
+               return true;
+         }
+
+         ContextMenuStrip cms = new ContextMenuStripEx();
+         AddDefaultContextMenu(cms);
+         OnBeforeShowingContextMenu(cms);
+         cms.Closed += new ToolStripDropDownClosedEventHandler(OnContexMenuClosed);
+         cms.Show(this, PointToClient(Cursor.Position));
+         return false;
+      }
+
+      /// <summary>
+      /// Checks a radio button and unchecks the others of its group: the rows with the same
+      /// parent. Before/AfterRadioButtonStateChanged are raised; Before can cancel.
+      /// </summary>
+      private void DoRadioButtonClicked(ListViewItem item, int col) {
+         DoRadioButtonClickedPending(item, col);
+      }
+
+      //*************************************************************************
+      // In-place editing
+      //*************************************************************************
+      private bool CanEditSubItem(ListViewItem item, int col) {
+         if (item == null || col < 0 || col >= m_columns.Count || col >= item.SubItems.Count)
+            return false;
+         ObjectEx obj = GetObject(item.SubItems[col]);
+         return m_columns[col].CanEdit && m_columns[col].TextBoxType != TextBoxType.None &&
+                !m_columns[col].Disabled && !m_columns[col].Hidden && ItemEnabled(item) && !IsExtendedItem(item) &&
+                (obj == null || (!obj.Disabled && !obj.HasControl));
+      }
+
+      /// <summary>
+      /// Opens the column's editor over a cell. BeginEdit can cancel, and can hand the combo box
+      /// its choices in UserData. The ellipsis column raises EllipsisTextBoxEdit instead.
+      /// </summary>
+      public void EditSubItem(ListViewItem item, int col) {
+         if (!CanEditSubItem(item, col) || m_loading)
+            return;
+         RemoveTextBox();
+         if (item.ListView != this)
+            return;
+         if (m_columns[col].TextBoxType == TextBoxType.EllipsisTextBox) {
+            m_colIndex = col;
+            OnEllipsisTextBoxButtonClick(this, EventArgs.Empty);
+            return;
+         }
+
+         m_labelEditEventArgsEx = new LabelEditEventArgsEx();
+         m_labelEditEventArgsEx.Item = item;
+         m_labelEditEventArgsEx.SubItem = item.SubItems[col];
+         m_labelEditEventArgsEx.Label = GetSubItemText(item, col);
+         m_labelEditEventArgsEx.Tag = m_headerControl.Tag(col);
+         if (BeginEdit != null)
+            BeginEdit(this, m_labelEditEventArgsEx);
+         if (m_labelEditEventArgsEx.CancelEdit)
+            return;
+
+         m_textBoxItem = item;
+         m_textBoxSubItem = item.SubItems[col];
+         m_textBoxIndex = col;
+         m_textBoxTag = m_labelEditEventArgsEx.Tag;
+         item.EnsureVisible();
+         Rectangle rc = GetSubItemRect(item.Index, col);
+         ObjectEx obj = GetObject(item.SubItems[col]);
+         if (obj != null && obj.OffsetText > 0)
+            rc = new Rectangle(rc.Left + obj.OffsetText, rc.Top, rc.Width - obj.OffsetText, rc.Height);
+
+         Control editor;
+         TextBoxType type = m_columns[col].TextBoxType;
+         if (type == TextBoxType.TextBox) {
+            m_textBox = new TextBoxEx(new TextBoxExEndEdit(OnEditorEndEdit));
+            m_textBox.MaxLength = m_maxLengthInlineEditing;
+            m_textBox.Multiline = m_columns[col].HasMultiLineText;
+            m_textBox.Text = m_labelEditEventArgsEx.Label;
+            editor = m_textBox;
+         } else {
+            m_comboBox = new ComboBoxEx(new ComboBoxExEndEdit(OnEditorEndEdit));
+            m_comboBox.DropDownStyle = type == TextBoxType.ComboBox ? ComboBoxStyle.DropDownList : ComboBoxStyle.DropDown;
+            IEnumerable choices = m_labelEditEventArgsEx.UserData as IEnumerable;
+            if (choices != null && !(choices is string)) {
+               foreach (object choice in choices)
+                  m_comboBox.Items.Add(choice);
+            }
+            if (type == TextBoxType.AutoSuggestComboBox || m_comboBoxAutoSuggest) {
+               m_comboBox.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
+               m_comboBox.AutoCompleteSource = AutoCompleteSource.ListItems;
+            }
+            m_comboBox.SelectedIndexChanged += new EventHandler(OnComboBoxSelectedIndexChanged);
+            m_comboBox.SelectionChangeCommitted += new EventHandler(OnComboBoxSelectionChangeCommitted);
+            int index = m_comboBox.FindStringExact(m_labelEditEventArgsEx.Label);
+            if (index != -1)
+               m_comboBox.SelectedIndex = index;
+            else if (m_comboBox.DropDownStyle != ComboBoxStyle.DropDownList)
+               m_comboBox.Text = m_labelEditEventArgsEx.Label;
+            editor = m_comboBox;
+         }
+         editor.Font = item.SubItems[col].Font;
+         editor.Bounds = rc;
+         this.Controls.Add(editor);
+         editor.Focus();
+      }
+
+      private void OnComboBoxSelectedIndexChanged(object sender, EventArgs e) {
+         if (CBSelectedIndexChanged != null)
+            CBSelectedIndexChanged(this);
+      }
+
+      private void OnComboBoxSelectionChangeCommitted(object sender, EventArgs e) {
+         if (CBSelectedChangedCommited != null && m_comboBox != null) {
+            CBSelectedChangedCommitedEventArgsEx args = new CBSelectedChangedCommitedEventArgsEx();
+            args.Item = m_textBoxItem;
+            args.SubItem = m_textBoxSubItem;
+            args.Tag = m_textBoxTag;
+            args.Label = m_comboBox.SelectedItem != null ? m_comboBox.SelectedItem.ToString() : m_comboBox.Text;
+            CBSelectedChangedCommited(this, args);
+         }
+      }
+
+      /// <summary>
+      /// The editor ends with Escape (cancel), or Return, Tab or focus loss (commit). A commit is
+      /// checked by ValidateEditValue when the column asks for it, and then by EndEdit; either can
+      /// refuse with CancelEdit, which keeps the editor open. Returns true when the editor closed.
+      /// </summary>
+      private bool OnEditorEndEdit(string text, Keys keyData) {
+         if (!InEditMode() || m_textBoxItem == null)
+            return true;
+         m_textBoxKeyData = keyData;
+         if (keyData == Keys.Escape) {
+            m_escapeEdit = true;
+            RemoveTextBox();
+            return true;
+         }
+         m_escapeEdit = false;
+
+         m_labelEditEventArgsEx.Label = text;
+         m_labelEditEventArgsEx.CancelEdit = false;
+         if (m_columns[m_textBoxIndex].ValidateValue && ValidateEditValue != null) {
+            ValidateEditValue(this, m_labelEditEventArgsEx);
+            if (m_labelEditEventArgsEx.CancelEdit)
+               return false;
+         }
+         if (EndEdit != null) {
+            EndEdit(this, m_labelEditEventArgsEx);
+            if (m_labelEditEventArgsEx.CancelEdit)
+               return false;
+         }
+
+         ListViewItem item = m_textBoxItem;
+         int col = m_textBoxIndex;
+         string label = m_labelEditEventArgsEx.Label;
+         RemoveTextBox();
+         if (label != GetSubItemText(item, col) &&
+             (m_headerControl.AllowDuplicateText(col) || !ColumnContainsText(col, label)))
+            SetSubItemText(item, col, label);
+
+         // The follow-up runs once the editor is gone, as the posted OF_ENDEDIT does.
+         if (IsHandleCreated)
+            BeginInvoke(new MethodInvoker(DoAfterEndEdit));
+         else
+            DoAfterEndEdit();
+         return true;
+      }
+
+      private bool ColumnContainsText(int col, string text) {
+         foreach (ListViewItem item in Items) {
+            if (!IsExtendedItem(item) && GetSubItemText(item, col) == text)
+               return true;
+         }
+         return false;
+      }
+
+      private void DoAfterEndEdit() {
+         if (AfterEndEdit != null && m_labelEditEventArgsEx != null)
+            AfterEndEdit(this, m_labelEditEventArgsEx);
+      }
+
+      /// <summary>
+      /// Closes the editor without applying its text.
+      /// </summary>
+      private void RemoveTextBox() {
+         if (m_textBox == null && m_comboBox == null)
+            return;
+         Control editor = m_textBox != null ? (Control)m_textBox : m_comboBox;
+         bool focused = editor.ContainsFocus;
+         m_textBox = null;
+         m_comboBox = null;
+         m_textBoxItem = null;
+         m_textBoxSubItem = null;
+         m_textBoxIndex = -1;
+         this.Controls.Remove(editor);
+         editor.Dispose();
+         if (focused && !m_disposing)
+            this.Focus();
+      }
+
+      /// <summary>
+      /// A click while editing commits the editor. Returns true when an editor was open, so the
+      /// click does nothing else.
+      /// </summary>
+      private bool RemoveTextBox(ref Message m) {
+         if (!InEditMode())
+            return false;
+         string text = m_textBox != null ? m_textBox.Text : m_comboBox.Text;
+         if (!OnEditorEndEdit(text, Keys.None))
+            return true;
+         RemoveTextBox();
+         return true;
+      }
+
+      /// <summary>
+      /// Maps a stored value to the text the column shows for it, when the column's Tag is a
+      /// dictionary of display texts.
+      /// </summary>
+      protected virtual void GetEditDisplayText(object columnTag, ref string text) {
+         IDictionary displayTexts = columnTag as IDictionary;
+         if (displayTexts != null && text != null && displayTexts.Contains(text))
+            text = Convert.ToString(displayTexts[text]);
       }
    }
 }

@@ -79,7 +79,7 @@ namespace EvteTo.CustomControls {
         /// that cache. With caching off, rows that fail the match are removed for good and cannot
         /// come back without reloading.
         /// </summary>
-        public virtual void DoFilter(ColumnHeaderCollection columns, string text) {
+        public virtual void DoFilter(EvteTo.CustomControls.ColumnHeaderCollection columns, string text) {
             // Redraw stays off for the whole rebuild and is only turned back on after m_filtering
             // is cleared. An exception part way through leaves both in their changed state.
             SetRedraw(0);
@@ -154,8 +154,8 @@ namespace EvteTo.CustomControls {
 
         private void DoFilteringComplete() {
             OnFilteringCompleted();
-            if (ez != null) {
-                ez(this, EventArgs.Empty);
+            if (FilteringCompleted != null) {
+                FilteringCompleted(this, EventArgs.Empty);
             }
         }
 
@@ -167,7 +167,7 @@ namespace EvteTo.CustomControls {
         /// Tests a single row against the filter without changing the list. The column index is
         /// rebuilt on every call.
         /// </summary>
-        public virtual bool DoFilter(ListViewItem item, ColumnHeaderCollection columns, string text) {
+        public virtual bool DoFilter(ListViewItem item, EvteTo.CustomControls.ColumnHeaderCollection columns, string text) {
             int[] arrIndex = CreateFilterColumnsIndex(columns);
 
             return ItemContainsString(item, arrIndex, text);
@@ -252,8 +252,8 @@ namespace EvteTo.CustomControls {
             m_addClipboardContextMenuEventArgs.InsertSeparatorAfterMenuItem = false;
 
             OnBeforeAddingClipboardContextMenu(m_addClipboardContextMenuEventArgs);
-            if (fb != null) {
-                fb(this, m_addClipboardContextMenuEventArgs);
+            if (BeforeAddClipboardContextMenu != null) {
+                BeforeAddClipboardContextMenu(this, m_addClipboardContextMenuEventArgs);
             }
 
             // The handlers may have changed the insertion point or the separator flags, so they
@@ -686,8 +686,8 @@ namespace EvteTo.CustomControls {
             m_itemSelectionChangedEventArgs.Item = item;
             m_itemSelectionChangedEventArgs.IsSelected = isSelected;
             OnItemSelectionChangedEx(m_itemSelectionChangedEventArgs);
-            if (fa != null) {
-                fa(m_itemSelectionChangedEventArgs);
+            if (ItemSelectionChangedEx != null) {
+                ItemSelectionChangedEx(m_itemSelectionChangedEventArgs);
             }
         }
 
@@ -790,8 +790,8 @@ namespace EvteTo.CustomControls {
             set {
                 m_loading = value;
 
-                if (fc != null) {
-                    fc(m_loading);
+                if (LoadingChanged != null) {
+                    LoadingChanged(m_loading);
                 }
 
                 if (m_disposing) {
@@ -827,7 +827,7 @@ namespace EvteTo.CustomControls {
         }
 
         [Browsable(false)]
-        public ColumnHeaderCollection DefaultFilterColumns { get { return m_defaultFilterColumns; } set { m_defaultFilterColumns = value; } }
+        public EvteTo.CustomControls.ColumnHeaderCollection DefaultFilterColumns { get { return m_defaultFilterColumns; } set { m_defaultFilterColumns = value; } }
 
         public string GetColumnText(ListViewItem item, int index) {
             TextObject obj = GetObject(item.SubItems[index]) as TextObject;
@@ -1014,7 +1014,7 @@ namespace EvteTo.CustomControls {
                                 }
                             }
 
-                            GetEditDisplayText(GetColumnHeaderTag(index), ref exportObject.m_text);
+                            GetEditDisplayText(m_headerControl.Tag(index), ref exportObject.m_text);
 
                             exportList.Add(exportObject);
                         }
@@ -1038,6 +1038,262 @@ namespace EvteTo.CustomControls {
             if (item.SubItems[subitemIndex].Text != newText) {
                 item.SubItems[subitemIndex].Text = newText;
             }
+        }
+
+        //*************************************************************************
+        // Sorting
+        //*************************************************************************
+        private IComparer m_delayedSorter;
+
+        /// <summary>
+        /// Sorts by a sortable column: ascending first, then toggling; the other columns lose
+        /// their sort order.
+        /// </summary>
+        public void DoSort(int col) {
+            if (col < 0 || col >= m_columns.Count || !m_headerControl.CanSort(col)) {
+                return;
+            }
+            SortOrder order = m_columns[col].SortOrder == SortOrder.Ascending ? SortOrder.Descending : SortOrder.Ascending;
+            foreach (ColumnHeaderEx column in m_columns) {
+                column.SortOrder = SortOrder.None;
+            }
+            m_columns[col].SortOrder = order;
+            RemoveTextBox();
+
+            IComparer sorter = new ListViewExComparer(this, col, order);
+            if (m_delaySorting) {
+                m_delayedSorter = sorter;
+            } else {
+                ListViewItemSorter = sorter;
+                Sort();
+            }
+            if (m_hHeaderControl != IntPtr.Zero) {
+                WinUserCall.InvalidateRect(m_hHeaderControl, IntPtr.Zero, 1);
+            }
+            if (m_savePropWhenModified) {
+                SaveProp();
+            }
+            this.Invalidate();
+        }
+
+        /// <summary>
+        /// Rows added from now on keep the order they are added in, until EnableSorting.
+        /// </summary>
+        public void DisableSorting() {
+            m_delaySorting = true;
+            if (ListViewItemSorter != null) {
+                m_delayedSorter = ListViewItemSorter;
+                ListViewItemSorter = null;
+            }
+        }
+
+        /// <summary>
+        /// Sorts again: by the given column, or with -1 by the sort that was in effect.
+        /// </summary>
+        public void EnableSorting(int col) {
+            m_delaySorting = false;
+            if (col != -1) {
+                m_delayedSorter = null;
+                DoSort(col);
+            } else if (m_delayedSorter != null) {
+                ListViewItemSorter = m_delayedSorter;
+                m_delayedSorter = null;
+                Sort();
+            }
+        }
+
+        /// <summary>
+        /// Compares rows by a column in the column's style. Tree rows stay under their parent and
+        /// integral rows under their owner: rows are compared through their ancestors.
+        /// </summary>
+        private class ListViewExComparer : IComparer {
+            private ListViewEx m_listView;
+            private int m_col;
+            private SortOrder m_order;
+            private ColumnStyle m_style;
+
+            public ListViewExComparer(ListViewEx listView, int col, SortOrder order) {
+                m_listView = listView;
+                m_col = col;
+                m_order = order;
+                m_style = listView.m_columns[col].ColumnStyle;
+            }
+
+            private static List<ListViewItem> Path(ListViewItem item) {
+                List<ListViewItem> path = new List<ListViewItem>();
+                while (item != null) {
+                    path.Insert(0, item);
+                    ItemInfo itemInfo = item.Tag as ItemInfo;
+                    item = itemInfo == null ? null : (itemInfo.IntegralItemParent != null ? itemInfo.IntegralItemParent : itemInfo.ParentItem);
+                }
+                return path;
+            }
+
+            public int Compare(object x, object y) {
+                List<ListViewItem> px = Path((ListViewItem)x);
+                List<ListViewItem> py = Path((ListViewItem)y);
+                int n = Math.Min(px.Count, py.Count);
+                for (int i = 0; i < n; i++) {
+                    if (px[i] != py[i]) {
+                        if (m_listView.IsIntegralItem(px[i]) && m_listView.IsIntegralItem(py[i])) {
+                            ItemInfo owner = (ItemInfo)px[i - 1].Tag;
+                            return owner.IntegralChildItems.IndexOf(px[i]).CompareTo(owner.IntegralChildItems.IndexOf(py[i]));
+                        }
+                        if (m_listView.IsIntegralItem(px[i])) {
+                            return -1;
+                        }
+                        if (m_listView.IsIntegralItem(py[i])) {
+                            return 1;
+                        }
+                        int result = CompareCells(px[i], py[i]);
+                        return m_order == SortOrder.Descending ? -result : result;
+                    }
+                }
+                return px.Count.CompareTo(py.Count);
+            }
+
+            private int CompareCells(ListViewItem x, ListViewItem y) {
+                if (m_col >= x.SubItems.Count || m_col >= y.SubItems.Count) {
+                    return x.SubItems.Count.CompareTo(y.SubItems.Count);
+                }
+                ObjectEx ox = m_listView.GetObject(x.SubItems[m_col]);
+                ObjectEx oy = m_listView.GetObject(y.SubItems[m_col]);
+                string tx = m_listView.GetSubItemText(x, m_col);
+                string ty = m_listView.GetSubItemText(y, m_col);
+                switch (m_style) {
+                    case ColumnStyle.Meter:
+                        if (ox is MeterObject && oy is MeterObject) {
+                            return ((MeterObject)ox).Level.CompareTo(((MeterObject)oy).Level);
+                        }
+                        break;
+                    case ColumnStyle.progress:
+                        if (ox is ProgressObject && oy is ProgressObject) {
+                            return ((ProgressObject)ox).Level.CompareTo(((ProgressObject)oy).Level);
+                        }
+                        break;
+                    case ColumnStyle.Image:
+                    case ColumnStyle.Checkbox:
+                        if (ox != null && oy != null) {
+                            return ox.ImageIndex.CompareTo(oy.ImageIndex);
+                        }
+                        break;
+                    case ColumnStyle.Numeric:
+                    case ColumnStyle.NumericText:
+                    case ColumnStyle.StorageText: {
+                            double dx, dy;
+                            if (LeadingNumber(tx, out dx) && LeadingNumber(ty, out dy)) {
+                                return dx.CompareTo(dy);
+                            }
+                        }
+                        break;
+                    case ColumnStyle.Date: {
+                            DateTime dx, dy;
+                            if (DateTime.TryParse(tx, out dx) && DateTime.TryParse(ty, out dy)) {
+                                return dx.CompareTo(dy);
+                            }
+                        }
+                        break;
+                }
+                return String.Compare(tx, ty, StringComparison.CurrentCultureIgnoreCase);
+            }
+
+            private static bool LeadingNumber(string text, out double value) {
+                int end = 0;
+                text = text.Trim();
+                while (end < text.Length && (Char.IsDigit(text[end]) || text[end] == '.' || text[end] == ',' || (end == 0 && text[end] == '-'))) {
+                    end++;
+                }
+                return Double.TryParse(text.Substring(0, end).Replace(",", ""), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value);
+            }
+        }
+
+        //*************************************************************************
+        // Filter and refresh
+        //*************************************************************************
+        /// <summary>
+        /// The column indexes of the filter columns; without columns, every column.
+        /// </summary>
+        private int[] CreateFilterColumnsIndex(EvteTo.CustomControls.ColumnHeaderCollection columns) {
+            if (columns == null || columns.Count == 0) {
+                int[] all = new int[m_columns.Count];
+                for (int i = 0; i < all.Length; i++) {
+                    all[i] = i;
+                }
+                return all;
+            }
+            List<int> indexes = new List<int>(columns.Count);
+            foreach (ColumnHeaderEx column in columns) {
+                int index = ((IList)m_columns).IndexOf(column);
+                if (index != -1) {
+                    indexes.Add(index);
+                }
+            }
+            return indexes.ToArray();
+        }
+
+        /// <summary>
+        /// True when one of the columns shows the text, ignoring case.
+        /// </summary>
+        private bool ItemContainsString(ListViewItem item, int[] arrIndex, string text) {
+            foreach (int index in arrIndex) {
+                string cellText = GetSubItemText(item, index);
+                GetEditDisplayText(m_headerControl.Tag(index), ref cellText);
+                if (cellText != null && cellText.IndexOf(text, StringComparison.CurrentCultureIgnoreCase) >= 0) {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Clears the filter: the cached rows come back; without a cache the list is reloaded.
+        /// </summary>
+        public void DoResetItems() {
+            if (m_cachedItems != null && m_cachedItems.Count > 0) {
+                SetRedraw(0);
+                m_filtering = true;
+                RemoveItems(false);
+                AddAllItemsFromCache();
+                m_filtering = false;
+                SetRedraw(1);
+            } else {
+                DoRefreshInternal();
+            }
+            DoFilteringComplete();
+        }
+
+        /// <summary>
+        /// Asks the owner to reload the list through DoRefreshList.
+        /// </summary>
+        private void DoRefreshInternal() {
+            RemoveTextBox();
+            if (DoRefreshList != null) {
+                DoRefreshList(this);
+            }
+        }
+
+        /// <summary>
+        /// Raises DisplayMsg with the display message; a handler can change it before it is shown.
+        /// </summary>
+        private void DoDisplayMessage() {
+            if (m_displayMessageEventArgs == null) {
+                m_displayMessageEventArgs = new DisplayMessageEventArgs();
+            }
+            m_displayMessageEventArgs.Message = m_displayMessage;
+            if (DisplayMsg != null) {
+                DisplayMsg(this, m_displayMessageEventArgs);
+            }
+            m_displayMessage = m_displayMessageEventArgs.Message != null ? m_displayMessageEventArgs.Message : string.Empty;
+            this.Invalidate();
+        }
+    }
+
+    /// <summary>
+    /// Orders rows by their index in the list.
+    /// </summary>
+    public class SelectedListViewItemIndicesComparer : IComparer<ListViewItem> {
+        public int Compare(ListViewItem x, ListViewItem y) {
+            return x.Index.CompareTo(y.Index);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Specialized;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Security.Permissions;
 using System.Windows.Forms;
@@ -53,13 +54,14 @@ namespace EvteTo.CustomControls
       public event ItemSelectionChangedExEventHandler ItemSelectionChangedEx;
       public event BeforeAddClipboardContextMenuEventHandler BeforeAddClipboardContextMenu;
       public event ListViewLoadingChanged LoadingChanged;
+      public event VimListView_BeginInvoke VimListView_BeginInvoke;
 
       #endregion
 
 
       #region Public Member Variables
 
-      public ColumnHeaderCollection m_columns;
+      public EvteTo.CustomControls.ColumnHeaderCollection m_columns;
 
       #endregion
 
@@ -217,7 +219,7 @@ namespace EvteTo.CustomControls
 
       #region Private Member Variables
 
-      private ColumnHeaderCollection m_defaultFilterColumns;
+      private EvteTo.CustomControls.ColumnHeaderCollection m_defaultFilterColumns;
       private System.Windows.Forms.Timer m_loadingTimer;
       private EvteTo.CustomControls.Win32.HitTestSizing m_hitTestSizing;
       private ArrayList m_cachedItems;
@@ -297,7 +299,7 @@ namespace EvteTo.CustomControls
       /// </example>
       public ListViewEx()
       {
-         m_columns = new ColumnHeaderCollection();
+         m_columns = new EvteTo.CustomControls.ColumnHeaderCollection();
 
          // An opaque near-white background used for the sorted column.
          m_sortedColumnBackColor = Color.FromArgb(((int)(((byte)(255)))),
@@ -673,6 +675,185 @@ namespace EvteTo.CustomControls
             return true;
          }
          return false;
+      }
+
+      /// <summary>
+      /// Starts dragging the items when EnableDrag is on; nothing is dragged while loading.
+      /// </summary>
+      private void OnItemDrag(object sender, ItemDragEventArgs e)
+      {
+         if (m_enableDrag && !m_loading)
+         {
+            DoDragDrop(e.Item, DragDropEffects.Copy | DragDropEffects.Move);
+         }
+      }
+
+      private void StopLoadingTimer()
+      {
+         if (m_loadingTimer != null)
+         {
+            m_loadingTimer.Stop();
+            m_loadingTimer.Tick -= new System.EventHandler(OnLoadingTimer);
+            m_loadingTimer.Dispose();
+            m_loadingTimer = null;
+         }
+         m_loadingProgress = string.Empty;
+      }
+
+      /// <summary>
+      /// Each tick adds a dot to the loading text, up to three, then starts over.
+      /// </summary>
+      private void OnLoadingTimer(object sender, EventArgs e)
+      {
+         m_loadingProgress = m_loadingProgress.Length >= 3 ? string.Empty : m_loadingProgress + ".";
+         this.Invalidate();
+      }
+
+      /// <summary>
+      /// Turns drawing off (0) or on again (1). Entering and leaving this block raises
+      /// VimListView_BeginInvoke with the rows and their tags.
+      /// </summary>
+      public void SetRedraw(int redraw)
+      {
+         if (!m_enableSetRedraw)
+            return;
+
+         if (VimListView_BeginInvoke != null)
+         {
+            List<KeyValuePair<object, ListViewItem>> items = new List<KeyValuePair<object, ListViewItem>>(Items.Count);
+            foreach (ListViewItem item in Items)
+            {
+               ItemInfo itemInfo = item.Tag as ItemInfo;
+               items.Add(new KeyValuePair<object, ListViewItem>(itemInfo != null ? itemInfo.Tag : item.Tag, item));
+            }
+            VimListView_BeginInvoke(items, null, redraw != 0);
+         }
+
+         if (redraw == 0)
+         {
+            m_settingRedraw = true;
+            BeginUpdate();
+         }
+         else if (m_settingRedraw)
+         {
+            m_settingRedraw = false;
+            EndUpdate();
+            this.Invalidate();
+         }
+      }
+
+      /// <summary>
+      /// Removes all rows. The open editor is closed and the mouse-over state reset first.
+      /// </summary>
+      public void RemoveItems(bool fireEvents)
+      {
+         RemoveTextBox();
+         ResetMouseOverObject();
+         ResetMouseOverSubItem();
+         RemoveItemsInternal(fireEvents);
+         this.Invalidate();
+      }
+
+      private void RemoveItemsInternal(bool fireEvents)
+      {
+         m_removingItems = true;
+         foreach (ListViewItem item in Items)
+         {
+            RemoveObjects(item);
+         }
+         foreach (ColumnHeaderEx column in m_columns)
+         {
+            column.ClearSelectedListViewItemIndices();
+         }
+         m_contextMenuItem = null;
+         m_prevSelectedItem = null;
+         m_clickedItem = null;
+         Items.Clear();
+         m_removingItems = false;
+
+         if (fireEvents && AllItemsRemoved != null)
+         {
+            AllItemsRemoved(this);
+         }
+      }
+
+      /// <summary>
+      /// Removes one row with its child and integral rows, detaches its objects and unlinks it
+      /// from its parent. With fireEvents the Before/AfterItemRemoved events are raised, and
+      /// AllItemsRemoved when the list becomes empty.
+      /// </summary>
+      public void RemoveItem(ListViewItem item, bool fireEvents)
+      {
+         if (m_itemRemovedEventArgs == null)
+         {
+            m_itemRemovedEventArgs = new ItemRemovedEventArgs();
+         }
+         m_itemRemovedEventArgs.Item = item;
+         if (fireEvents && BeforeItemRemoved != null)
+         {
+            BeforeItemRemoved(this, m_itemRemovedEventArgs);
+         }
+
+         if (m_textBoxItem == item)
+         {
+            RemoveTextBox();
+         }
+
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         if (itemInfo != null)
+         {
+            if (itemInfo.ChildItemCount > 0)
+            {
+               ListViewItem[] children = new ListViewItem[itemInfo.ChildItemCount];
+               itemInfo.ChildItems.CopyTo(children);
+               foreach (ListViewItem child in children)
+               {
+                  RemoveItem(child, false);
+               }
+            }
+            ClearIntegralChildItems(item);
+
+            ItemInfo parentInfo = itemInfo.ParentItem != null ? itemInfo.ParentItem.Tag as ItemInfo : null;
+            if (parentInfo != null)
+            {
+               parentInfo.RemoveChildItem(item);
+            }
+            ItemInfo integralParentInfo = itemInfo.IntegralItemParent != null ? itemInfo.IntegralItemParent.Tag as ItemInfo : null;
+            if (integralParentInfo != null)
+            {
+               integralParentInfo.RemoveIntegralChildItem(item);
+            }
+         }
+
+         if (!m_filtering)
+         {
+            RemoveCachedItem(item);
+         }
+         if (m_mouseOverSubItem != null && item.SubItems.Contains(m_mouseOverSubItem))
+         {
+            ResetMouseOverSubItem();
+         }
+         RemoveObjects(item);
+         if (m_contextMenuItem == item)
+         {
+            m_contextMenuItem = null;
+         }
+         if (item.ListView == this)
+         {
+            Items.Remove(item);
+         }
+
+         if (fireEvents)
+         {
+            if (AfterItemRemoved != null)
+            {
+               AfterItemRemoved(this, m_itemRemovedEventArgs);
+            }
+            if (Items.Count == 0 && AllItemsRemoved != null)
+            {
+               AllItemsRemoved(this);
+            }
+         }
       }
    }
 }
