@@ -1418,7 +1418,7 @@ namespace EvteTo.CustomControls {
       /// cell shows the inline edit hint.
       /// </summary>
       private void DoMouseMove(ref Message m) {
-         if (m_loading || m_hitTestSizing != HitTestSizing.None)
+         if (m_loading || m_hitTestSizing != Win32.HitTestSizing.None)
             return;
 
          Point pt = PointFromLParam(m.LParam);

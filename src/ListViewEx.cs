@@ -817,6 +817,16 @@ namespace EvteTo.CustomControls
             if (parentInfo != null)
             {
                parentInfo.RemoveChildItem(item);
+               if (fireEvents && parentInfo.ChildItemCount == 0)
+               {
+                  TLViewCancelEventArgs e = new TLViewCancelEventArgs();
+                  e.Item = itemInfo.ParentItem;
+                  OnChildItemsRemoved(this, e);
+                  if (ChildItemsRemoved != null)
+                  {
+                     ChildItemsRemoved(this, e);
+                  }
+               }
             }
             ItemInfo integralParentInfo = itemInfo.IntegralItemParent != null ? itemInfo.IntegralItemParent.Tag as ItemInfo : null;
             if (integralParentInfo != null)
