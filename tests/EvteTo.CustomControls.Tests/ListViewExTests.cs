@@ -1,0 +1,553 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using EvteTo.CustomControls;
+using Xunit;
+
+namespace EvteTo.CustomControls.Tests
+{
+   /// <summary>A list that lets the tests send window messages and paint.</summary>
+   internal class TestListView : ListViewEx
+   {
+      public void Send(int msg, int wParam, Point pt)
+      {
+         Message m = Message.Create(Handle, msg, (IntPtr)wParam, (IntPtr)((pt.Y << 16) | (pt.X & 0xFFFF)));
+         WndProc(ref m);
+      }
+
+      public void Key(Keys key)
+      {
+         Send(0x0100, (int)key, Point.Empty);
+      }
+
+      public void Click(ListViewItem item, int col)
+      {
+         Rectangle rc = GetSubItemRect(item.Index, col);
+         Send(0x0201, 0, new Point(rc.Left + rc.Width / 2, rc.Top + rc.Height / 2));
+      }
+
+      public void PaintCells()
+      {
+         using (Bitmap bitmap = new Bitmap(Width, Height))
+         using (Graphics g = Graphics.FromImage(bitmap))
+         {
+            OnPaint(new PaintEventArgs(g, ClientRectangle));
+         }
+      }
+   }
+
+   public class ListViewExTests : IDisposable
+   {
+      private readonly Form m_form = new Form();
+      private readonly TestListView m_list = new TestListView();
+
+      public ListViewExTests()
+      {
+         m_list.Name = "list" + Guid.NewGuid().ToString("N");
+         m_list.SavePropWhenModified = false;
+         m_list.Size = new Size(600, 300);
+      }
+
+      public void Dispose()
+      {
+         m_form.Dispose();
+      }
+
+      private ColumnHeaderEx AddColumn(string text, ColumnStyle style)
+      {
+         ColumnHeaderEx column = new ColumnHeaderEx();
+         column.Text = text;
+         column.Width = 100;
+         column.ColumnStyle = style;
+         m_list.ColumnsEx.Add(column);
+         return column;
+      }
+
+      private void Show()
+      {
+         m_form.Controls.Add(m_list);
+         m_form.Show();
+      }
+
+      private ListViewItem AddRow(ListViewItem parent, params string[] texts)
+      {
+         ListViewItem item = new ListViewItem(texts[0]);
+         for (int i = 1; i < texts.Length; i++)
+         {
+            item.SubItems.Add(new ListViewSubItemEx(item, texts[i]));
+         }
+         ItemInfo itemInfo = new ItemInfo(texts[0]);
+         item.Tag = itemInfo;
+         if (parent != null)
+         {
+            ItemInfo parentInfo = (ItemInfo)parent.Tag;
+            parentInfo.Expanded = true;
+            itemInfo.ParentItem = parent;
+            parentInfo.AddChildItem(item, -1);
+         }
+         m_list.Items.Add(item);
+         return item;
+      }
+
+      private List<string> Texts()
+      {
+         List<string> texts = new List<string>();
+         foreach (ListViewItem item in m_list.Items)
+         {
+            texts.Add(item.Text);
+         }
+         return texts;
+      }
+
+      private CheckBoxObject AddCheckBox(ListViewItem item, int col)
+      {
+         CheckBoxObject checkBox = new CheckBoxObject();
+         m_list.AddObject(item.SubItems[col], checkBox);
+         return checkBox;
+      }
+
+      [Fact]
+      public void PaintsObjectsIntoTheirCells()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         AddColumn("Load", ColumnStyle.Meter);
+         Show();
+         ListViewItem row = AddRow(null, "a", "");
+         MeterObject meter = new MeterObject();
+         meter.Level = 40;
+         m_list.AddObject(row.SubItems[1], meter);
+
+         m_list.PaintCells();
+
+         Assert.Equal(m_list.GetSubItemRect(0, 1), meter.Bounds);
+         Assert.Equal(1, meter.Col);
+         Assert.Equal(100, m_list.GetSubItemRect(0, 0).Width);
+         Assert.Equal(100, m_list.GetSubItemRect(0, 1).Left - m_list.GetSubItemRect(0, 0).Left);
+      }
+
+      [Fact]
+      public void ColumnsReachTheListThroughColumnsAndColumnsEx()
+      {
+         AddColumn("Ex", ColumnStyle.Text);
+         ColumnHeaderEx plain = new ColumnHeaderEx();
+         plain.Text = "Plain";
+         m_list.Columns.Add(plain);
+         Show();
+
+         Assert.Equal(2, m_list.Columns.Count);
+         Assert.Equal(2, m_list.ColumnsEx.Count);
+         Assert.Same(plain, m_list.ColumnsEx[1]);
+      }
+
+      [Fact]
+      public void TreeCollapsesAndExpandsByApiAndKey()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         Show();
+         ListViewItem parent = AddRow(null, "p");
+         AddRow(parent, "c1");
+         AddRow(parent, "c2");
+         AddRow(null, "q");
+         List<string> events = new List<string>();
+         m_list.BeforeCollapse += delegate(object s, TLViewCancelEventArgs e) { events.Add("bc " + e.Item.Text); };
+         m_list.AfterCollapse += delegate(object s, TLViewCancelEventArgs e) { events.Add("ac"); };
+         m_list.AfterExpand += delegate(object s, TLViewCancelEventArgs e) { events.Add("ae"); };
+
+         m_list.SetItemExpandState(parent, false);
+         Assert.Equal(new[] { "p", "q" }, Texts());
+         Assert.False(m_list.GetItemExpandState(parent));
+
+         parent.Selected = true;
+         m_list.Key(Keys.Right);
+         Assert.Equal(new[] { "p", "c1", "c2", "q" }, Texts());
+         Assert.Equal(new[] { "bc p", "ac", "ae" }, events);
+
+         m_list.BeforeCollapse += delegate(object s, TLViewCancelEventArgs e) { e.Cancel = true; };
+         m_list.Key(Keys.Subtract);
+         Assert.Equal(4, m_list.Items.Count);
+      }
+
+      [Fact]
+      public void LoadsItemsInTheBackground()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         Show();
+         bool finished = false;
+         m_list.InitAddItems(delegate(object obj) { AddRow(null, (string)obj); },
+                             delegate { finished = true; });
+         m_list.StartAddItems(delegate
+         {
+            foreach (string text in new[] { "a", "b", "c" })
+            {
+               m_list.AddItemData(text);
+            }
+            m_list.AddItemsFinished();
+         });
+         DateTime end = DateTime.Now.AddSeconds(10);
+         while (!finished && DateTime.Now < end)
+         {
+            Application.DoEvents();
+         }
+         Assert.True(finished);
+         Assert.Equal(new[] { "a", "b", "c" }, Texts());
+
+         finished = false;
+         m_list.StartAddItems(delegate
+         {
+            while (!m_list.AddItemsStopped())
+            {
+               System.Threading.Thread.Sleep(10);
+            }
+         });
+         m_list.StopAddItems();
+         Assert.True(finished);
+         Assert.Empty(m_list.Items);
+      }
+
+      [Fact]
+      public void FilterUsesTheCacheAndRestoresIt()
+      {
+         ColumnHeaderEx name = AddColumn("Name", ColumnStyle.Text);
+         AddColumn("Kind", ColumnStyle.Text);
+         Show();
+         AddRow(null, "alpha", "x");
+         AddRow(null, "beta", "y");
+         AddRow(null, "gamma", "beta");
+         m_list.CacheFilteredItems = true;
+         int completed = 0;
+         m_list.FilteringCompleted += delegate { completed++; };
+         EvteTo.CustomControls.ColumnHeaderCollection columns = new EvteTo.CustomControls.ColumnHeaderCollection();
+         columns.Add(name);
+
+         m_list.DoFilter(columns, "BET");
+         Assert.Equal(new[] { "beta" }, Texts());
+         m_list.DoFilter(null, "bet");
+         Assert.Equal(new[] { "beta", "gamma" }, Texts());
+
+         m_list.DoResetItems();
+         Assert.Equal(new[] { "alpha", "beta", "gamma" }, Texts());
+         Assert.Equal(3, completed);
+      }
+
+      [Fact]
+      public void FilterWithoutCacheRemovesRowsAndResetReloads()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         Show();
+         AddRow(null, "alpha");
+         AddRow(null, "beta");
+         int refreshed = 0;
+         m_list.DoRefreshList += delegate { refreshed++; };
+
+         m_list.DoFilter(null, "alp");
+         Assert.Equal(new[] { "alpha" }, Texts());
+         m_list.DoResetItems();
+         Assert.Equal(1, refreshed);
+      }
+
+      [Fact]
+      public void FilterBarFiltersAfterItsPauseAndHides()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         m_list.HasFilterControl = true;
+         m_list.CacheFilteredItems = true;
+         Show();
+         AddRow(null, "alpha");
+         AddRow(null, "beta");
+
+         FilterControl filter = m_list.FilterControl;
+         Assert.NotNull(filter);
+         filter.FilterTextBox.Text = "bet";
+         filter.OnTimer(null, EventArgs.Empty);
+         Assert.Equal(new[] { "beta" }, Texts());
+
+         filter.HideMenuOnClick(null, EventArgs.Empty);
+         Assert.True(m_list.FilterControlHidden);
+         Assert.False(filter.Visible);
+         Assert.Equal(new[] { "alpha", "beta" }, Texts());
+      }
+
+      [Fact]
+      public void ClickSelectsWithEvents()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         Show();
+         ListViewItem a = AddRow(null, "a");
+         ListViewItem b = AddRow(null, "b");
+         List<string> events = new List<string>();
+         m_list.BeforeSelect += delegate(object s, ListViewCancelEventArgs e) { events.Add("before " + e.ItemNew.Text); e.Cancel = e.ItemNew == a; };
+         m_list.AfterSelect += delegate(object s, ListViewEventArgs e) { events.Add("after " + e.Item.Text); };
+         m_list.ItemSelectionChangedEx += delegate(ItemSelectionChangedEventArgs e) { if (e.Item != null && e.IsSelected) events.Add("changed " + e.Item.Text); };
+
+         m_list.Click(b, 0);
+         m_list.Click(a, 0);
+
+         Assert.True(b.Selected);
+         Assert.False(a.Selected);
+         Assert.Equal(new[] { "before b", "changed b", "after b", "before a" }, events);
+         m_list.SelectItem("a");
+         Assert.Equal(new object[] { "a" }, m_list.GetSelection().ToArray());
+      }
+
+      [Fact]
+      public void EditsCellsInPlace()
+      {
+         ColumnHeaderEx name = AddColumn("Name", ColumnStyle.Text);
+         name.CanEdit = true;
+         name.ValidateValue = true;
+         Show();
+         ListViewItem row = AddRow(null, "old");
+         List<string> events = new List<string>();
+         m_list.ValidateEditValue += delegate(object s, LabelEditEventArgsEx e) { e.CancelEdit = e.Label.Length == 0; };
+         m_list.EndEdit += delegate(object s, LabelEditEventArgsEx e) { events.Add("end " + e.Label); };
+         m_list.AfterEndEdit += delegate(object s, LabelEditEventArgsEx e) { events.Add("after"); };
+
+         m_list.EditSubItem(row, 0);
+         Assert.True(m_list.InEditMode());
+         TextBox editor = (TextBox)m_list.Controls[m_list.Controls.Count - 1];
+         editor.Text = "";
+         m_list.Send(0x0201, 0, new Point(5, 200));
+         Assert.True(m_list.InEditMode());
+
+         editor.Text = "new";
+         m_list.Send(0x0201, 0, new Point(5, 200));
+         Application.DoEvents();
+         Assert.False(m_list.InEditMode());
+         Assert.Equal("new", row.Text);
+         Assert.Equal(new[] { "end new", "after" }, events);
+      }
+
+      [Fact]
+      public void ComboAndEllipsisEditors()
+      {
+         ColumnHeaderEx kind = AddColumn("Kind", ColumnStyle.Text);
+         kind.CanEdit = true;
+         kind.TextBoxType = TextBoxType.ComboBox;
+         ColumnHeaderEx path = AddColumn("Path", ColumnStyle.Text);
+         path.CanEdit = true;
+         path.TextBoxType = TextBoxType.EllipsisTextBox;
+         Show();
+         ListViewItem row = AddRow(null, "b", "/tmp");
+         m_list.BeginEdit += delegate(object s, LabelEditEventArgsEx e) { e.UserData = new[] { "a", "b", "c" }; };
+         m_list.EllipsisTextBoxEdit += delegate(object s, EllipsisTextBoxEditEventArgs e) { e.Text = e.Text + "/x"; };
+
+         m_list.EditSubItem(row, 0);
+         ComboBox combo = (ComboBox)m_list.Controls[m_list.Controls.Count - 1];
+         Assert.Equal(3, combo.Items.Count);
+         Assert.Equal("b", combo.SelectedItem);
+
+         row.Selected = true;
+         m_list.EditSubItem(row, 1);
+         Assert.False(m_list.InEditMode());
+         Assert.Equal("/tmp/x", row.SubItems[1].Text);
+      }
+
+      [Fact]
+      public void CheckBoxesPropagateBetweenParentAndChildren()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         AddColumn("On", ColumnStyle.Checkbox);
+         Show();
+         ListViewItem parent = AddRow(null, "p", "");
+         ListViewItem c1 = AddRow(parent, "c1", "");
+         AddRow(parent, "c2", "");
+         CheckBoxObject pBox = AddCheckBox(parent, 1);
+         CheckBoxObject c1Box = AddCheckBox(c1, 1);
+         CheckBoxObject c2Box = AddCheckBox(m_list.Items[2], 1);
+         List<CheckBoxState> states = new List<CheckBoxState>();
+         m_list.AfterCheckBoxStateChanged += delegate(object s, CheckBoxStateChangedEventArgs e) { states.Add(e.State); };
+         m_list.PaintCells();
+
+         m_list.Send(0x0201, 0, new Point(c1Box.Bounds.Left + 2, c1Box.Bounds.Top + 2));
+         Assert.Equal(CheckBoxState.Checked, c1Box.CheckBoxState);
+         Assert.Equal(CheckBoxState.TriState, pBox.CheckBoxState);
+
+         m_list.DefaultImageColumnIndex = 1;
+         m_list.SelectItem("p");
+         m_list.Key(Keys.Space);
+         Assert.Equal(CheckBoxState.Checked, pBox.CheckBoxState);
+         Assert.Equal(CheckBoxState.Checked, c2Box.CheckBoxState);
+
+         m_list.BeforeCheckBoxStateChanged += delegate(object s, CheckBoxStateChangedEventArgs e) { e.Cancel = true; };
+         m_list.Key(Keys.Space);
+         Assert.Equal(CheckBoxState.Checked, pBox.CheckBoxState);
+         Assert.Equal(new[] { CheckBoxState.Checked, CheckBoxState.Checked }, states);
+      }
+
+      [Fact]
+      public void SortsBySortableColumnAndHoldsSortingWhenDisabled()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         AddColumn("Size", ColumnStyle.Numeric);
+         Show();
+         AddRow(null, "a", "10");
+         AddRow(null, "b", "9");
+         AddRow(null, "c", "100");
+
+         m_list.DoSort(1);
+         Assert.Equal(new[] { "b", "a", "c" }, Texts());
+         m_list.DoSort(1);
+         Assert.Equal(new[] { "c", "a", "b" }, Texts());
+
+         m_list.DisableSorting();
+         AddRow(null, "d", "50");
+         Assert.Equal("d", m_list.Items[3].Text);
+         m_list.EnableSorting(-1);
+         Assert.Equal(new[] { "c", "d", "a", "b" }, Texts());
+      }
+
+      [Fact]
+      public void DefaultAndClipboardContextMenus()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         m_list.HasFilterControl = true;
+         Show();
+         AddRow(null, "a");
+         int refreshed = 0;
+         m_list.DoRefreshList += delegate { refreshed++; };
+
+         ContextMenuStrip cms = new ContextMenuStrip();
+         m_list.AddDefaultContextMenu(cms);
+         cms.Items[0].PerformClick();
+         Assert.Equal(1, refreshed);
+         ToolStripItem hide = cms.Items[cms.Items.Count - 1];
+         Assert.Equal("Hide Filtering", hide.Text);
+         hide.PerformClick();
+         Assert.True(m_list.FilterControlHidden);
+
+         ToolStripMenuItem anchor = new ToolStripMenuItem("anchor");
+         ContextMenuStrip copyMenu = new ContextMenuStrip();
+         copyMenu.Items.Add(anchor);
+         copyMenu.Items.Add("last");
+         m_list.AddClipboardContextMenu(copyMenu, anchor, true, false);
+         Assert.IsType<ToolStripSeparator>(copyMenu.Items[1]);
+         Assert.Equal("Copy", copyMenu.Items[2].Text);
+         Assert.Equal("last", copyMenu.Items[3].Text);
+      }
+
+      [Fact]
+      public void HeaderMenuHidesColumnsButNotTheLast()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         ColumnHeaderEx size = AddColumn("Size", ColumnStyle.Numeric);
+         Show();
+         ContextMenuStrip cms = new ContextMenuStrip();
+         m_list.AddColumnContextMenu(cms);
+         ToolStripDropDown columns = ((ToolStripMenuItem)cms.Items[0]).DropDown;
+         Assert.Equal("Size", columns.Items[1].Text);
+
+         columns.Items[0].PerformClick();
+         Assert.True(m_list.ColumnsEx[0].Hidden);
+         Assert.Equal(0, m_list.ColumnsEx[0].Width);
+         columns.Items[1].PerformClick();
+         Assert.False(size.Hidden);
+         columns.Items[0].PerformClick();
+         Assert.False(m_list.ColumnsEx[0].Hidden);
+      }
+
+      [Fact]
+      public void ExportsVisibleCellsInDisplayOrder()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         AddColumn("Load %", ColumnStyle.Meter);
+         AddColumn("Hidden", ColumnStyle.Text).Hidden = true;
+         Show();
+         ListViewItem row = AddRow(null, "a", "", "h");
+         MeterObject meter = new MeterObject();
+         meter.Level = 50;
+         m_list.AddObject(row.SubItems[1], meter);
+         m_list.ColumnsEx[1].DisplayIndex = 0;
+
+         int count = 0;
+         ArrayList export = m_list.GetExportList(ref count);
+
+         Assert.Equal(2, count);
+         List<string> texts = new List<string>();
+         foreach (ExportObject obj in export)
+         {
+            texts.Add(obj.m_text);
+         }
+         Assert.Equal(new[] { "Load %", "Name", "50%", "a" }, texts);
+      }
+
+      [Fact]
+      public void CopiesSelectedRowsToTheClipboard()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         AddColumn("Kind", ColumnStyle.Text);
+         Show();
+         AddRow(null, "a", "x");
+         AddRow(null, "b", "y");
+         m_list.Items[1].Selected = true;
+
+         ContextMenuStrip cms = new ContextMenuStrip();
+         m_list.AddClipboardContextMenu(cms, null, false, false);
+         cms.Items[0].PerformClick();
+
+         Assert.Equal("b" + Environment.NewLine + "y" + Environment.NewLine, Clipboard.GetText());
+      }
+
+      [Fact]
+      public void RemovesItemsWithEvents()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         Show();
+         ListViewItem parent = AddRow(null, "p");
+         ListViewItem child = AddRow(parent, "c");
+         List<string> events = new List<string>();
+         m_list.BeforeItemRemoved += delegate(object s, ItemRemovedEventArgs e) { events.Add("before " + e.Item.Text); };
+         m_list.AfterItemRemoved += delegate(object s, ItemRemovedEventArgs e) { events.Add("after " + e.Item.Text); };
+         m_list.ChildItemsRemoved += delegate(object s, TLViewCancelEventArgs e) { events.Add("children of " + e.Item.Text); };
+         m_list.AllItemsRemoved += delegate { events.Add("all"); };
+
+         m_list.RemoveItem(child, true);
+         Assert.Equal(0, ((ItemInfo)parent.Tag).ChildItemCount);
+
+         m_list.Key(Keys.Delete);
+         parent.Selected = true;
+         m_list.Key(Keys.Delete);
+         Assert.Equal(1, m_list.Items.Count);
+         m_list.EnableDelete = true;
+         m_list.Key(Keys.Delete);
+
+         Assert.Empty(m_list.Items);
+         Assert.Equal(new[] { "before c", "children of p", "after c", "before p", "after p", "all" }, events);
+      }
+
+      [Fact]
+      public void SavesAndRestoresTheColumnLayout()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         AddColumn("Size", ColumnStyle.Text);
+         AddColumn("Kind", ColumnStyle.Text);
+         Show();
+         m_list.ColumnsEx[0].Width = 150;
+         m_list.ColumnsEx[2].DisplayIndex = 0;
+         m_list.ColumnsEx[1].WidthEx = 70;
+         m_list.ColumnsEx[1].Hidden = true;
+         m_list.ColumnsEx[1].Width = 0;
+         m_list.SaveHeaderProp();
+
+         using (Form form = new Form())
+         {
+            ListViewEx list = new ListViewEx();
+            list.Name = m_list.Name;
+            foreach (string text in new[] { "Name", "Size", "Kind" })
+            {
+               ColumnHeaderEx column = new ColumnHeaderEx();
+               column.Text = text;
+               list.ColumnsEx.Add(column);
+            }
+            form.Controls.Add(list);
+            form.Show();
+
+            Assert.Equal(150, list.ColumnsEx[0].Width);
+            Assert.True(list.ColumnsEx[1].Hidden);
+            Assert.Equal(70, list.ColumnsEx[1].WidthEx);
+            Assert.Equal(0, list.ColumnsEx[2].DisplayIndex);
+         }
+      }
+   }
+}
