@@ -1028,6 +1028,13 @@ namespace EvteTo.CustomControls {
          si.m_stringAlignment = m_headerControl.GetStringAlignment(col);
          si.m_linkBehavior = m_headerControl.LinkBehavior(col);
 
+         if (obj is CheckBoxObject && si.m_checkBoxImageList != null && m_columns[col].ColumnStyle != ColumnStyle.Checkbox)
+            si.m_imageList = si.m_checkBoxImageList;
+         else if (obj is ImageObject && !(obj is CheckBoxObject) && si.m_radioButtonImageList != null)
+            si.m_imageList = si.m_radioButtonImageList;
+         if (IsCollapseExpandColumn(col))
+            DoDrawCollapseExpand(g, obj, item);
+
          obj.CalcOffsets(si);
          obj.DoDraw(g, itemInfo, si);
       }
@@ -1492,6 +1499,15 @@ namespace EvteTo.CustomControls {
             return;
          }
 
+         if (col != -1 && IsCollapseExpandColumn(col) &&
+             GetCollapseExpandRect(item, GetSubItemRect(item.Index, col)).Contains(pt)) {
+            ItemInfo itemInfo = item.Tag as ItemInfo;
+            if (itemInfo != null && itemInfo.ChildItemCount > 0) {
+               SetItemExpandState(item, !itemInfo.Expanded);
+               return;
+            }
+         }
+
          ObjectEx obj = col != -1 ? GetObject(item.SubItems[col]) : null;
          if (obj != null && ItemEnabled(item)) {
             switch (obj.OnLButtonDown(pt.X, pt.Y)) {
@@ -1506,9 +1522,15 @@ namespace EvteTo.CustomControls {
                DoRadioButtonClicked(item, col);
                return;
             case ObjectHitTest.OnImage:
+               if (m_headerControl.HasRadioButton(col)) {
+                  DoRadioButtonClicked(item, col);
+                  return;
+               }
+               obj.OnLButtonUp(pt.X, pt.Y);
                OnImageClicked(obj as ImageObject);
                if (ImageClicked != null)
                   ImageClicked(obj);
+               this.Invalidate(GetSubItemRect(item.Index, col));
                return;
             case ObjectHitTest.OnLink:
                return;
@@ -1607,7 +1629,110 @@ namespace EvteTo.CustomControls {
       /// parent. Before/AfterRadioButtonStateChanged are raised; Before can cancel.
       /// </summary>
       private void DoRadioButtonClicked(ListViewItem item, int col) {
-         DoRadioButtonClickedPending(item, col);
+         ObjectEx obj = GetObject(item.SubItems[col]);
+         if (obj == null || obj.Disabled || obj.ImageIndex == (int)RadioButtonState.Checked)
+            return;
+
+         RadioButtonStateChangedEventArgs e = new RadioButtonStateChangedEventArgs();
+         e.Object = obj;
+         e.Item = item;
+         e.State = RadioButtonState.Checked;
+         OnBeforeRadioButtonStateChanged(this, e);
+         if (BeforeRadioButtonStateChanged != null)
+            BeforeRadioButtonStateChanged(this, e);
+         if (e.Cancel)
+            return;
+
+         CheckRadioButton(item, col);
+         OnAfterRadioButtonStateChanged(this, e);
+         if (AfterRadioButtonStateChanged != null)
+            AfterRadioButtonStateChanged(this, e);
+         this.Invalidate();
+      }
+
+      /// <summary>
+      /// A radio button's state is its object's image index in the column's radio button strip.
+      /// Checking one unchecks its group, with their child rows, and with PropagateCheckboxStates
+      /// checks the parent row's radio button in its own group.
+      /// </summary>
+      private void CheckRadioButton(ListViewItem item, int col) {
+         ObjectEx obj = col < item.SubItems.Count ? GetObject(item.SubItems[col]) : null;
+         if (obj == null || obj.Disabled)
+            return;
+         obj.ImageIndex = (int)RadioButtonState.Checked;
+         UpdateCachedSubItem(item, col);
+
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         ListViewItem parent = itemInfo != null ? itemInfo.ParentItem : null;
+         ItemInfo parentInfo = parent != null ? parent.Tag as ItemInfo : null;
+         IEnumerable siblings = parentInfo != null ? (IEnumerable)parentInfo.ChildItems : Items;
+         foreach (ListViewItem sibling in siblings) {
+            ItemInfo siblingInfo = sibling.Tag as ItemInfo;
+            if (sibling != item && (parentInfo != null || siblingInfo == null || siblingInfo.ParentItem == null))
+               UncheckRadioButtons(sibling, col);
+         }
+         if (parent != null && m_propagateCheckboxStates)
+            CheckRadioButton(parent, col);
+      }
+
+      private void UncheckRadioButtons(ListViewItem item, int col) {
+         ObjectEx obj = col < item.SubItems.Count ? GetObject(item.SubItems[col]) : null;
+         if (obj != null && !obj.Disabled && obj.ImageIndex != (int)RadioButtonState.UnChecked) {
+            obj.ImageIndex = (int)RadioButtonState.UnChecked;
+            UpdateCachedSubItem(item, col);
+         }
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         if (itemInfo != null && itemInfo.ChildItemCount > 0 && m_propagateCheckboxStates) {
+            foreach (ListViewItem child in itemInfo.ChildItems)
+               UncheckRadioButtons(child, col);
+         }
+      }
+
+      //*************************************************************************
+      // Tree column
+      //*************************************************************************
+      private const int TREE_INDENT = 16;
+
+      private static int GetItemLevel(ListViewItem item) {
+         int level = 0;
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         while (itemInfo != null && itemInfo.ParentItem != null) {
+            level++;
+            itemInfo = itemInfo.ParentItem.Tag as ItemInfo;
+         }
+         return level;
+      }
+
+      private bool IsCollapseExpandColumn(int col) {
+         return m_collapseExpandColumn != null && m_collapseExpandColumn.Index == col;
+      }
+
+      /// <summary>
+      /// The expand button of a row in the tree column, indented by the row's depth.
+      /// </summary>
+      private Rectangle GetCollapseExpandRect(ListViewItem item, Rectangle rcCell) {
+         return new Rectangle(rcCell.Left + GetItemLevel(item) * TREE_INDENT, rcCell.Top, TREE_INDENT, rcCell.Height);
+      }
+
+      /// <summary>
+      /// Indents the tree cell's object by the row's depth and draws the expand button of a row
+      /// with child rows: a box with a minus when expanded, a plus when collapsed.
+      /// </summary>
+      private void DoDrawCollapseExpand(Graphics g, ObjectEx obj, ListViewItem item) {
+         Rectangle rcButton = GetCollapseExpandRect(item, obj.Bounds);
+         obj.OffsetText = rcButton.Right - obj.Bounds.Left;
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         if (itemInfo == null || itemInfo.ChildItemCount == 0)
+            return;
+
+         Rectangle box = new Rectangle(rcButton.Left + (rcButton.Width - 9) / 2, rcButton.Top + (rcButton.Height - 9) / 2, 8, 8);
+         Pen pen = StockResources.Pen(SystemColors.ControlDark);
+         g.FillRectangle(StockResources.SolidBrush(SystemColors.Window), box);
+         g.DrawRectangle(pen, box);
+         Pen sign = StockResources.Pen(SystemColors.ControlText);
+         g.DrawLine(sign, box.Left + 2, box.Top + 4, box.Right - 2, box.Top + 4);
+         if (!itemInfo.Expanded)
+            g.DrawLine(sign, box.Left + 4, box.Top + 2, box.Left + 4, box.Bottom - 2);
       }
 
       //*************************************************************************
