@@ -24,6 +24,8 @@ namespace Example
          Controls.Add(m_status);
 
          AddBasicControls();
+         AddMenuControls();
+         AddGridViewEx();
       }
 
       /// <summary>Places a control in a titled box on the form.</summary>
