@@ -731,8 +731,11 @@ namespace EvteTo.CustomControls
 
          if (redraw == 0)
          {
-            m_settingRedraw = true;
-            BeginUpdate();
+            if (!m_settingRedraw)
+            {
+               m_settingRedraw = true;
+               BeginUpdate();
+            }
          }
          else if (m_settingRedraw)
          {
