@@ -909,7 +909,11 @@ namespace EvteTo.CustomControls
 
         public void GetOrderArray(int[] orderArray)
         {
-            if (WinUserCall.SendMessage(Handle, HeaderControlMessages.HDM_GETORDERARRAY, orderArray.GetLength(0), orderArray) == 0)
+            if (Handle != IntPtr.Zero)
+            {
+                WinUserCall.SendMessage(Handle, HeaderControlMessages.HDM_GETORDERARRAY, orderArray.GetLength(0), orderArray);
+            }
+            else
             {
                 // Without a native header the order comes from the columns' display indexes.
                 for (int i = 0; i < m_listView.m_columns.Count && i < orderArray.Length; i++)

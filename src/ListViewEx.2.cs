@@ -1540,8 +1540,8 @@ namespace EvteTo.CustomControls
             int width = int.Parse(parts[0]);
             bool hidden = parts[2] == "1";
             order[i] = int.Parse(parts[1]);
-            m_columns[i].WidthEx = width;
             m_columns[i].Hidden = hidden;
+            m_columns[i].WidthEx = width;
             m_columns[i].Width = hidden ? 0 : width;
          }
          for (int pos = 0; pos < order.Length; pos++)

@@ -373,7 +373,7 @@ namespace EvteTo.CustomControls.Tests
          m_list.BeforeCheckBoxStateChanged += delegate(object s, CheckBoxStateChangedEventArgs e) { e.Cancel = true; };
          m_list.Key(Keys.Space);
          Assert.Equal(CheckBoxState.Checked, pBox.CheckBoxState);
-         Assert.Equal(new[] { CheckBoxState.Checked, CheckBoxState.Checked }, states);
+         Assert.Equal("Checked Checked", string.Join(" ", states));
       }
 
       [Fact]
@@ -525,7 +525,7 @@ namespace EvteTo.CustomControls.Tests
          Show();
          m_list.ColumnsEx[0].Width = 150;
          m_list.ColumnsEx[2].DisplayIndex = 0;
-         m_list.ColumnsEx[1].WidthEx = 70;
+         m_list.ColumnsEx[1].Width = 70;
          m_list.ColumnsEx[1].Hidden = true;
          m_list.ColumnsEx[1].Width = 0;
          m_list.SaveHeaderProp();
