@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using EvteTo.CustomControls;
+using ColumnStyle = EvteTo.CustomControls.ColumnStyle;
 
 namespace Example
 {
@@ -35,6 +36,9 @@ namespace Example
          ColumnHeaderEx kind = AddListColumn("Kind", ColumnStyle.Text, 70);
          kind.CanEdit = true;
          kind.TextBoxType = TextBoxType.ComboBox;
+         m_listView.DefaultFilterColumns = new EvteTo.CustomControls.ColumnHeaderCollection();
+         m_listView.DefaultFilterColumns.Add(name);
+         m_listView.DefaultFilterColumns.Add(kind);
 
          ListViewItem disks = AddListRow(null, "Disks", 3, 40, 25);
          AddListRow(disks, "disk-1.vmdk", 120, 70, 100);
@@ -71,7 +75,7 @@ namespace Example
          item.Tag = itemInfo;
          item.Text = text;
          item.SubItems[3].Text = size.ToString();
-         item.SubItems[4].Text = DateTime.Today.AddDays(-size).ToShortDateString();
+         item.SubItems[4].Text = ((long)(DateTime.UtcNow.AddDays(-size) - new DateTime(1970, 1, 1)).TotalSeconds).ToString();
          item.SubItems[8].Text = parent == null ? "other" : "disk";
 
          TextObject textObject = new TextObject();

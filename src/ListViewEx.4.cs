@@ -1179,16 +1179,10 @@ namespace EvteTo.CustomControls {
                         break;
                     case ColumnStyle.Numeric:
                     case ColumnStyle.NumericText:
-                    case ColumnStyle.StorageText: {
+                    case ColumnStyle.StorageText:
+                    case ColumnStyle.Date: {
                             double dx, dy;
                             if (LeadingNumber(tx, out dx) && LeadingNumber(ty, out dy)) {
-                                return dx.CompareTo(dy);
-                            }
-                        }
-                        break;
-                    case ColumnStyle.Date: {
-                            DateTime dx, dy;
-                            if (DateTime.TryParse(tx, out dx) && DateTime.TryParse(ty, out dy)) {
                                 return dx.CompareTo(dy);
                             }
                         }
