@@ -450,7 +450,7 @@ namespace EvteTo.CustomControls.Tests
       [Fact]
       public void ExportsVisibleCellsInDisplayOrder()
       {
-         AddColumn("Name", ColumnStyle.Text);
+         AddColumn("Name", ColumnStyle.Text).Tag = new Hashtable { { "a", "Alpha" } };
          AddColumn("Load %", ColumnStyle.Meter);
          AddColumn("Hidden", ColumnStyle.Text).Hidden = true;
          Show();
@@ -469,7 +469,7 @@ namespace EvteTo.CustomControls.Tests
          {
             texts.Add(obj.m_text);
          }
-         Assert.Equal(new[] { "Load %", "Name", "50%", "a" }, texts);
+         Assert.Equal(new[] { "Load %", "Name", "50%", "Alpha" }, texts);
       }
 
       [Fact]
@@ -548,6 +548,85 @@ namespace EvteTo.CustomControls.Tests
             Assert.Equal(70, list.ColumnsEx[1].WidthEx);
             Assert.Equal(0, list.ColumnsEx[2].DisplayIndex);
          }
+      }
+      [Fact]
+      public void RaisesLoadingAndUpdateBlockEvents()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         Show();
+         AddRow(null, "a");
+         List<string> events = new List<string>();
+         m_list.LoadingChanged += delegate(bool loading) { events.Add("loading " + loading); };
+         m_list.VimListView_BeginInvoke += delegate(List<KeyValuePair<object, ListViewItem>> items, EvteTo.CustomControls.Win32.User32.CallbackDelegate d, object[] o)
+         {
+            events.Add("block " + items.Count + " " + o[0]);
+            return true;
+         };
+
+         m_list.Loading = true;
+         m_list.Loading = false;
+         m_list.DoFilter(null, "a");
+
+         Assert.Equal(new[] { "loading True", "loading False", "block 1 False", "block 1 True" }, events);
+      }
+
+      [Fact]
+      public void ContextMenuMessageFindsTheRowUnderItsScreenPoint()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         Show();
+         AddRow(null, "a");
+         ListViewItem b = AddRow(null, "b");
+         ListViewItem found = null;
+         m_list.ShowingContextMenu += delegate(object s, ContextMenuEventArgs e) { found = e.Item; e.Cancel = true; };
+
+         Rectangle rc = m_list.GetSubItemRect(b.Index, 0);
+         m_list.Send(0x007B, 0, m_list.PointToScreen(new Point(rc.Left + 5, rc.Top + 5)));
+
+         Assert.Same(b, found);
+      }
+
+      [Fact]
+      public void IntegralRowsSelectWithTheirRow()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         Show();
+         ListViewItem row = AddRow(null, "a");
+         ListViewItem line = new ListViewItem("");
+         ItemInfo lineInfo = new ItemInfo();
+         lineInfo.IntegralItemParent = row;
+         line.Tag = lineInfo;
+         ((ItemInfo)row.Tag).AddIntegralChildItem(line);
+         m_list.Items.Add(line);
+         AddRow(null, "b");
+
+         m_list.Click(line, 0);
+
+         Assert.True(row.Selected);
+         Assert.True(line.Selected);
+         Assert.Same(row, m_list.ItemSelectionChangedEventArgs.Item);
+         Assert.Equal(new object[] { "a" }, m_list.GetSelection().ToArray());
+      }
+
+      [Fact]
+      public void ReportsTheRowsInView()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         m_list.EnableShowInView = true;
+         Show();
+         for (int i = 0; i < 40; i++)
+         {
+            AddRow(null, "r" + i);
+         }
+         InViewItemsChangedEventArgs args = null;
+         m_list.InViewItemsChanged += delegate(object s, InViewItemsChangedEventArgs e) { args = e; };
+
+         m_list.SetHitTestSizing(EvteTo.CustomControls.Win32.HitTestSizing.Header);
+
+         Assert.Equal(0, args.StartIndexIn);
+         Assert.Equal(m_list.CountVisibleRows - 1, args.EndIndexIn);
+         Assert.True(((ItemInfo)m_list.Items[0].Tag).InView);
+         Assert.False(((ItemInfo)m_list.Items[39].Tag).InView);
       }
    }
 }
