@@ -27,6 +27,7 @@ namespace Example
          AddSmallControls();
          AddMenuControls();
          AddViewControls();
+         AddListControls();
          AddGridViewEx();
       }
 
