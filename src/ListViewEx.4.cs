@@ -41,6 +41,7 @@ namespace EvteTo.CustomControls {
                     }
                 }
             }
+            RelinkItems();
             EnableSorting(-1);
         }
 
@@ -69,7 +70,35 @@ namespace EvteTo.CustomControls {
                         ItemAddedFromCache(item2);
                     }
                 }
+                RelinkItems();
                 EnableSorting(-1);
+            }
+        }
+
+        /// <summary>
+        /// Rows from the cache are copies sharing their ItemInfo with the rows they replace; the
+        /// tree links of each ItemInfo are pointed at the rows now in the list.
+        /// </summary>
+        private void RelinkItems() {
+            Dictionary<ItemInfo, ListViewItem> rows = new Dictionary<ItemInfo, ListViewItem>();
+            foreach (ListViewItem item in Items) {
+                ItemInfo itemInfo = item.Tag as ItemInfo;
+                if (itemInfo != null && !rows.ContainsKey(itemInfo)) {
+                    rows.Add(itemInfo, item);
+                }
+            }
+            ListViewItem row;
+            foreach (ItemInfo itemInfo in rows.Keys) {
+                ItemInfo parentInfo = itemInfo.ParentItem != null ? itemInfo.ParentItem.Tag as ItemInfo : null;
+                if (parentInfo != null && rows.TryGetValue(parentInfo, out row)) {
+                    itemInfo.ParentItem = row;
+                }
+                for (int i = 0; i < itemInfo.ChildItemCount; i++) {
+                    ItemInfo childInfo = ((ListViewItem)itemInfo.ChildItems[i]).Tag as ItemInfo;
+                    if (childInfo != null && rows.TryGetValue(childInfo, out row)) {
+                        itemInfo.ChildItems[i] = row;
+                    }
+                }
             }
         }
 

@@ -232,6 +232,25 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void TreeRowsFromTheCacheKeepTheirLinks()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         Show();
+         ListViewItem parent = AddRow(null, "p");
+         AddRow(parent, "c1");
+         AddRow(null, "q");
+         m_list.CacheFilteredItems = true;
+
+         m_list.DoFilter(null, "q");
+         m_list.DoResetItems();
+         m_list.SetItemExpandState(m_list.Items[0], false);
+         Assert.Equal(new[] { "p", "q" }, Texts());
+         m_list.SetItemExpandState(m_list.Items[0], true);
+         Assert.Equal(new[] { "p", "c1", "q" }, Texts());
+         Assert.Same(m_list.Items[0], ((ItemInfo)m_list.Items[1].Tag).ParentItem);
+      }
+
+      [Fact]
       public void FilterWithoutCacheRemovesRowsAndResetReloads()
       {
          AddColumn("Name", ColumnStyle.Text);
