@@ -17,6 +17,11 @@ namespace EvteTo.CustomControls.Tests
          WndProc(ref m);
       }
 
+      public void Notify(ref Message m)
+      {
+         WndProc(ref m);
+      }
+
       public void Key(Keys key)
       {
          Send(0x0100, (int)key, Point.Empty);
@@ -323,7 +328,9 @@ namespace EvteTo.CustomControls.Tests
          m_list.EndEdit += delegate(object s, LabelEditEventArgsEx e) { events.Add("end " + e.Label); };
          m_list.AfterEndEdit += delegate(object s, LabelEditEventArgsEx e) { events.Add("after"); };
 
-         m_list.EditSubItem(row, 0);
+         m_list.DefaultInlineEditColumnIndex = 0;
+         row.Selected = true;
+         m_list.Key(Keys.F2);
          Assert.True(m_list.InEditMode());
          TextBox editor = (TextBox)m_list.Controls[m_list.Controls.Count - 1];
          editor.Text = "";
@@ -396,6 +403,33 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void HeaderCheckBoxChecksTheColumn()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         AddColumn("On", ColumnStyle.Checkbox);
+         Show();
+         CheckBoxObject a = AddCheckBox(AddRow(null, "a", ""), 1);
+         CheckBoxObject b = AddCheckBox(AddRow(null, "b", ""), 1);
+         b.Disabled = true;
+         int after = 0;
+         m_list.AfterHdrCheckBoxStateChanged += delegate { after++; };
+
+         EvteTo.CustomControls.Win32.NMHEADERW nmh = new EvteTo.CustomControls.Win32.NMHEADERW();
+         nmh.hdr.code = EvteTo.CustomControls.Win32.User32.HDN_ITEMCLICKW;
+         nmh.iItem = 1;
+         IntPtr p = System.Runtime.InteropServices.Marshal.AllocHGlobal(System.Runtime.InteropServices.Marshal.SizeOf(nmh));
+         System.Runtime.InteropServices.Marshal.StructureToPtr(nmh, p, false);
+         Message m = Message.Create(m_list.Handle, 0x004E, IntPtr.Zero, p);
+         m_list.Notify(ref m);
+         System.Runtime.InteropServices.Marshal.FreeHGlobal(p);
+
+         Assert.Equal(CheckBoxState.Checked, m_list.ColumnsEx[1].CheckBoxState);
+         Assert.Equal(CheckBoxState.Checked, a.CheckBoxState);
+         Assert.Equal(CheckBoxState.UnChecked, b.CheckBoxState);
+         Assert.Equal(1, after);
+      }
+
+      [Fact]
       public void SortsBySortableColumnAndHoldsSortingWhenDisabled()
       {
          AddColumn("Name", ColumnStyle.Text);
@@ -440,10 +474,16 @@ namespace EvteTo.CustomControls.Tests
          ContextMenuStrip copyMenu = new ContextMenuStrip();
          copyMenu.Items.Add(anchor);
          copyMenu.Items.Add("last");
-         m_list.AddClipboardContextMenu(copyMenu, anchor, true, false);
-         Assert.IsType<ToolStripSeparator>(copyMenu.Items[1]);
-         Assert.Equal("Copy", copyMenu.Items[2].Text);
-         Assert.Equal("last", copyMenu.Items[3].Text);
+         m_list.BeforeAddClipboardContextMenu += delegate(object s, AddClipboardContextMenuEventArgs e)
+         {
+            e.InsertAfterMenuItem = anchor;
+            e.InsertSeparatorBeforeMenuItem = false;
+         };
+         m_list.OnBeforeShowingContextMenu(copyMenu);
+         copyMenu.Show(m_list, Point.Empty);
+         copyMenu.Close();
+         Assert.Equal("Copy", copyMenu.Items[1].Text);
+         Assert.Equal("last", copyMenu.Items[2].Text);
       }
 
       [Fact]
@@ -582,6 +622,10 @@ namespace EvteTo.CustomControls.Tests
             return true;
          };
 
+         m_list.DisplayMsg += delegate(object s, DisplayMessageEventArgs e) { e.Message += "!"; };
+         m_list.DisplayMessage = "Empty";
+         m_list.Send(0x8002, 0, Point.Empty);
+         Assert.Equal("Empty!", m_list.DisplayMessage);
          m_list.Loading = true;
          m_list.Loading = false;
          m_list.DoFilter(null, "a");
