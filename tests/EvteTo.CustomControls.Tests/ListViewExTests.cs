@@ -147,6 +147,26 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void ColumnsStretchToTheirContentAndTheLastFillsTheList()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         AddColumn("Kind", ColumnStyle.Text);
+         m_list.AutoSizeLastCol = true;
+         Show();
+         AddRow(null, "a row with a rather long name", "x");
+
+         m_list.StretchColumnEx(0, false);
+
+         int width;
+         using (Graphics g = m_list.CreateGraphics())
+         {
+            width = (int)g.MeasureString("a row with a rather long name", m_list.Font).Width;
+         }
+         Assert.InRange(m_list.ColumnsEx[0].Width, width, width + 20);
+         Assert.Equal(m_list.ClientSize.Width, m_list.ColumnsEx[0].Width + m_list.ColumnsEx[1].Width);
+      }
+
+      [Fact]
       public void TreeCollapsesAndExpandsByApiAndKey()
       {
          AddColumn("Name", ColumnStyle.Text);
