@@ -423,6 +423,34 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void RadioButtonsCheckOneOfTheirGroup()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         AddColumn("Pick", ColumnStyle.Image).HasRadioButton = true;
+         Show();
+         ListViewItem parent = AddRow(null, "p", "");
+         ImageObject[] radios = new ImageObject[3];
+         ListViewItem[] rows = { parent, AddRow(parent, "c1", ""), AddRow(parent, "c2", "") };
+         for (int i = 0; i < 3; i++)
+         {
+            radios[i] = new ImageObject();
+            radios[i].ImageIndex = (int)RadioButtonState.UnChecked;
+            m_list.AddObject(rows[i].SubItems[1], radios[i]);
+         }
+         int after = 0;
+         m_list.AfterRadioButtonStateChanged += delegate { after++; };
+         m_list.PaintCells();
+
+         m_list.Click(rows[1], 1);
+         m_list.Click(rows[2], 1);
+
+         Assert.Equal((int)RadioButtonState.UnChecked, radios[1].ImageIndex);
+         Assert.Equal((int)RadioButtonState.Checked, radios[2].ImageIndex);
+         Assert.Equal((int)RadioButtonState.Checked, radios[0].ImageIndex);
+         Assert.Equal(2, after);
+      }
+
+      [Fact]
       public void HeaderCheckBoxChecksTheColumn()
       {
          AddColumn("Name", ColumnStyle.Text);
