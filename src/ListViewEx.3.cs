@@ -1396,12 +1396,6 @@ namespace EvteTo.CustomControls {
                   SetItemExpandState(item, expand);
                   return false;
                }
-               // Left on a child row goes to its parent.
-               if (key == Keys.Left && itemInfo != null && itemInfo.ParentItem != null && itemInfo.ParentItem.ListView == this) {
-                  DoSelectItem(itemInfo.ParentItem);
-                  itemInfo.ParentItem.EnsureVisible();
-                  return false;
-               }
             }
             break;
          }

@@ -858,6 +858,8 @@ namespace EvteTo.CustomControls
 
          if (fireEvents)
          {
+            // The child rows removed above reused the event data.
+            m_itemRemovedEventArgs.Item = item;
             if (AfterItemRemoved != null)
             {
                AfterItemRemoved(this, m_itemRemovedEventArgs);
