@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using EvteTo.CustomControls.GridViewEx;
 using EvteTo.CustomControls.GridViewEx.Columns;
 using EvteTo.CustomControls.GridViewEx.ContextMenu;
+using EvteTo.CustomControls.GridViewEx.Controls;
 using EvteTo.CustomControls.GridViewEx.Data;
 using EvteTo.CustomControls.GridViewEx.Painters;
 using EvteTo.CustomControls.GridViewEx.Visuals;
@@ -78,7 +79,12 @@ namespace Example
          menu.MenuDisplayed += delegate(object sender, MenuEventArgs e) { ShowStatus("Menu shown"); };
          grid.ContextMenuManager = menu;
 
-         AddBox("GridViewEx", grid, 420, 260);
+         FilterController filter = new FilterController(grid, list);
+         filter.SetFilterableColumns(new DataGridViewColumn[] { grid.Columns[0], grid.Columns[1], grid.Columns[2] });
+         filter.SelectColumnsForFiltering(new DataGridViewColumn[] { grid.Columns[0], grid.Columns[1] });
+         filter.FilterVisible = true;
+
+         AddBox("GridViewEx", grid, 520, 290);
       }
 
       private static Image MakeIcon(Color color)
@@ -102,6 +108,7 @@ namespace Example
             HeaderText = header;
             Width = width;
             HeaderImage = headerImage;
+            ReadOnly = true;
          }
       }
 
@@ -180,13 +187,16 @@ namespace Example
             Rebuild();
          }
 
+         /// <summary>
+         /// Brings the list to the wanted rows by removing and inserting single rows, so the grid
+         /// keeps its rows and current cell.
+         /// </summary>
          private void Rebuild()
          {
-            RaiseListChangedEvents = false;
-            ClearItems();
+            List<GridItem> wanted = new List<GridItem>();
             foreach (GridGroup group in mGroups)
             {
-               Add(group.HeaderItem);
+               wanted.Add(group.HeaderItem);
                if (!group.Expanded)
                   continue;
                List<GridItem> items = group.Items.FindAll(Matches);
@@ -198,11 +208,20 @@ namespace Example
                      return mSortDirection == ListSortDirection.Ascending ? result : -result;
                   });
                }
-               foreach (GridItem item in items)
-                  Add(item);
+               wanted.AddRange(items);
             }
-            RaiseListChangedEvents = true;
-            ResetBindings();
+            for (int i = Count - 1; i >= 0; i--)
+            {
+               if (!wanted.Contains(this[i]))
+                  RemoveAt(i);
+            }
+            for (int i = 0; i < wanted.Count; i++)
+            {
+               if (i < Count && this[i] == wanted[i])
+                  continue;
+               Remove(wanted[i]);
+               Insert(i, wanted[i]);
+            }
          }
 
          private bool Matches(GridItem item)
