@@ -406,7 +406,7 @@ namespace EvteTo.CustomControls
       #region Layout
       private bool IsDropDown
       {
-         get { return m_style == ButtonStyle.DropDown || m_style == ButtonStyle.ToggleDropDown; }
+         get { return m_style == ButtonStyle.DropDown; }
       }
 
       private int DropDownWidth
