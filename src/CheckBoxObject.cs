@@ -17,6 +17,8 @@ namespace EvteTo.CustomControls
 		public CheckBoxObject()
 		{
 			CanToggle = true;
+			// A new box shows the image of its state.
+			ImageIndex = (int)m_checkBoxState;
 			// Disabled, checked-disabled and indeterminate images are registered as non-toggle
 			// indices.
 			AddNoneToggleImageIndexList((int)CheckBoxState.Disabled);

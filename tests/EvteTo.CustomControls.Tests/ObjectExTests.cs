@@ -202,7 +202,7 @@ namespace EvteTo.CustomControls.Tests
       {
          CheckBoxObject obj = new CheckBoxObject();
          obj.Bounds = new Rectangle(0, 0, 20, 20);
-         obj.CheckBoxState = CheckBoxState.UnChecked;
+         Assert.Equal(0, obj.ImageIndex);
          int clicks = 0, images = 0;
          obj.CheckBoxClicked += s => clicks++;
          obj.ImageClicked += s => images++;
