@@ -909,19 +909,7 @@ namespace EvteTo.CustomControls
 
         public void GetOrderArray(int[] orderArray)
         {
-            if (Handle != IntPtr.Zero)
-            {
-                WinUserCall.SendMessage(Handle, HeaderControlMessages.HDM_GETORDERARRAY, orderArray.GetLength(0), orderArray);
-            }
-            else
-            {
-                // Without a native header the order comes from the columns' display indexes.
-                for (int i = 0; i < m_listView.m_columns.Count && i < orderArray.Length; i++)
-                {
-                    int order = m_listView.m_columns[i].DisplayIndex;
-                    orderArray[order >= 0 && order < orderArray.Length ? order : i] = i;
-                }
-            }
+            WinUserCall.SendMessage(Handle, HeaderControlMessages.HDM_GETORDERARRAY, orderArray.GetLength(0), orderArray);
         }
 
         /// <summary>

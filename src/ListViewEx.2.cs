@@ -2114,7 +2114,7 @@ namespace EvteTo.CustomControls
 
       /// <summary>
       /// Puts an object into a cell; the subitem must be a ListViewSubItemEx. The list becomes the
-      /// object's owner and handles its check box and link clicks.
+      /// object's owner and passes on its check box clicks.
       /// </summary>
       public void AddObject(ListViewItem.ListViewSubItem subItem, ObjectEx obj)
       {
@@ -2127,12 +2127,6 @@ namespace EvteTo.CustomControls
             checkBoxObject.CheckBoxClicked -= new CheckBoxClickedEventHandler(OnCheckBoxObjectClicked);
             checkBoxObject.CheckBoxClicked += new CheckBoxClickedEventHandler(OnCheckBoxObjectClicked);
          }
-         LinkObject linkObject = obj as LinkObject;
-         if (linkObject != null)
-         {
-            linkObject.LinkLabelClicked -= new LinkLabelClickedEventHandler(OnLinkObjectClicked);
-            linkObject.LinkLabelClicked += new LinkLabelClickedEventHandler(OnLinkObjectClicked);
-         }
       }
 
       public void RemoveObject(ListViewItem.ListViewSubItem subItem)
@@ -2144,14 +2138,9 @@ namespace EvteTo.CustomControls
          ObjectEx obj = subItemEx.Object;
          if (obj == m_mouseOverObj)
             ResetMouseOverObject();
-         // A cached object still serves the cached row, so it keeps its handlers.
-         if (!obj.Cached)
-         {
-            if (obj is CheckBoxObject)
-               ((CheckBoxObject)obj).CheckBoxClicked -= new CheckBoxClickedEventHandler(OnCheckBoxObjectClicked);
-            if (obj is LinkObject)
-               ((LinkObject)obj).LinkLabelClicked -= new LinkLabelClickedEventHandler(OnLinkObjectClicked);
-         }
+         // A cached object still serves the cached row, so it keeps its handler.
+         if (!obj.Cached && obj is CheckBoxObject)
+            ((CheckBoxObject)obj).CheckBoxClicked -= new CheckBoxClickedEventHandler(OnCheckBoxObjectClicked);
          subItemEx.Object = null;
       }
 
@@ -2160,19 +2149,6 @@ namespace EvteTo.CustomControls
          OnCheckBoxClicked(sender as CheckBoxObject);
          if (CheckBoxClicked != null)
             CheckBoxClicked(sender);
-      }
-
-      /// <summary>
-      /// The list's link handling runs after the click has been processed, as the posted
-      /// OF_LINKLABELCLICKED message does.
-      /// </summary>
-      private void OnLinkObjectClicked(object sender, LinkLabelClickedEventArgs e)
-      {
-         LinkObject linkObject = (LinkObject)sender;
-         if (IsHandleCreated)
-            BeginInvoke(new MethodInvoker(delegate { OnLinkLabelClicked(linkObject); }));
-         else
-            OnLinkLabelClicked(linkObject);
       }
 
       /// <summary>

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.Drawing;
 using System.Collections;
 using EvteTo.CustomControls.Util;
-using EvteTo.CustomControls.Localization;
 
 namespace EvteTo.CustomControls {
    public partial class ListViewEx : ListView, VimListView {
@@ -977,7 +976,7 @@ namespace EvteTo.CustomControls {
          string text;
          Font font;
          if (m_loading) {
-            text = (m_displayMessage.Length > 0 ? m_displayMessage : Resource.GetString("EvteTo.CustomControls.ListViewEx.Loading")) + m_loadingProgress;
+            text = m_displayMessage + m_loadingProgress;
             font = m_loadingFont;
          } else if (Items.Count == 0 && m_displayMessage.Length > 0) {
             text = m_displayMessage;
@@ -1745,7 +1744,7 @@ namespace EvteTo.CustomControls {
       /// Opens the column's editor over a cell. BeginEdit can cancel, and can hand the combo box
       /// its choices in UserData. The ellipsis column raises EllipsisTextBoxEdit instead.
       /// </summary>
-      public void EditSubItem(ListViewItem item, int col) {
+      private void EditSubItem(ListViewItem item, int col) {
          if (!CanEditSubItem(item, col) || m_loading)
             return;
          RemoveTextBox();
@@ -1865,11 +1864,8 @@ namespace EvteTo.CustomControls {
              (m_headerControl.AllowDuplicateText(col) || !ColumnContainsText(col, label)))
             SetSubItemText(item, col, label);
 
-         // The follow-up runs once the editor is gone, as the posted OF_ENDEDIT does.
-         if (IsHandleCreated)
-            BeginInvoke(new MethodInvoker(DoAfterEndEdit));
-         else
-            DoAfterEndEdit();
+         // OF_ENDEDIT with 0x800C runs the follow-up once the editor is gone.
+         Win32.WinUserCall.PostMessage(Handle, 0x800A, 0x800C, IntPtr.Zero);
          return true;
       }
 

@@ -1078,7 +1078,7 @@ namespace EvteTo.CustomControls {
         /// Sorts by a sortable column: ascending first, then toggling; the other columns lose
         /// their sort order.
         /// </summary>
-        public void DoSort(int col) {
+        private void DoSort(int col) {
             if (col < 0 || col >= m_columns.Count || !m_headerControl.CanSort(col)) {
                 return;
             }

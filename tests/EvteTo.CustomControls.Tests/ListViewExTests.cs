@@ -17,9 +17,16 @@ namespace EvteTo.CustomControls.Tests
          WndProc(ref m);
       }
 
-      public void Notify(ref Message m)
+      public void HeaderClick(int col)
       {
+         EvteTo.CustomControls.Win32.NMHEADERW nmh = new EvteTo.CustomControls.Win32.NMHEADERW();
+         nmh.hdr.code = EvteTo.CustomControls.Win32.User32.HDN_ITEMCLICKW;
+         nmh.iItem = col;
+         IntPtr p = System.Runtime.InteropServices.Marshal.AllocHGlobal(System.Runtime.InteropServices.Marshal.SizeOf(nmh));
+         System.Runtime.InteropServices.Marshal.StructureToPtr(nmh, p, false);
+         Message m = Message.Create(Handle, 0x004E, IntPtr.Zero, p);
          WndProc(ref m);
+         System.Runtime.InteropServices.Marshal.FreeHGlobal(p);
       }
 
       public void Key(Keys key)
@@ -359,9 +366,9 @@ namespace EvteTo.CustomControls.Tests
 
          editor.Text = "new";
          m_list.Send(0x0201, 0, new Point(5, 200));
-         Application.DoEvents();
          Assert.False(m_list.InEditMode());
          Assert.Equal("new", row.Text);
+         m_list.Send(0x800A, 0x800C, Point.Empty);
          Assert.Equal(new[] { "end new", "after" }, events);
       }
 
@@ -379,13 +386,15 @@ namespace EvteTo.CustomControls.Tests
          m_list.BeginEdit += delegate(object s, LabelEditEventArgsEx e) { e.UserData = new[] { "a", "b", "c" }; };
          m_list.EllipsisTextBoxEdit += delegate(object s, EllipsisTextBoxEditEventArgs e) { e.Text = e.Text + "/x"; };
 
-         m_list.EditSubItem(row, 0);
+         row.Selected = true;
+         m_list.DefaultInlineEditColumnIndex = 0;
+         m_list.Key(Keys.F2);
          ComboBox combo = (ComboBox)m_list.Controls[m_list.Controls.Count - 1];
          Assert.Equal(3, combo.Items.Count);
          Assert.Equal("b", combo.SelectedItem);
 
-         row.Selected = true;
-         m_list.EditSubItem(row, 1);
+         m_list.DefaultInlineEditColumnIndex = 1;
+         m_list.Key(Keys.F2);
          Assert.False(m_list.InEditMode());
          Assert.Equal("/tmp/x", row.SubItems[1].Text);
       }
@@ -462,14 +471,7 @@ namespace EvteTo.CustomControls.Tests
          int after = 0;
          m_list.AfterHdrCheckBoxStateChanged += delegate { after++; };
 
-         EvteTo.CustomControls.Win32.NMHEADERW nmh = new EvteTo.CustomControls.Win32.NMHEADERW();
-         nmh.hdr.code = EvteTo.CustomControls.Win32.User32.HDN_ITEMCLICKW;
-         nmh.iItem = 1;
-         IntPtr p = System.Runtime.InteropServices.Marshal.AllocHGlobal(System.Runtime.InteropServices.Marshal.SizeOf(nmh));
-         System.Runtime.InteropServices.Marshal.StructureToPtr(nmh, p, false);
-         Message m = Message.Create(m_list.Handle, 0x004E, IntPtr.Zero, p);
-         m_list.Notify(ref m);
-         System.Runtime.InteropServices.Marshal.FreeHGlobal(p);
+         m_list.HeaderClick(1);
 
          Assert.Equal(CheckBoxState.Checked, m_list.ColumnsEx[1].CheckBoxState);
          Assert.Equal(CheckBoxState.Checked, a.CheckBoxState);
@@ -487,9 +489,9 @@ namespace EvteTo.CustomControls.Tests
          AddRow(null, "b", "9");
          AddRow(null, "c", "100");
 
-         m_list.DoSort(1);
+         m_list.HeaderClick(1);
          Assert.Equal(new[] { "b", "a", "c" }, Texts());
-         m_list.DoSort(1);
+         m_list.HeaderClick(1);
          Assert.Equal(new[] { "c", "a", "b" }, Texts());
 
          m_list.DisableSorting();
@@ -555,7 +557,7 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
-      public void ExportsVisibleCellsInDisplayOrder()
+      public void ExportsVisibleCellsWithTheirDisplayTexts()
       {
          AddColumn("Name", ColumnStyle.Text).Tag = new Hashtable { { "a", "Alpha" } };
          AddColumn("Load %", ColumnStyle.Meter);
@@ -565,7 +567,6 @@ namespace EvteTo.CustomControls.Tests
          MeterObject meter = new MeterObject();
          meter.Level = 50;
          m_list.AddObject(row.SubItems[1], meter);
-         m_list.ColumnsEx[1].DisplayIndex = 0;
 
          int count = 0;
          ArrayList export = m_list.GetExportList(ref count);
@@ -576,7 +577,7 @@ namespace EvteTo.CustomControls.Tests
          {
             texts.Add(obj.m_text);
          }
-         Assert.Equal(new[] { "Load %", "Name", "50%", "Alpha" }, texts);
+         Assert.Equal(new[] { "Name", "Load %", "Alpha", "50%" }, texts);
       }
 
       [Fact]
