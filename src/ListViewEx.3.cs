@@ -1032,7 +1032,7 @@ namespace EvteTo.CustomControls {
          else if (obj is ImageObject && !(obj is CheckBoxObject) && si.m_radioButtonImageList != null)
             si.m_imageList = si.m_radioButtonImageList;
          if (IsCollapseExpandColumn(col))
-            DoDrawCollapseExpand(g, obj, item);
+            DoDrawCollapseExpand(g, obj, item, si.m_collapseExpandImageList);
 
          obj.CalcOffsets(si);
          obj.DoDraw(g, itemInfo, si);
@@ -1709,23 +1709,19 @@ namespace EvteTo.CustomControls {
 
       /// <summary>
       /// Indents the tree cell's object by the row's depth and draws the expand button of a row
-      /// with child rows: a box with a minus when expanded, a plus when collapsed.
+      /// with child rows from the column's collapse/expand strip: the first image for a collapsed
+      /// row, the second for an expanded one.
       /// </summary>
-      private void DoDrawCollapseExpand(Graphics g, ObjectEx obj, ListViewItem item) {
+      private void DoDrawCollapseExpand(Graphics g, ObjectEx obj, ListViewItem item, ImageList images) {
          Rectangle rcButton = GetCollapseExpandRect(item, obj.Bounds);
          obj.OffsetText = rcButton.Right - obj.Bounds.Left;
          ItemInfo itemInfo = item.Tag as ItemInfo;
-         if (itemInfo == null || itemInfo.ChildItemCount == 0)
+         if (itemInfo == null || itemInfo.ChildItemCount == 0 || images == null || images.Images.Count < 2)
             return;
 
-         Rectangle box = new Rectangle(rcButton.Left + (rcButton.Width - 9) / 2, rcButton.Top + (rcButton.Height - 9) / 2, 8, 8);
-         Pen pen = StockResources.Pen(SystemColors.ControlDark);
-         g.FillRectangle(StockResources.SolidBrush(SystemColors.Window), box);
-         g.DrawRectangle(pen, box);
-         Pen sign = StockResources.Pen(SystemColors.ControlText);
-         g.DrawLine(sign, box.Left + 2, box.Top + 4, box.Right - 2, box.Top + 4);
-         if (!itemInfo.Expanded)
-            g.DrawLine(sign, box.Left + 4, box.Top + 2, box.Left + 4, box.Bottom - 2);
+         Size size = images.ImageSize;
+         g.DrawImage(images.Images[itemInfo.Expanded ? 1 : 0], rcButton.Left + (rcButton.Width - size.Width) / 2,
+                     rcButton.Top + (rcButton.Height - size.Height) / 2, size.Width, size.Height);
       }
 
       //*************************************************************************

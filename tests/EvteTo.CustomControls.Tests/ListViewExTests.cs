@@ -174,9 +174,9 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
-      public void TreeCollapsesAndExpandsByApiAndKey()
+      public void TreeCollapsesAndExpandsByClickAndKey()
       {
-         AddColumn("Name", ColumnStyle.Text);
+         AddColumn("Name", ColumnStyle.Text).CanCollapseExpand = true;
          Show();
          ListViewItem parent = AddRow(null, "p");
          AddRow(parent, "c1");
@@ -187,7 +187,8 @@ namespace EvteTo.CustomControls.Tests
          m_list.AfterCollapse += delegate(object s, TLViewCancelEventArgs e) { events.Add("ac"); };
          m_list.AfterExpand += delegate(object s, TLViewCancelEventArgs e) { events.Add("ae"); };
 
-         m_list.SetItemExpandState(parent, false);
+         Rectangle rc = m_list.GetSubItemRect(0, 0);
+         m_list.Send(0x0201, 0, new Point(rc.Left + 8, rc.Top + 2));
          Assert.Equal(new[] { "p", "q" }, Texts());
          Assert.False(m_list.GetItemExpandState(parent));
 
