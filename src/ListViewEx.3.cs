@@ -1404,9 +1404,6 @@ namespace EvteTo.CustomControls {
       }
 
       private bool DoProcessVScroll(ref Message m) {
-         int code = m.WParam.ToInt32() & 0xFFFF;
-         // SB_LINEDOWN, SB_PAGEDOWN
-         m_scrollingDown = code == 1 || code == 3;
          base.WndProc(ref m);
          ShowHideObjects();
          SetInViewItemsIndices(false);

@@ -497,9 +497,10 @@ namespace EvteTo.CustomControls.Tests
 
          m_list.DisableSorting();
          AddRow(null, "d", "50");
+         m_list.HeaderClick(1);
          Assert.Equal("d", m_list.Items[3].Text);
          m_list.EnableSorting(-1);
-         Assert.Equal(new[] { "c", "d", "a", "b" }, Texts());
+         Assert.Equal(new[] { "b", "a", "d", "c" }, Texts());
       }
 
       [Fact]
@@ -617,7 +618,7 @@ namespace EvteTo.CustomControls.Tests
          m_list.Key(Keys.Delete);
          parent.Selected = true;
          m_list.Key(Keys.Delete);
-         Assert.Equal(1, m_list.Items.Count);
+         Assert.Single(m_list.Items);
          m_list.EnableDelete = true;
          m_list.Key(Keys.Delete);
 
@@ -732,9 +733,13 @@ namespace EvteTo.CustomControls.Tests
             AddRow(null, "r" + i);
          }
          InViewItemsChangedEventArgs args = null;
-         m_list.InViewItemsChanged += delegate(object s, InViewItemsChangedEventArgs e) { args = e; };
+         int changes = 0;
+         m_list.InViewItemsChanged += delegate(object s, InViewItemsChangedEventArgs e) { args = e; changes++; };
 
          m_list.SetHitTestSizing(EvteTo.CustomControls.Win32.HitTestSizing.Header);
+         m_list.SetHitTestSizing(EvteTo.CustomControls.Win32.HitTestSizing.Header);
+
+         Assert.Equal(1, changes);
 
          Assert.Equal(0, args.StartIndexIn);
          Assert.Equal(m_list.CountVisibleRows - 1, args.EndIndexIn);
