@@ -21,6 +21,8 @@ namespace Example
          m_listView.CacheFilteredItems = true;
          m_listView.EnableSubitemSelection = true;
          m_listView.EnableDelete = true;
+         m_listView.DefaultInlineEditColumnIndex = 0;
+         m_listView.DefaultImageColumnIndex = 1;
 
          ColumnHeaderEx name = AddListColumn("Name", ColumnStyle.Text, 150);
          name.CanCollapseExpand = true;
