@@ -678,11 +678,11 @@ namespace EvteTo.CustomControls
       }
 
       /// <summary>
-      /// Starts dragging the items when EnableDrag is on; nothing is dragged while loading.
+      /// Starts dragging the items when EnableDrag is on.
       /// </summary>
       private void OnItemDrag(object sender, ItemDragEventArgs e)
       {
-         if (m_enableDrag && !m_loading)
+         if (m_enableDrag)
          {
             DoDragDrop(e.Item, DragDropEffects.Copy | DragDropEffects.Move);
          }
