@@ -2442,8 +2442,7 @@ namespace EvteTo.CustomControls
          OnAfterHdrCheckBoxStateChanged(this, e);
          if (AfterHdrCheckBoxStateChanged != null)
             AfterHdrCheckBoxStateChanged(this, e);
-         if (m_hHeaderControl != IntPtr.Zero)
-            WinUserCall.InvalidateRect(m_hHeaderControl, IntPtr.Zero, 1);
+         WinUserCall.InvalidateRect(m_hHeaderControl, IntPtr.Zero, 1);
          this.Invalidate();
       }
 	}

@@ -1258,8 +1258,6 @@ namespace EvteTo.CustomControls {
       }
 
       private ListViewItem DoGetItemAt(int x, int y) {
-         if (y < m_gapTop - 2 && m_hHeaderControl != IntPtr.Zero)
-            return null;
          return GetItemAt(x, y);
       }
 

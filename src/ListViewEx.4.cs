@@ -1096,9 +1096,7 @@ namespace EvteTo.CustomControls {
                 ListViewItemSorter = sorter;
                 Sort();
             }
-            if (m_hHeaderControl != IntPtr.Zero) {
-                WinUserCall.InvalidateRect(m_hHeaderControl, IntPtr.Zero, 1);
-            }
+            WinUserCall.InvalidateRect(m_hHeaderControl, IntPtr.Zero, 1);
             if (m_savePropWhenModified) {
                 SaveProp();
             }
