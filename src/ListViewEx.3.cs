@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.Drawing;
 using System.Collections;
 using EvteTo.CustomControls.Util;
-using EvteTo.CustomControls.Localization;
 
 namespace EvteTo.CustomControls {
    public partial class ListViewEx : ListView, VimListView {
@@ -977,7 +976,7 @@ namespace EvteTo.CustomControls {
          string text;
          Font font;
          if (m_loading) {
-            text = (m_displayMessage.Length > 0 ? m_displayMessage : Resource.GetString("EvteTo.CustomControls.ListViewEx.Loading")) + m_loadingProgress;
+            text = m_displayMessage + m_loadingProgress;
             font = m_loadingFont;
          } else if (Items.Count == 0 && m_displayMessage.Length > 0) {
             text = m_displayMessage;
@@ -1033,7 +1032,7 @@ namespace EvteTo.CustomControls {
          else if (obj is ImageObject && !(obj is CheckBoxObject) && si.m_radioButtonImageList != null)
             si.m_imageList = si.m_radioButtonImageList;
          if (IsCollapseExpandColumn(col))
-            DoDrawCollapseExpand(g, obj, item);
+            DoDrawCollapseExpand(g, obj, item, si.m_collapseExpandImageList);
 
          obj.CalcOffsets(si);
          obj.DoDraw(g, itemInfo, si);
@@ -1259,8 +1258,6 @@ namespace EvteTo.CustomControls {
       }
 
       private ListViewItem DoGetItemAt(int x, int y) {
-         if (y < m_gapTop - 2 && m_hHeaderControl != IntPtr.Zero)
-            return null;
          return GetItemAt(x, y);
       }
 
@@ -1405,9 +1402,6 @@ namespace EvteTo.CustomControls {
       }
 
       private bool DoProcessVScroll(ref Message m) {
-         int code = m.WParam.ToInt32() & 0xFFFF;
-         // SB_LINEDOWN, SB_PAGEDOWN
-         m_scrollingDown = code == 1 || code == 3;
          base.WndProc(ref m);
          ShowHideObjects();
          SetInViewItemsIndices(false);
@@ -1710,23 +1704,19 @@ namespace EvteTo.CustomControls {
 
       /// <summary>
       /// Indents the tree cell's object by the row's depth and draws the expand button of a row
-      /// with child rows: a box with a minus when expanded, a plus when collapsed.
+      /// with child rows from the column's collapse/expand strip: the first image for a collapsed
+      /// row, the second for an expanded one.
       /// </summary>
-      private void DoDrawCollapseExpand(Graphics g, ObjectEx obj, ListViewItem item) {
+      private void DoDrawCollapseExpand(Graphics g, ObjectEx obj, ListViewItem item, ImageList images) {
          Rectangle rcButton = GetCollapseExpandRect(item, obj.Bounds);
          obj.OffsetText = rcButton.Right - obj.Bounds.Left;
          ItemInfo itemInfo = item.Tag as ItemInfo;
-         if (itemInfo == null || itemInfo.ChildItemCount == 0)
+         if (itemInfo == null || itemInfo.ChildItemCount == 0 || images == null || images.Images.Count < 2)
             return;
 
-         Rectangle box = new Rectangle(rcButton.Left + (rcButton.Width - 9) / 2, rcButton.Top + (rcButton.Height - 9) / 2, 8, 8);
-         Pen pen = StockResources.Pen(SystemColors.ControlDark);
-         g.FillRectangle(StockResources.SolidBrush(SystemColors.Window), box);
-         g.DrawRectangle(pen, box);
-         Pen sign = StockResources.Pen(SystemColors.ControlText);
-         g.DrawLine(sign, box.Left + 2, box.Top + 4, box.Right - 2, box.Top + 4);
-         if (!itemInfo.Expanded)
-            g.DrawLine(sign, box.Left + 4, box.Top + 2, box.Left + 4, box.Bottom - 2);
+         Size size = images.ImageSize;
+         g.DrawImage(images.Images[itemInfo.Expanded ? 1 : 0], rcButton.Left + (rcButton.Width - size.Width) / 2,
+                     rcButton.Top + (rcButton.Height - size.Height) / 2, size.Width, size.Height);
       }
 
       //*************************************************************************
@@ -1745,7 +1735,7 @@ namespace EvteTo.CustomControls {
       /// Opens the column's editor over a cell. BeginEdit can cancel, and can hand the combo box
       /// its choices in UserData. The ellipsis column raises EllipsisTextBoxEdit instead.
       /// </summary>
-      public void EditSubItem(ListViewItem item, int col) {
+      private void EditSubItem(ListViewItem item, int col) {
          if (!CanEditSubItem(item, col) || m_loading)
             return;
          RemoveTextBox();
@@ -1865,11 +1855,8 @@ namespace EvteTo.CustomControls {
              (m_headerControl.AllowDuplicateText(col) || !ColumnContainsText(col, label)))
             SetSubItemText(item, col, label);
 
-         // The follow-up runs once the editor is gone, as the posted OF_ENDEDIT does.
-         if (IsHandleCreated)
-            BeginInvoke(new MethodInvoker(DoAfterEndEdit));
-         else
-            DoAfterEndEdit();
+         // OF_ENDEDIT with 0x800C runs the follow-up once the editor is gone.
+         Win32.WinUserCall.PostMessage(Handle, 0x800A, 0x800C, IntPtr.Zero);
          return true;
       }
 

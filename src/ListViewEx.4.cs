@@ -1078,7 +1078,7 @@ namespace EvteTo.CustomControls {
         /// Sorts by a sortable column: ascending first, then toggling; the other columns lose
         /// their sort order.
         /// </summary>
-        public void DoSort(int col) {
+        private void DoSort(int col) {
             if (col < 0 || col >= m_columns.Count || !m_headerControl.CanSort(col)) {
                 return;
             }
@@ -1096,9 +1096,7 @@ namespace EvteTo.CustomControls {
                 ListViewItemSorter = sorter;
                 Sort();
             }
-            if (m_hHeaderControl != IntPtr.Zero) {
-                WinUserCall.InvalidateRect(m_hHeaderControl, IntPtr.Zero, 1);
-            }
+            WinUserCall.InvalidateRect(m_hHeaderControl, IntPtr.Zero, 1);
             if (m_savePropWhenModified) {
                 SaveProp();
             }
