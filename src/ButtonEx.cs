@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
+using EvteTo.CustomControls.GridViewEx.Visuals;
 using EvteTo.CustomControls.Util;
 
 namespace EvteTo.CustomControls
@@ -468,28 +469,6 @@ namespace EvteTo.CustomControls
          Size content = ContentSize();
          Size = new Size(content.Width + 2 * m_gapBorder + DropDownWidth, content.Height + 2 * m_gapBorder);
       }
-
-      private static Rectangle Align(Size size, Rectangle rc, ContentAlignment align)
-      {
-         int x = rc.X, y = rc.Y;
-         if ((align & (ContentAlignment.TopCenter | ContentAlignment.MiddleCenter | ContentAlignment.BottomCenter)) != 0)
-         {
-            x += (rc.Width - size.Width) / 2;
-         }
-         else if ((align & (ContentAlignment.TopRight | ContentAlignment.MiddleRight | ContentAlignment.BottomRight)) != 0)
-         {
-            x = rc.Right - size.Width;
-         }
-         if ((align & (ContentAlignment.MiddleLeft | ContentAlignment.MiddleCenter | ContentAlignment.MiddleRight)) != 0)
-         {
-            y += (rc.Height - size.Height) / 2;
-         }
-         else if ((align & (ContentAlignment.BottomLeft | ContentAlignment.BottomCenter | ContentAlignment.BottomRight)) != 0)
-         {
-            y = rc.Bottom - size.Height;
-         }
-         return new Rectangle(new Point(x, y), size);
-      }
       #endregion
 
       #region Painting
@@ -526,18 +505,18 @@ namespace EvteTo.CustomControls
 
          Size img = ImageSize;
          Size content = ContentSize();
-         Rectangle imgRect = Align(img, inner, ImageAlign);
+         Rectangle imgRect = LayoutHelper.AlignBounds(inner, img, ImageAlign);
          Rectangle textRect = inner;
          int gap = img.IsEmpty ? 0 : m_gapEx;
          switch (m_buttonTextOptions)
          {
             case ButtonTextOptions.TextOnRight:
-               Rectangle block = Align(content, inner, TextAlign);
+               Rectangle block = LayoutHelper.AlignBounds(inner, content, TextAlign);
                imgRect = new Rectangle(block.X, block.Y + (block.Height - img.Height) / 2, img.Width, img.Height);
                textRect = Rectangle.FromLTRB(imgRect.Right + gap, block.Y, inner.Right, block.Bottom);
                break;
             case ButtonTextOptions.TextOnBottom:
-               block = Align(content, inner, TextAlign);
+               block = LayoutHelper.AlignBounds(inner, content, TextAlign);
                imgRect = new Rectangle(block.X + (block.Width - img.Width) / 2, block.Y, img.Width, img.Height);
                textRect = Rectangle.FromLTRB(inner.Left, imgRect.Bottom + gap, inner.Right, block.Bottom);
                break;
@@ -643,7 +622,7 @@ namespace EvteTo.CustomControls
          }
          if (m_downArrowImage != null)
          {
-            Rectangle r = Align(m_downArrowImage.Size, part, ContentAlignment.MiddleCenter);
+            Rectangle r = LayoutHelper.AlignBounds(part, m_downArrowImage.Size, ContentAlignment.MiddleCenter);
             if (state == ButtonState.Disable)
             {
                ControlPaint.DrawImageDisabled(g, m_downArrowImage, r.X, r.Y, BackColor);

@@ -73,7 +73,7 @@ namespace EvteTo.CustomControls
          if (m.Msg == Win32.WinUserCall.WM_CONTEXTMENU)
          {
             int lp = (int)(long)m.LParam;
-            DoContextMenu(new Point((short)(lp & 0xFFFF), (short)(lp >> 16)));
+            DoContextMenu(new Point(Win32.WinUserCall.LOWORDER(lp), Win32.WinUserCall.HIGHORDER(lp)));
             return;
          }
          base.WndProc(ref m);
