@@ -487,10 +487,7 @@ namespace EvteTo.CustomControls
          {
             back = ControlPaint.LightLight(SystemColors.Highlight);
          }
-         using (SolidBrush brush = new SolidBrush(back))
-         {
-            g.FillRectangle(brush, rc);
-         }
+         g.FillRectangle(StockResources.SolidBrush(back), rc);
          if (m_backgroundImageEx != null)
          {
             g.DrawImage(m_backgroundImageEx, rc);
@@ -615,10 +612,7 @@ namespace EvteTo.CustomControls
          Rectangle part = new Rectangle(ClientSize.Width - w, 0, w, ClientSize.Height);
          if (m_hasSeparator)
          {
-            using (Pen pen = new Pen(m_borderColor))
-            {
-               g.DrawLine(pen, part.Left, part.Top + 2, part.Left, part.Bottom - 3);
-            }
+            g.DrawLine(StockResources.Pen(m_borderColor), part.Left, part.Top + 2, part.Left, part.Bottom - 3);
          }
          if (m_downArrowImage != null)
          {
@@ -637,11 +631,8 @@ namespace EvteTo.CustomControls
             int x = part.Left + (part.Width - ArrowWidth) / 2;
             int y = part.Top + part.Height / 2 - 2;
             Color color = state == ButtonState.Disable ? m_textDisableStateColor : ForeColor;
-            using (SolidBrush brush = new SolidBrush(color))
-            {
-               g.FillPolygon(brush, new Point[] {
-                  new Point(x, y), new Point(x + ArrowWidth, y), new Point(x + ArrowWidth / 2, y + 4) });
-            }
+            g.FillPolygon(StockResources.SolidBrush(color), new Point[] {
+               new Point(x, y), new Point(x + ArrowWidth, y), new Point(x + ArrowWidth / 2, y + 4) });
          }
       }
 
@@ -657,10 +648,7 @@ namespace EvteTo.CustomControls
             return;
          }
          bool hot = state == ButtonState.Over || state == ButtonState.Down;
-         using (Pen pen = new Pen(hot ? m_borderColor : m_normalStateColor))
-         {
-            g.DrawRectangle(pen, rc.X, rc.Y, rc.Width - 1, rc.Height - 1);
-         }
+         g.DrawRectangle(StockResources.Pen(hot ? m_borderColor : m_normalStateColor), rc.X, rc.Y, rc.Width - 1, rc.Height - 1);
       }
       #endregion
 

@@ -128,10 +128,7 @@ namespace EvteTo.CustomControls
          foreach (StatusInfo status in m_status)
          {
             Rectangle rc = status.BoundingRectangle;
-            using (SolidBrush brush = new SolidBrush(status.BackColor))
-            {
-               e.Graphics.FillRectangle(brush, rc);
-            }
+            e.Graphics.FillRectangle(Util.StockResources.SolidBrush(status.BackColor), rc);
             if (status.Image != null)
             {
                e.Graphics.DrawImage(status.Image, rc.X + 2, rc.Y + (rc.Height - status.Image.Height) / 2);
