@@ -27,22 +27,22 @@ namespace EvteTo.CustomControls.GridViewEx.Painters
             return availableArea;
          }
 
-         Rectangle part;
-         Rectangle remaining = SplitArea(availableArea, GetTextSize(graphics, state), mAppearance.TextPosition, out part);
-         Rectangle textBounds = new Rectangle(
-            part.X + mAppearance.TextPadding.Left,
-            part.Y + mAppearance.TextPadding.Top,
-            part.Width - mAppearance.TextPadding.Horizontal,
-            part.Height - mAppearance.TextPadding.Vertical);
-
-         if (textBounds.Width > 0 && textBounds.Height > 0)
+         using (StringFormat format = CreateFormat())
          {
-            using (StringFormat format = CreateFormat())
+            Rectangle part;
+            Rectangle remaining = SplitArea(availableArea, GetTextSize(graphics, state, format), mAppearance.TextPosition, out part);
+            Rectangle textBounds = new Rectangle(
+               part.X + mAppearance.TextPadding.Left,
+               part.Y + mAppearance.TextPadding.Top,
+               part.Width - mAppearance.TextPadding.Horizontal,
+               part.Height - mAppearance.TextPadding.Vertical);
+
+            if (textBounds.Width > 0 && textBounds.Height > 0)
             {
                graphics.DrawString(state, mAppearance.TextFont, mAppearance.TextBrush, textBounds, format);
             }
+            return remaining;
          }
-         return remaining;
       }
 
       public Size GetPreferedMinimalSize(Graphics graphics, string state, Size internalAreaSize)
@@ -51,21 +51,23 @@ namespace EvteTo.CustomControls.GridViewEx.Painters
          {
             return internalAreaSize;
          }
-         return CombineSize(GetTextSize(graphics, state), internalAreaSize, mAppearance.TextPosition);
+         using (StringFormat format = CreateFormat())
+         {
+            return CombineSize(GetTextSize(graphics, state, format), internalAreaSize, mAppearance.TextPosition);
+         }
       }
 
-      private Size GetTextSize(Graphics graphics, string text)
+      /// <summary>
+      /// The text's size measured with the format it is drawn with, or the fixed MinimumSize.
+      /// </summary>
+      private Size GetTextSize(Graphics graphics, string text, StringFormat format)
       {
          if (mAppearance.SizingMode == TextPainterSizingMode.Fixed)
          {
             return mAppearance.MinimumSize;
          }
 
-         Size size;
-         using (StringFormat format = CreateFormat())
-         {
-            size = Size.Ceiling(graphics.MeasureString(text, mAppearance.TextFont, PointF.Empty, format)) + mAppearance.TextPadding.Size;
-         }
+         Size size = Size.Ceiling(graphics.MeasureString(text, mAppearance.TextFont, PointF.Empty, format)) + mAppearance.TextPadding.Size;
          return new Size(Math.Max(size.Width, mAppearance.MinimumSize.Width), Math.Max(size.Height, mAppearance.MinimumSize.Height));
       }
 
