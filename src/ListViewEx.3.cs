@@ -1254,7 +1254,7 @@ namespace EvteTo.CustomControls {
       //*************************************************************************
       private static Point PointFromLParam(IntPtr lParam) {
          int value = lParam.ToInt32();
-         return new Point((short)(value & 0xFFFF), (short)((value >> 16) & 0xFFFF));
+         return new Point(Win32.WinUserCall.LOWORDER(value), Win32.WinUserCall.HIGHORDER(value));
       }
 
       private ListViewItem DoGetItemAt(int x, int y) {
