@@ -1552,7 +1552,7 @@ namespace EvteTo.CustomControls {
          }
          ItemInfo itemInfo = item.Tag as ItemInfo;
          if (itemInfo != null && itemInfo.ChildItemCount > 0 &&
-             (col == -1 || (m_collapseExpandColumn != null && col == m_collapseExpandColumn.Index))) {
+             (col == -1 || IsCollapseExpandColumn(col))) {
             SetItemExpandState(item, !itemInfo.Expanded);
             return;
          }
