@@ -1009,12 +1009,7 @@ namespace EvteTo.CustomControls {
          si.m_root = itemInfo == null || itemInfo.ParentItem == null;
          si.m_hasExpandableSibling = HasExpandableSibling(item);
          si.m_imageOffset = m_headerControl.ImageOffset(col);
-         if (IsCategoryItem(item) && m_categoryFont != null)
-            si.m_font = m_categoryFont;
-         else if (m_columns[col].Font != null && !(itemInfo != null && itemInfo.Style == ItemStyle.UseItemFont))
-            si.m_font = m_columns[col].Font;
-         else
-            si.m_font = item.SubItems[col].Font;
+         si.m_font = GetSubItemFont(item, col);
          si.m_linkColor = m_useDefaultLinkColor ? Color.FromArgb(0, 102, 255) : m_headerControl.LinkColor(col);
          si.m_imageList = m_headerControl.GetColumnImageList(col);
          if (si.m_imageList == null && SmallImageList != null && !"dummy".Equals(SmallImageList.Tag) &&
@@ -1096,6 +1091,19 @@ namespace EvteTo.CustomControls {
          g.FillRectangle(StockResources.SolidBrush(m_sortedColumnBackColor), rc);
       }
 
+      /// <summary>
+      /// A cell's font: the category font on a category row, else the column's font unless the
+      /// row uses its item font, else the subitem's own.
+      /// </summary>
+      private Font GetSubItemFont(ListViewItem item, int col) {
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         if (IsCategoryItem(item) && m_categoryFont != null)
+            return m_categoryFont;
+         if (m_columns[col].Font != null && !(itemInfo != null && itemInfo.Style == ItemStyle.UseItemFont))
+            return m_columns[col].Font;
+         return item.SubItems[col].Font;
+      }
+
       private void DoDrawString(Graphics g, string text, Rectangle rc, ColumnStyle columnStyle,
                                 Color color, int col, ListViewItem item) {
          if (String.IsNullOrEmpty(text))
@@ -1103,12 +1111,7 @@ namespace EvteTo.CustomControls {
          if (columnStyle == ColumnStyle.Date)
             Util.StringA.FormatDate(ref text);
 
-         Font font = item.SubItems[col].Font;
-         ItemInfo itemInfo = item.Tag as ItemInfo;
-         if (IsCategoryItem(item) && m_categoryFont != null)
-            font = m_categoryFont;
-         else if (m_columns[col].Font != null && !(itemInfo != null && itemInfo.Style == ItemStyle.UseItemFont))
-            font = m_columns[col].Font;
+         Font font = GetSubItemFont(item, col);
 
          StringFormat format = new StringFormat();
          format.Alignment = m_matrixView && col == 0 ? StringAlignment.Far : m_headerControl.GetStringAlignment(col);
