@@ -1038,16 +1038,31 @@ namespace EvteTo.CustomControls {
       /// the row is indented like its expandable siblings.
       /// </summary>
       private bool HasExpandableSibling(ListViewItem item) {
-         ItemInfo itemInfo = item.Tag as ItemInfo;
-         ItemInfo parentInfo = itemInfo != null && itemInfo.ParentItem != null ? itemInfo.ParentItem.Tag as ItemInfo : null;
-         IEnumerable siblings = parentInfo != null ? (IEnumerable)parentInfo.ChildItems : Items;
-         foreach (ListViewItem sibling in siblings) {
+         foreach (ListViewItem sibling in GroupItems(item)) {
             ItemInfo siblingInfo = sibling.Tag as ItemInfo;
-            if (siblingInfo != null && siblingInfo.ChildItemCount > 0 &&
-                (parentInfo != null || siblingInfo.ParentItem == null))
+            if (siblingInfo != null && siblingInfo.ChildItemCount > 0)
                return true;
          }
          return false;
+      }
+
+      /// <summary>
+      /// The rows of a row's group, the row among them: its parent's child rows, or for a top row
+      /// the top rows of the list.
+      /// </summary>
+      private IEnumerable GroupItems(ListViewItem item) {
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         ItemInfo parentInfo = itemInfo != null && itemInfo.ParentItem != null ? itemInfo.ParentItem.Tag as ItemInfo : null;
+         if (parentInfo != null) {
+            foreach (ListViewItem child in parentInfo.ChildItems)
+               yield return child;
+            yield break;
+         }
+         foreach (ListViewItem row in Items) {
+            ItemInfo rowInfo = row.Tag as ItemInfo;
+            if (rowInfo == null || rowInfo.ParentItem == null)
+               yield return row;
+         }
       }
 
       /// <summary>
@@ -1655,11 +1670,8 @@ namespace EvteTo.CustomControls {
 
          ItemInfo itemInfo = item.Tag as ItemInfo;
          ListViewItem parent = itemInfo != null ? itemInfo.ParentItem : null;
-         ItemInfo parentInfo = parent != null ? parent.Tag as ItemInfo : null;
-         IEnumerable siblings = parentInfo != null ? (IEnumerable)parentInfo.ChildItems : Items;
-         foreach (ListViewItem sibling in siblings) {
-            ItemInfo siblingInfo = sibling.Tag as ItemInfo;
-            if (sibling != item && (parentInfo != null || siblingInfo == null || siblingInfo.ParentItem == null))
+         foreach (ListViewItem sibling in GroupItems(item)) {
+            if (sibling != item)
                UncheckRadioButtons(sibling, col);
          }
          if (parent != null && m_propagateCheckboxStates)
