@@ -1669,22 +1669,15 @@ namespace EvteTo.CustomControls
             return;
 
          int last = -1;
-         int used = 0;
          for (int i = 0; i < m_columns.Count; i++)
          {
-            if (m_columns[i].Hidden)
-               continue;
-            if (last == -1 || m_columns[i].DisplayIndex > m_columns[last].DisplayIndex)
-            {
-               if (last != -1)
-                  used += m_columns[last].Width;
+            if (!m_columns[i].Hidden && (last == -1 || m_columns[i].DisplayIndex > m_columns[last].DisplayIndex))
                last = i;
-            }
-            else
-               used += m_columns[i].Width;
          }
-         int width = ClientSize.Width - used;
-         if (last != -1 && width > 0 && width != m_columns[last].Width)
+         if (last == -1)
+            return;
+         int width = ClientSize.Width - (VisibleColumnsWidth() - m_columns[last].Width);
+         if (width > 0 && width != m_columns[last].Width)
             m_columns[last].Width = width;
       }
 
