@@ -1009,12 +1009,7 @@ namespace EvteTo.CustomControls {
          si.m_root = itemInfo == null || itemInfo.ParentItem == null;
          si.m_hasExpandableSibling = HasExpandableSibling(item);
          si.m_imageOffset = m_headerControl.ImageOffset(col);
-         if (IsCategoryItem(item) && m_categoryFont != null)
-            si.m_font = m_categoryFont;
-         else if (m_columns[col].Font != null && !(itemInfo != null && itemInfo.Style == ItemStyle.UseItemFont))
-            si.m_font = m_columns[col].Font;
-         else
-            si.m_font = item.SubItems[col].Font;
+         si.m_font = GetSubItemFont(item, col);
          si.m_linkColor = m_useDefaultLinkColor ? Color.FromArgb(0, 102, 255) : m_headerControl.LinkColor(col);
          si.m_imageList = m_headerControl.GetColumnImageList(col);
          if (si.m_imageList == null && SmallImageList != null && !"dummy".Equals(SmallImageList.Tag) &&
@@ -1043,16 +1038,31 @@ namespace EvteTo.CustomControls {
       /// the row is indented like its expandable siblings.
       /// </summary>
       private bool HasExpandableSibling(ListViewItem item) {
-         ItemInfo itemInfo = item.Tag as ItemInfo;
-         ItemInfo parentInfo = itemInfo != null && itemInfo.ParentItem != null ? itemInfo.ParentItem.Tag as ItemInfo : null;
-         IEnumerable siblings = parentInfo != null ? (IEnumerable)parentInfo.ChildItems : Items;
-         foreach (ListViewItem sibling in siblings) {
+         foreach (ListViewItem sibling in GroupItems(item)) {
             ItemInfo siblingInfo = sibling.Tag as ItemInfo;
-            if (siblingInfo != null && siblingInfo.ChildItemCount > 0 &&
-                (parentInfo != null || siblingInfo.ParentItem == null))
+            if (siblingInfo != null && siblingInfo.ChildItemCount > 0)
                return true;
          }
          return false;
+      }
+
+      /// <summary>
+      /// The rows of a row's group, the row among them: its parent's child rows, or for a top row
+      /// the top rows of the list.
+      /// </summary>
+      private IEnumerable GroupItems(ListViewItem item) {
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         ItemInfo parentInfo = itemInfo != null && itemInfo.ParentItem != null ? itemInfo.ParentItem.Tag as ItemInfo : null;
+         if (parentInfo != null) {
+            foreach (ListViewItem child in parentInfo.ChildItems)
+               yield return child;
+            yield break;
+         }
+         foreach (ListViewItem row in Items) {
+            ItemInfo rowInfo = row.Tag as ItemInfo;
+            if (rowInfo == null || rowInfo.ParentItem == null)
+               yield return row;
+         }
       }
 
       /// <summary>
@@ -1096,6 +1106,19 @@ namespace EvteTo.CustomControls {
          g.FillRectangle(StockResources.SolidBrush(m_sortedColumnBackColor), rc);
       }
 
+      /// <summary>
+      /// A cell's font: the category font on a category row, else the column's font unless the
+      /// row uses its item font, else the subitem's own.
+      /// </summary>
+      private Font GetSubItemFont(ListViewItem item, int col) {
+         ItemInfo itemInfo = item.Tag as ItemInfo;
+         if (IsCategoryItem(item) && m_categoryFont != null)
+            return m_categoryFont;
+         if (m_columns[col].Font != null && !(itemInfo != null && itemInfo.Style == ItemStyle.UseItemFont))
+            return m_columns[col].Font;
+         return item.SubItems[col].Font;
+      }
+
       private void DoDrawString(Graphics g, string text, Rectangle rc, ColumnStyle columnStyle,
                                 Color color, int col, ListViewItem item) {
          if (String.IsNullOrEmpty(text))
@@ -1103,12 +1126,7 @@ namespace EvteTo.CustomControls {
          if (columnStyle == ColumnStyle.Date)
             Util.StringA.FormatDate(ref text);
 
-         Font font = item.SubItems[col].Font;
-         ItemInfo itemInfo = item.Tag as ItemInfo;
-         if (IsCategoryItem(item) && m_categoryFont != null)
-            font = m_categoryFont;
-         else if (m_columns[col].Font != null && !(itemInfo != null && itemInfo.Style == ItemStyle.UseItemFont))
-            font = m_columns[col].Font;
+         Font font = GetSubItemFont(item, col);
 
          StringFormat format = new StringFormat();
          format.Alignment = m_matrixView && col == 0 ? StringAlignment.Far : m_headerControl.GetStringAlignment(col);
@@ -1254,7 +1272,7 @@ namespace EvteTo.CustomControls {
       //*************************************************************************
       private static Point PointFromLParam(IntPtr lParam) {
          int value = lParam.ToInt32();
-         return new Point((short)(value & 0xFFFF), (short)((value >> 16) & 0xFFFF));
+         return new Point(Win32.WinUserCall.LOWORDER(value), Win32.WinUserCall.HIGHORDER(value));
       }
 
       private ListViewItem DoGetItemAt(int x, int y) {
@@ -1552,7 +1570,7 @@ namespace EvteTo.CustomControls {
          }
          ItemInfo itemInfo = item.Tag as ItemInfo;
          if (itemInfo != null && itemInfo.ChildItemCount > 0 &&
-             (col == -1 || (m_collapseExpandColumn != null && col == m_collapseExpandColumn.Index))) {
+             (col == -1 || IsCollapseExpandColumn(col))) {
             SetItemExpandState(item, !itemInfo.Expanded);
             return;
          }
@@ -1652,11 +1670,8 @@ namespace EvteTo.CustomControls {
 
          ItemInfo itemInfo = item.Tag as ItemInfo;
          ListViewItem parent = itemInfo != null ? itemInfo.ParentItem : null;
-         ItemInfo parentInfo = parent != null ? parent.Tag as ItemInfo : null;
-         IEnumerable siblings = parentInfo != null ? (IEnumerable)parentInfo.ChildItems : Items;
-         foreach (ListViewItem sibling in siblings) {
-            ItemInfo siblingInfo = sibling.Tag as ItemInfo;
-            if (sibling != item && (parentInfo != null || siblingInfo == null || siblingInfo.ParentItem == null))
+         foreach (ListViewItem sibling in GroupItems(item)) {
+            if (sibling != item)
                UncheckRadioButtons(sibling, col);
          }
          if (parent != null && m_propagateCheckboxStates)
