@@ -39,5 +39,31 @@ namespace EvteTo.CustomControls {
             // Index may equal Count to append; anything beyond throws.
             List.Insert(index, columnHeader);
         }
+
+        /// <summary>
+        /// Raised when a column is added, replaced or removed, so that the list view keeps its Columns in step
+        /// </summary>
+        public event EventHandler Changed;
+
+        protected override void OnInsertComplete(int index, object value) {
+            OnChanged();
+        }
+
+        protected override void OnRemoveComplete(int index, object value) {
+            OnChanged();
+        }
+
+        protected override void OnSetComplete(int index, object oldValue, object newValue) {
+            OnChanged();
+        }
+
+        protected override void OnClearComplete() {
+            OnChanged();
+        }
+
+        private void OnChanged() {
+            if (Changed != null)
+                Changed(this, EventArgs.Empty);
+        }
     }
 }

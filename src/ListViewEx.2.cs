@@ -60,6 +60,8 @@ namespace EvteTo.CustomControls
             // collection editor shows the current columns.
             if (DesignMode)
                CopyColumns();
+            else
+               SyncColumns();
 
             return m_columns;
          }
@@ -1436,24 +1438,22 @@ namespace EvteTo.CustomControls
       }
 
       /// <summary>
-      /// Columns reach the list through ColumnsEx or through Columns; each side gets the columns
-      /// only the other one holds.
+      /// ColumnsEx passes each of its changes on to Columns (CopyColumns); a column added to or
+      /// removed from Columns reaches ColumnsEx here.
       /// </summary>
       private void SyncColumns()
       {
-         if (m_copyingColumns)
+         bool same = Columns.Count == m_columns.Count;
+         for (int i = 0; same && i < m_columns.Count; i++)
+            same = Columns[i] == m_columns[i];
+         if (same || m_copyingColumns)
             return;
          m_copyingColumns = true;
+         m_columns.Clear();
          foreach (ColumnHeader column in Columns)
          {
-            ColumnHeaderEx columnEx = column as ColumnHeaderEx;
-            if (columnEx != null && !((IList)m_columns).Contains(columnEx))
-               m_columns.Add(columnEx);
-         }
-         foreach (ColumnHeaderEx column in m_columns)
-         {
-            if (!Columns.Contains(column))
-               Columns.Add(column);
+            if (column is ColumnHeaderEx)
+               m_columns.Add((ColumnHeaderEx)column);
          }
          m_copyingColumns = false;
       }

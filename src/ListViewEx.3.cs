@@ -928,7 +928,8 @@ namespace EvteTo.CustomControls {
       }
 
       private void DoPaintItems(Graphics g, Rectangle clip) {
-         if (m_headerControl == null || View != View.Details || Items.Count == 0 || m_columns.Count == 0)
+         SyncColumns();
+         if (m_copyingColumns || m_headerControl == null || View != View.Details || Items.Count == 0 || m_columns.Count == 0)
             return;
 
          int[] order = new int[m_columns.Count];

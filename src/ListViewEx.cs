@@ -300,6 +300,7 @@ namespace EvteTo.CustomControls
       public ListViewEx()
       {
          m_columns = new EvteTo.CustomControls.ColumnHeaderCollection();
+         m_columns.Changed += delegate { CopyColumns(); Invalidate(); };
 
          // An opaque near-white background used for the sorted column.
          m_sortedColumnBackColor = Color.FromArgb(((int)(((byte)(255)))),

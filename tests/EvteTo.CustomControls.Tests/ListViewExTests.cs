@@ -151,6 +151,17 @@ namespace EvteTo.CustomControls.Tests
          Assert.Equal(2, m_list.Columns.Count);
          Assert.Equal(2, m_list.ColumnsEx.Count);
          Assert.Same(plain, m_list.ColumnsEx[1]);
+
+         ListViewItem row = AddRow(null, "a", "", "", "");
+         ColumnHeaderEx load = AddColumn("Load", ColumnStyle.Meter);
+         ColumnHeaderEx late = new ColumnHeaderEx();
+         m_list.Columns.Add(late);
+         MeterObject meter = new MeterObject();
+         m_list.AddObject(row.SubItems[2], meter);
+         m_list.PaintCells();
+         Assert.Same(load, m_list.Columns[2]);
+         Assert.Same(late, m_list.ColumnsEx[3]);
+         Assert.Equal(m_list.GetSubItemRect(0, 2), meter.Bounds);
       }
 
       [Fact]
