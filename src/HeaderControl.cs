@@ -854,7 +854,7 @@ namespace EvteTo.CustomControls
         /// </summary>
         public Rectangle GetLastItemRect()
         {
-            for (int index = m_listView.m_columns.Count - 1; index >= 0; index--)
+            for (int index = m_listView.Columns.Count - 1; index >= 0; index--)
             {
                 if (!m_listView.m_columns[index].Hidden)
                 {
@@ -918,7 +918,7 @@ namespace EvteTo.CustomControls
         /// </summary>
         public int IndexToOrder(int index)
         {
-            for (int order = 0; order < m_listView.m_columns.Count; order++)
+            for (int order = 0; order < m_listView.Columns.Count; order++)
             {
                 if (index == OrderToIndex(order))
                 {
@@ -1435,9 +1435,20 @@ namespace EvteTo.CustomControls
 
                 if (m_listView != null)
                 {
-                    if (m_listView.m_columns.Count > 0)
+                    if (m_listView.InDesignMode)
                     {
-                        lastCol = m_listView.m_columns.Count - 1;
+                        // In design mode, m_columns is counted instead of the designer's Columns.
+                        if (m_listView.m_columns.Count > 0)
+                        {
+                            lastCol = m_listView.m_columns.Count - 1;
+                        }
+                    }
+                    else
+                    {
+                        if (m_listView.Columns.Count > 0)
+                        {
+                            lastCol = m_listView.Columns.Count - 1;
+                        }
                     }
 
                     if (lastCol != -1)

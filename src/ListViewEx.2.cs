@@ -2452,10 +2452,6 @@ namespace EvteTo.CustomControls
       {
       }
 
-      public ListViewSubItemEx(ListViewItem owner, string text) : base(owner, text)
-      {
-      }
-
       /// <summary>
       /// Copies the text, colors, font and tag; the copy shares the source's object.
       /// </summary>

@@ -866,7 +866,8 @@ namespace EvteTo.CustomControls {
             ListViewItem item = (ListViewItem)DoGetItemAt(pt.X, pt.Y);
             if (item != null) {
                // A nested row is swapped for its parent, so the menu acts on the whole group.
-               item = CheckIntegralItem(item);
+               if (IsIntegralItem(item))
+                  item = GetIntegralItemParent(item);
 
                if (DoShowSelectedColumnContexMenu(item, pt)) return;
 
@@ -1923,13 +1924,14 @@ namespace EvteTo.CustomControls {
       }
 
       /// <summary>
-      /// Maps a stored value to the text the column shows for it, when the column's Tag is a
-      /// dictionary of display texts.
+      /// A derived list maps a stored value to the text its column shows; by itself the text stays
+      /// as it is.
       /// </summary>
       protected virtual void GetEditDisplayText(object columnTag, ref string text) {
-         IDictionary displayTexts = columnTag as IDictionary;
-         if (displayTexts != null && text != null && displayTexts.Contains(text))
-            text = Convert.ToString(displayTexts[text]);
+      }
+
+      protected object GetColumnHeaderTag(int index) {
+         return m_headerControl.Tag(index);
       }
    }
 }

@@ -1043,7 +1043,7 @@ namespace EvteTo.CustomControls {
                                 }
                             }
 
-                            GetEditDisplayText(m_headerControl.Tag(index), ref exportObject.m_text);
+                            GetEditDisplayText(GetColumnHeaderTag(index), ref exportObject.m_text);
 
                             exportList.Add(exportObject);
                         }
@@ -1258,7 +1258,6 @@ namespace EvteTo.CustomControls {
         private bool ItemContainsString(ListViewItem item, int[] arrIndex, string text) {
             foreach (int index in arrIndex) {
                 string cellText = GetSubItemText(item, index);
-                GetEditDisplayText(m_headerControl.Tag(index), ref cellText);
                 if (cellText != null && cellText.IndexOf(text, StringComparison.CurrentCultureIgnoreCase) >= 0) {
                     return true;
                 }

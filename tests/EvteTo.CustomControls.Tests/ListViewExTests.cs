@@ -88,7 +88,9 @@ namespace EvteTo.CustomControls.Tests
          ListViewItem item = new ListViewItem(texts[0]);
          for (int i = 1; i < texts.Length; i++)
          {
-            item.SubItems.Add(new ListViewSubItemEx(item, texts[i]));
+            ListViewSubItemEx subItem = new ListViewSubItemEx();
+            subItem.Text = texts[i];
+            item.SubItems.Add(subItem);
          }
          ItemInfo itemInfo = new ItemInfo(texts[0]);
          item.Tag = itemInfo;
@@ -572,7 +574,7 @@ namespace EvteTo.CustomControls.Tests
       [Fact]
       public void ExportsVisibleCellsWithTheirDisplayTexts()
       {
-         AddColumn("Name", ColumnStyle.Text).Tag = new Hashtable { { "a", "Alpha" } };
+         AddColumn("Name", ColumnStyle.Text);
          AddColumn("Load %", ColumnStyle.Meter);
          AddColumn("Hidden", ColumnStyle.Text).Hidden = true;
          Show();
@@ -590,7 +592,7 @@ namespace EvteTo.CustomControls.Tests
          {
             texts.Add(obj.m_text);
          }
-         Assert.Equal(new[] { "Name", "Load %", "Alpha", "50%" }, texts);
+         Assert.Equal(new[] { "Name", "Load %", "a", "50%" }, texts);
       }
 
       [Fact]
