@@ -155,8 +155,9 @@ namespace EvteTo.CustomControls
       {
          // Wrapped line objects carry no link text of their own, so they read it from the parent.
          // This assumes the parent is a TextObject; any other parent makes the cast null and the
-         // call throws.
-         if (Integral == true || TextWrap == true)
+         // call throws. A cell with TextWrap set has no parent: it is no wrapped line and reads
+         // its own.
+         if ((Integral == true || TextWrap == true) && ParentObject != null)
          {
             TextObject objParent = ParentObject as TextObject;
             return objParent.LinkLabelText.Length;

@@ -87,7 +87,7 @@ namespace EvteTo.CustomControls
 
          using (Font linkFont = GetLinkFont(font, subitemInfo))
          {
-            if (TextWrap == true && LinkLabelTextLength() > 0)
+            if (TextWrap == true && ParentObject != null && LinkLabelTextLength() > 0)
             {
                g.DrawString(text, linkFont, StockResources.SolidBrush(linkColor), rcText, format);
                return;

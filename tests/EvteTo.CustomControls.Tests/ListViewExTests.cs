@@ -140,6 +140,36 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void PaintsATextWrapCellThatFitsInOneLine()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         ColumnHeaderEx note = AddColumn("Note", ColumnStyle.Text);
+         note.TextWrap = true;
+         note.IntegralHeight = true;
+         Show();
+         ListViewItem row = AddRow(null, "a", "");
+         TextObject text = new TextObject();
+         text.TextWrap = true;
+         text.LinkLabelText = "more";
+         text.Add("short");
+         m_list.AddObject(row.SubItems[1], text);
+
+         int clicked = 0;
+         text.LinkLabelClicked += delegate { clicked++; };
+
+         m_list.PaintCells();
+
+         bool overLink = false;
+         for (int x = text.Bounds.Left; x < text.Bounds.Right; x++)
+         {
+            overLink |= text.AllowMouseOver(x, text.Bounds.Top + 2);
+         }
+         Assert.True(overLink);
+         Assert.True(text.OnKeyDown(new KeyEventArgs(Keys.Enter)));
+         Assert.Equal(1, clicked);
+      }
+
+      [Fact]
       public void ColumnsReachTheListThroughColumnsAndColumnsEx()
       {
          AddColumn("Ex", ColumnStyle.Text);
