@@ -1258,7 +1258,9 @@ namespace EvteTo.CustomControls {
         private bool ItemContainsString(ListViewItem item, int[] arrIndex, string text) {
             foreach (int index in arrIndex) {
                 string cellText = GetSubItemText(item, index);
-                GetEditDisplayText(m_headerControl.Tag(index), ref cellText);
+                if (m_headerControl.GetColumnStyle(index) == ColumnStyle.Date) {
+                    Util.StringA.FormatDate(ref cellText);
+                }
                 if (cellText != null && cellText.IndexOf(text, StringComparison.CurrentCultureIgnoreCase) >= 0) {
                     return true;
                 }

@@ -295,6 +295,22 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void FilterFindsTheDateThatADateCellShows()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         AddColumn("Date", ColumnStyle.Date);
+         Show();
+         AddRow(null, "a", "1000000000");
+         AddRow(null, "b", "2000000000");
+         string shown = "2000000000";
+         EvteTo.CustomControls.Util.StringA.FormatDate(ref shown);
+
+         m_list.DoFilter(null, shown);
+
+         Assert.Equal(new[] { "b" }, Texts());
+      }
+
+      [Fact]
       public void TreeRowsFromTheCacheKeepTheirLinks()
       {
          AddColumn("Name", ColumnStyle.Text);
