@@ -1297,9 +1297,9 @@ namespace EvteTo.CustomControls {
          return count;
       }
 
-      private void RemoveSelections() {
+      private void RemoveSelections(ListViewItem keep = null) {
          for (int i = SelectedIndices.Count - 1; i >= 0; i--) {
-            if (i < SelectedIndices.Count)
+            if (i < SelectedIndices.Count && CheckIntegralItem(Items[SelectedIndices[i]]) != keep)
                Items[SelectedIndices[i]].Selected = false;
          }
       }
@@ -1331,7 +1331,7 @@ namespace EvteTo.CustomControls {
          } else if (MultiSelect && (modifiers & Keys.Control) != 0) {
             item.Selected = !item.Selected;
          } else {
-            RemoveSelections();
+            RemoveSelections(item);
             item.Selected = true;
          }
          item.Focused = true;

@@ -390,6 +390,24 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void ClickOnASelectedRowReportsOnlyTheRowsThatChange()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         Show();
+         ListViewItem a = AddRow(null, "a");
+         ListViewItem b = AddRow(null, "b");
+         a.Selected = true;
+         b.Selected = true;
+         List<string> events = new List<string>();
+         m_list.ItemSelectionChangedEx += delegate(ItemSelectionChangedEventArgs e) { events.Add(e.Item.Text + " " + e.IsSelected); };
+
+         m_list.Click(a, 0);
+
+         Assert.True(a.Selected);
+         Assert.Equal(new[] { "b False" }, events);
+      }
+
+      [Fact]
       public void EditsCellsInPlace()
       {
          ColumnHeaderEx name = AddColumn("Name", ColumnStyle.Text);
