@@ -1358,7 +1358,7 @@ namespace EvteTo.CustomControls {
          switch (key) {
          case Keys.F2:
             if (item != null && m_enableRename) {
-               int col = m_colIndex != -1 ? m_colIndex : m_defaultInlineEditColumnIndex;
+               int col = m_defaultInlineEditColumnIndex != -1 ? m_defaultInlineEditColumnIndex : m_colIndex;
                if (col != -1) {
                   EditSubItem(item, col);
                   return false;
@@ -1574,10 +1574,8 @@ namespace EvteTo.CustomControls {
             SetItemExpandState(item, !itemInfo.Expanded);
             return;
          }
-         if (col != -1 && m_columns[col].TextBoxType != TextBoxType.EllipsisTextBox && CanEditSubItem(item, col)) {
-            m_colIndex = col;
+         if (col != -1 && m_columns[col].TextBoxType != TextBoxType.EllipsisTextBox && CanEditSubItem(item, col))
             EditSubItem(item, col);
-         }
       }
 
       private void DoRButtonDown(ref Message m) {
@@ -1757,8 +1755,10 @@ namespace EvteTo.CustomControls {
          if (item.ListView != this)
             return;
          if (m_columns[col].TextBoxType == TextBoxType.EllipsisTextBox) {
+            int colIndex = m_colIndex;
             m_colIndex = col;
             OnEllipsisTextBoxButtonClick(this, EventArgs.Empty);
+            m_colIndex = colIndex;
             return;
          }
 

@@ -465,6 +465,31 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void F2EditsTheDefaultColumnAndEditsSelectNoSubitem()
+      {
+         AddColumn("Name", ColumnStyle.Text).CanEdit = true;
+         ColumnHeaderEx path = AddColumn("Path", ColumnStyle.Text);
+         path.CanEdit = true;
+         path.TextBoxType = TextBoxType.EllipsisTextBox;
+         Show();
+         ListViewItem row = AddRow(null, "a", "/tmp");
+         row.Selected = true;
+
+         Rectangle rc = m_list.GetSubItemRect(0, 0);
+         m_list.Send(0x0203, 0, new Point(rc.Left + 5, rc.Top + 5));
+         Assert.True(m_list.InEditMode());
+         Assert.Equal(-1, m_list.SubitemSelectionIndex);
+         m_list.DefaultInlineEditColumnIndex = 1;
+         m_list.Key(Keys.F2);
+         Assert.Equal(-1, m_list.SubitemSelectionIndex);
+
+         m_list.SubitemSelectionIndex = 1;
+         m_list.DefaultInlineEditColumnIndex = 0;
+         m_list.Key(Keys.F2);
+         Assert.True(m_list.InEditMode());
+      }
+
+      [Fact]
       public void CheckBoxesPropagateBetweenParentAndChildren()
       {
          AddColumn("Name", ColumnStyle.Text);
