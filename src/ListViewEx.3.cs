@@ -1805,6 +1805,8 @@ namespace EvteTo.CustomControls {
             m_comboBox.SelectedIndexChanged += new EventHandler(OnComboBoxSelectedIndexChanged);
             m_comboBox.SelectionChangeCommitted += new EventHandler(OnComboBoxSelectionChangeCommitted);
             int index = m_comboBox.FindStringExact(m_labelEditEventArgsEx.Label);
+            if (index == -1 && m_comboBox.DropDownStyle == ComboBoxStyle.DropDownList)
+               index = m_comboBox.Items.Add(m_labelEditEventArgsEx.Label);
             if (index != -1)
                m_comboBox.SelectedIndex = index;
             else if (m_comboBox.DropDownStyle != ComboBoxStyle.DropDownList)

@@ -490,6 +490,25 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void ComboBoxEditorKeepsAValueItDoesNotList()
+      {
+         ColumnHeaderEx kind = AddColumn("Kind", ColumnStyle.Text);
+         kind.CanEdit = true;
+         kind.TextBoxType = TextBoxType.ComboBox;
+         Show();
+         ListViewItem row = AddRow(null, "z");
+         m_list.BeginEdit += delegate(object s, LabelEditEventArgsEx e) { e.UserData = new[] { "a", "b" }; };
+
+         row.Selected = true;
+         m_list.DefaultInlineEditColumnIndex = 0;
+         m_list.Key(Keys.F2);
+         m_list.Send(0x0201, 0, new Point(5, 200));
+
+         Assert.False(m_list.InEditMode());
+         Assert.Equal("z", row.Text);
+      }
+
+      [Fact]
       public void CheckBoxesPropagateBetweenParentAndChildren()
       {
          AddColumn("Name", ColumnStyle.Text);
