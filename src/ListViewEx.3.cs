@@ -1299,9 +1299,9 @@ namespace EvteTo.CustomControls {
          return count;
       }
 
-      private void RemoveSelections() {
+      private void RemoveSelections(ListViewItem keep = null) {
          for (int i = SelectedIndices.Count - 1; i >= 0; i--) {
-            if (i < SelectedIndices.Count)
+            if (i < SelectedIndices.Count && CheckIntegralItem(Items[SelectedIndices[i]]) != keep)
                Items[SelectedIndices[i]].Selected = false;
          }
       }
@@ -1333,7 +1333,7 @@ namespace EvteTo.CustomControls {
          } else if (MultiSelect && (modifiers & Keys.Control) != 0) {
             item.Selected = !item.Selected;
          } else {
-            RemoveSelections();
+            RemoveSelections(item);
             item.Selected = true;
          }
          item.Focused = true;
@@ -1360,7 +1360,7 @@ namespace EvteTo.CustomControls {
          switch (key) {
          case Keys.F2:
             if (item != null && m_enableRename) {
-               int col = m_colIndex != -1 ? m_colIndex : m_defaultInlineEditColumnIndex;
+               int col = m_defaultInlineEditColumnIndex != -1 ? m_defaultInlineEditColumnIndex : m_colIndex;
                if (col != -1) {
                   EditSubItem(item, col);
                   return false;
@@ -1576,10 +1576,8 @@ namespace EvteTo.CustomControls {
             SetItemExpandState(item, !itemInfo.Expanded);
             return;
          }
-         if (col != -1 && m_columns[col].TextBoxType != TextBoxType.EllipsisTextBox && CanEditSubItem(item, col)) {
-            m_colIndex = col;
+         if (col != -1 && m_columns[col].TextBoxType != TextBoxType.EllipsisTextBox && CanEditSubItem(item, col))
             EditSubItem(item, col);
-         }
       }
 
       private void DoRButtonDown(ref Message m) {
@@ -1759,8 +1757,10 @@ namespace EvteTo.CustomControls {
          if (item.ListView != this)
             return;
          if (m_columns[col].TextBoxType == TextBoxType.EllipsisTextBox) {
+            int colIndex = m_colIndex;
             m_colIndex = col;
             OnEllipsisTextBoxButtonClick(this, EventArgs.Empty);
+            m_colIndex = colIndex;
             return;
          }
 
@@ -1807,6 +1807,8 @@ namespace EvteTo.CustomControls {
             m_comboBox.SelectedIndexChanged += new EventHandler(OnComboBoxSelectedIndexChanged);
             m_comboBox.SelectionChangeCommitted += new EventHandler(OnComboBoxSelectionChangeCommitted);
             int index = m_comboBox.FindStringExact(m_labelEditEventArgsEx.Label);
+            if (index == -1 && m_comboBox.DropDownStyle == ComboBoxStyle.DropDownList)
+               index = m_comboBox.Items.Add(m_labelEditEventArgsEx.Label);
             if (index != -1)
                m_comboBox.SelectedIndex = index;
             else if (m_comboBox.DropDownStyle != ComboBoxStyle.DropDownList)

@@ -142,6 +142,36 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void PaintsATextWrapCellThatFitsInOneLine()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         ColumnHeaderEx note = AddColumn("Note", ColumnStyle.Text);
+         note.TextWrap = true;
+         note.IntegralHeight = true;
+         Show();
+         ListViewItem row = AddRow(null, "a", "");
+         TextObject text = new TextObject();
+         text.TextWrap = true;
+         text.LinkLabelText = "more";
+         text.Add("short");
+         m_list.AddObject(row.SubItems[1], text);
+
+         int clicked = 0;
+         text.LinkLabelClicked += delegate { clicked++; };
+
+         m_list.PaintCells();
+
+         bool overLink = false;
+         for (int x = text.Bounds.Left; x < text.Bounds.Right; x++)
+         {
+            overLink |= text.AllowMouseOver(x, text.Bounds.Top + 2);
+         }
+         Assert.True(overLink);
+         Assert.True(text.OnKeyDown(new KeyEventArgs(Keys.Enter)));
+         Assert.Equal(1, clicked);
+      }
+
+      [Fact]
       public void ColumnsReachTheListThroughColumnsAndColumnsEx()
       {
          AddColumn("Ex", ColumnStyle.Text);
@@ -278,6 +308,22 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void FilterFindsTheDateThatADateCellShows()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         AddColumn("Date", ColumnStyle.Date);
+         Show();
+         AddRow(null, "a", "1000000000");
+         AddRow(null, "b", "2000000000");
+         string shown = "2000000000";
+         EvteTo.CustomControls.Util.StringA.FormatDate(ref shown);
+
+         m_list.DoFilter(null, shown);
+
+         Assert.Equal(new[] { "b" }, Texts());
+      }
+
+      [Fact]
       public void TreeRowsFromTheCacheKeepTheirLinks()
       {
          AddColumn("Name", ColumnStyle.Text);
@@ -357,6 +403,24 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void ClickOnASelectedRowReportsOnlyTheRowsThatChange()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         Show();
+         ListViewItem a = AddRow(null, "a");
+         ListViewItem b = AddRow(null, "b");
+         a.Selected = true;
+         b.Selected = true;
+         List<string> events = new List<string>();
+         m_list.ItemSelectionChangedEx += delegate(ItemSelectionChangedEventArgs e) { events.Add(e.Item.Text + " " + e.IsSelected); };
+
+         m_list.Click(a, 0);
+
+         Assert.True(a.Selected);
+         Assert.Equal(new[] { "b False" }, events);
+      }
+
+      [Fact]
       public void EditsCellsInPlace()
       {
          ColumnHeaderEx name = AddColumn("Name", ColumnStyle.Text);
@@ -411,6 +475,50 @@ namespace EvteTo.CustomControls.Tests
          m_list.Key(Keys.F2);
          Assert.False(m_list.InEditMode());
          Assert.Equal("/tmp/x", row.SubItems[1].Text);
+      }
+
+      [Fact]
+      public void F2EditsTheDefaultColumnAndEditsSelectNoSubitem()
+      {
+         AddColumn("Name", ColumnStyle.Text).CanEdit = true;
+         ColumnHeaderEx path = AddColumn("Path", ColumnStyle.Text);
+         path.CanEdit = true;
+         path.TextBoxType = TextBoxType.EllipsisTextBox;
+         Show();
+         ListViewItem row = AddRow(null, "a", "/tmp");
+         row.Selected = true;
+
+         Rectangle rc = m_list.GetSubItemRect(0, 0);
+         m_list.Send(0x0203, 0, new Point(rc.Left + 5, rc.Top + 5));
+         Assert.True(m_list.InEditMode());
+         Assert.Equal(-1, m_list.SubitemSelectionIndex);
+         m_list.DefaultInlineEditColumnIndex = 1;
+         m_list.Key(Keys.F2);
+         Assert.Equal(-1, m_list.SubitemSelectionIndex);
+
+         m_list.SubitemSelectionIndex = 1;
+         m_list.DefaultInlineEditColumnIndex = 0;
+         m_list.Key(Keys.F2);
+         Assert.True(m_list.InEditMode());
+      }
+
+      [Fact]
+      public void ComboBoxEditorKeepsAValueItDoesNotList()
+      {
+         ColumnHeaderEx kind = AddColumn("Kind", ColumnStyle.Text);
+         kind.CanEdit = true;
+         kind.TextBoxType = TextBoxType.ComboBox;
+         Show();
+         ListViewItem row = AddRow(null, "z");
+         m_list.BeginEdit += delegate(object s, LabelEditEventArgsEx e) { e.UserData = new[] { "a", "b" }; };
+
+         row.Selected = true;
+         m_list.DefaultInlineEditColumnIndex = 0;
+         m_list.Key(Keys.F2);
+         m_list.Send(0x0201, 0, new Point(5, 200));
+
+         Assert.False(m_list.InEditMode());
+         Assert.Equal("z", row.Text);
       }
 
       [Fact]
