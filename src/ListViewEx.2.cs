@@ -1831,6 +1831,7 @@ namespace EvteTo.CustomControls
             return;
 
          SetRedraw(0);
+         List<ListViewItem>[] marked = TakeMarkedRows();
          using (Graphics g = CreateGraphics())
          {
             for (int i = 0; i < Items.Count; i++)
@@ -1853,6 +1854,7 @@ namespace EvteTo.CustomControls
                i += ((ItemInfo)item.Tag).IntegralChildItemCount;
             }
          }
+         PutMarkedRows(marked);
          SetRedraw(1);
       }
 
@@ -2032,10 +2034,12 @@ namespace EvteTo.CustomControls
          itemInfo.Expanded = expand;
          if (item.ListView == this)
          {
+            List<ListViewItem>[] marked = TakeMarkedRows();
             if (expand)
                InsertChildItems(item, item.Index + 1 + itemInfo.IntegralChildItemCount);
             else
                RemoveChildItems(item);
+            PutMarkedRows(marked);
          }
          SetRedraw(1);
          ShowHideObjects();

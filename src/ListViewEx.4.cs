@@ -398,6 +398,36 @@ namespace EvteTo.CustomControls {
         }
 
         /// <summary>
+        /// Takes the cell marks off their row indices before rows move; PutMarkedRows puts them
+        /// back on the same rows' new indices.
+        /// </summary>
+        private List<ListViewItem>[] TakeMarkedRows() {
+            List<ListViewItem>[] rows = new List<ListViewItem>[m_columns.Count];
+            for (int i = 0; i < rows.Length; i++) {
+                rows[i] = new List<ListViewItem>();
+                for (int x = 0; x < m_columns[i].SelectedListViewItemIndicesCount; x++) {
+                    rows[i].Add(Items[m_columns[i].SelectedListViewItemIndices[x]]);
+                }
+                m_columns[i].ClearSelectedListViewItemIndices();
+            }
+            return rows;
+        }
+
+        /// <summary>
+        /// Rows no longer in the list lose their marks. The index is looked up in Items, as under
+        /// Mono a row's Index can lag behind rows inserted or removed before it.
+        /// </summary>
+        private void PutMarkedRows(List<ListViewItem>[] rows) {
+            for (int i = 0; i < rows.Length; i++) {
+                foreach (ListViewItem item in rows[i]) {
+                    if (item.ListView == this) {
+                        m_columns[i].AddSelectedListViewItemIndex(Items.IndexOf(item));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Removes the row-based cell marks that AddSelectedListViewItemIndices added just for the
         /// copy. Cells marked on unselected rows stay marked. Indices are removed from the end so
         /// the list stays valid while it is being removed from.
@@ -1093,8 +1123,10 @@ namespace EvteTo.CustomControls {
             if (m_delaySorting) {
                 m_delayedSorter = sorter;
             } else {
+                List<ListViewItem>[] marked = TakeMarkedRows();
                 ListViewItemSorter = sorter;
                 Sort();
+                PutMarkedRows(marked);
             }
             WinUserCall.InvalidateRect(m_hHeaderControl, IntPtr.Zero, 1);
             if (m_savePropWhenModified) {
@@ -1123,9 +1155,11 @@ namespace EvteTo.CustomControls {
                 m_delayedSorter = null;
                 DoSort(col);
             } else if (m_delayedSorter != null) {
+                List<ListViewItem>[] marked = TakeMarkedRows();
                 ListViewItemSorter = m_delayedSorter;
                 m_delayedSorter = null;
                 Sort();
+                PutMarkedRows(marked);
             }
         }
 

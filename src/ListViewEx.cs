@@ -801,6 +801,7 @@ namespace EvteTo.CustomControls
          {
             RemoveTextBox();
          }
+         List<ListViewItem>[] marked = TakeMarkedRows();
 
          ItemInfo itemInfo = item.Tag as ItemInfo;
          if (itemInfo != null)
@@ -855,6 +856,7 @@ namespace EvteTo.CustomControls
          {
             Items.Remove(item);
          }
+         PutMarkedRows(marked);
 
          if (fireEvents)
          {

@@ -203,6 +203,21 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void MarkedCellsStayOnTheirRowsThroughACollapse()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         Show();
+         ListViewItem parent = AddRow(null, "p");
+         AddRow(parent, "c");
+         ListViewItem q = AddRow(null, "q");
+         m_list.ColumnsEx[0].AddSelectedListViewItemIndex(2);
+
+         m_list.SetItemExpandState(parent, false);
+
+         Assert.Equal(new[] { q.Index }, m_list.ColumnsEx[0].SelectedListViewItemIndices);
+      }
+
+      [Fact]
       public void LoadsItemsInTheBackground()
       {
          AddColumn("Name", ColumnStyle.Text);
@@ -504,6 +519,24 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void MarkedCellsStayOnTheirRowsThroughASort()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         AddColumn("Size", ColumnStyle.Numeric);
+         Show();
+         AddRow(null, "a", "10");
+         AddRow(null, "b", "9");
+         m_list.ColumnsEx[0].AddSelectedListViewItemIndex(0);
+
+         m_list.HeaderClick(1);
+         ContextMenuStrip cms = new ContextMenuStrip();
+         m_list.AddClipboardContextMenu(cms, null, false, false);
+         cms.Items[0].PerformClick();
+
+         Assert.Equal("a" + Environment.NewLine, Clipboard.GetText());
+      }
+
+      [Fact]
       public void DefaultAndClipboardContextMenus()
       {
          AddColumn("Name", ColumnStyle.Text);
@@ -627,6 +660,23 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void MarkedCellsStayOnTheirRowsThroughARemoval()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         Show();
+         ListViewItem a = AddRow(null, "a");
+         AddRow(null, "b");
+         m_list.ColumnsEx[0].AddSelectedListViewItemIndex(1);
+
+         m_list.RemoveItem(a, false);
+         ContextMenuStrip cms = new ContextMenuStrip();
+         m_list.AddClipboardContextMenu(cms, null, false, false);
+         cms.Items[0].PerformClick();
+
+         Assert.Equal("b" + Environment.NewLine, Clipboard.GetText());
+      }
+
+      [Fact]
       public void SavesAndRestoresTheColumnLayout()
       {
          AddColumn("Name", ColumnStyle.Text);
@@ -745,6 +795,26 @@ namespace EvteTo.CustomControls.Tests
          Assert.Equal(m_list.CountVisibleRows - 1, args.EndIndexIn);
          Assert.True(((ItemInfo)m_list.Items[0].Tag).InView);
          Assert.False(((ItemInfo)m_list.Items[39].Tag).InView);
+      }
+
+      [Fact]
+      public void MarkedCellsStayOnTheirRowsThroughWrapping()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         ColumnHeaderEx note = AddColumn("Note", ColumnStyle.Text);
+         note.TextWrap = true;
+         note.IntegralHeight = true;
+         Show();
+         TextObject text = new TextObject();
+         text.TextWrap = true;
+         text.Add("one\rtwo");
+         m_list.AddObject(AddRow(null, "a", "").SubItems[1], text);
+         ListViewItem b = AddRow(null, "b", "");
+         m_list.ColumnsEx[0].AddSelectedListViewItemIndex(1);
+
+         m_list.SetHitTestSizing(EvteTo.CustomControls.Win32.HitTestSizing.Body);
+
+         Assert.Equal(new[] { b.Index }, m_list.ColumnsEx[0].SelectedListViewItemIndices);
       }
    }
 }
