@@ -15,7 +15,7 @@ namespace Example
       /// </summary>
       private void AddListControls()
       {
-         m_listView = new ListViewEx();
+         m_listView = new ExampleList();
          m_listView.Name = "exampleList";
          m_listView.HasFilterControl = true;
          m_listView.CacheFilteredItems = true;
@@ -73,7 +73,7 @@ namespace Example
             new ListViewSubItemEx(), new ListViewSubItemEx(), new ListViewSubItemEx(), new ListViewSubItemEx(),
             new ListViewSubItemEx(), new ListViewSubItemEx(), new ListViewSubItemEx(), new ListViewSubItemEx(),
             new ListViewSubItemEx() }, -1);
-         ItemInfo itemInfo = new ItemInfo(text);
+         ItemInfo itemInfo = m_listView.CreateItemInfo(text);
          item.Tag = itemInfo;
          item.Text = text;
          item.SubItems[3].Text = size.ToString();
@@ -110,6 +110,17 @@ namespace Example
          }
          m_listView.Items.Add(item);
          return item;
+      }
+   }
+
+   /// <summary>
+   /// The rows' tags (their names) are their IDs, so the filter cache finds the rows it holds.
+   /// </summary>
+   internal class ExampleList : ListViewEx
+   {
+      public override object GetItemID(object tag)
+      {
+         return tag;
       }
    }
 }
