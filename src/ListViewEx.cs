@@ -802,6 +802,7 @@ namespace EvteTo.CustomControls
          {
             RemoveTextBox();
          }
+         List<ListViewItem>[] marked = TakeMarkedRows();
 
          ItemInfo itemInfo = item.Tag as ItemInfo;
          if (itemInfo != null)
@@ -856,6 +857,7 @@ namespace EvteTo.CustomControls
          {
             Items.Remove(item);
          }
+         PutMarkedRows(marked);
 
          if (fireEvents)
          {
