@@ -2065,7 +2065,11 @@ namespace EvteTo.CustomControls
             ItemInfo childInfo = child.Tag as ItemInfo;
             if (childInfo != null)
             {
-               index += childInfo.IntegralChildItemCount;
+               for (int i = 0; i < childInfo.IntegralChildItemCount; i++, index++)
+               {
+                  if (((ListViewItem)childInfo.IntegralChildItems[i]).ListView == null)
+                     Items.Insert(index, (ListViewItem)childInfo.IntegralChildItems[i]);
+               }
                if (childInfo.Expanded && childInfo.ChildItemCount > 0)
                   index = InsertChildItems(child, index);
             }
@@ -2081,7 +2085,6 @@ namespace EvteTo.CustomControls
             ItemInfo childInfo = child.Tag as ItemInfo;
             if (childInfo != null && childInfo.ChildItemCount > 0)
                RemoveChildItems(child);
-            ClearIntegralChildItems(child);
             foreach (ListViewItem.ListViewSubItem subItem in child.SubItems)
             {
                ObjectEx obj = GetObject(subItem);
@@ -2091,6 +2094,8 @@ namespace EvteTo.CustomControls
             if (child.ListView == this)
             {
                child.Selected = false;
+               for (int i = 0; childInfo != null && i < childInfo.IntegralChildItemCount; i++)
+                  Items.Remove((ListViewItem)childInfo.IntegralChildItems[i]);
                Items.Remove(child);
             }
          }

@@ -723,6 +723,31 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void WrappedChildRowsKeepTheirLinesThroughCollapseAndExpand()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         ColumnHeaderEx note = AddColumn("Note", ColumnStyle.Text);
+         note.TextWrap = true;
+         note.IntegralHeight = true;
+         Show();
+         ListViewItem parent = AddRow(null, "p", "");
+         ListViewItem child = AddRow(parent, "c", "");
+         TextObject text = new TextObject();
+         text.TextWrap = true;
+         text.Add("a note long enough to wrap over some lines");
+         m_list.AddObject(child.SubItems[1], text);
+         m_list.SetHitTestSizing(EvteTo.CustomControls.Win32.HitTestSizing.Header);
+         int count = m_list.Items.Count;
+
+         m_list.SetItemExpandState(parent, false);
+         m_list.SetItemExpandState(parent, true);
+
+         Assert.InRange(count, 4, 10);
+         Assert.Equal(count, m_list.Items.Count);
+         Assert.Same(child, ((ItemInfo)m_list.Items[count - 1].Tag).IntegralItemParent);
+      }
+
+      [Fact]
       public void ReportsTheRowsInView()
       {
          AddColumn("Name", ColumnStyle.Text);
