@@ -2424,7 +2424,7 @@ namespace EvteTo.CustomControls
             return;
 
          m_headerControl.SetCheckBoxState(col, e.State);
-         foreach (ListViewItem item in Items)
+         foreach (ListViewItem item in GetItemsToExport())
          {
             if (!IsExtendedItem(item) && ItemEnabled(item))
             {

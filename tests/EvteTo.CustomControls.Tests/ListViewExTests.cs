@@ -481,6 +481,21 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void HeaderCheckBoxChecksTheRowsOfACollapsedParent()
+      {
+         AddColumn("Name", ColumnStyle.Text).CanCollapseExpand = true;
+         AddColumn("On", ColumnStyle.Checkbox);
+         Show();
+         ListViewItem parent = AddRow(null, "p", "");
+         CheckBoxObject child = AddCheckBox(AddRow(parent, "c", ""), 1);
+         m_list.SetItemExpandState(parent, false);
+
+         m_list.HeaderClick(1);
+
+         Assert.Equal(CheckBoxState.Checked, child.CheckBoxState);
+      }
+
+      [Fact]
       public void SortsBySortableColumnAndHoldsSortingWhenDisabled()
       {
          AddColumn("Name", ColumnStyle.Text);
