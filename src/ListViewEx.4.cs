@@ -71,6 +71,13 @@ namespace EvteTo.CustomControls {
                     }
                 }
                 RelinkItems();
+                // The rows under a collapsed row leave the list again, as the collapse took them out.
+                foreach (ListViewItem item in m_cachedItems) {
+                    ItemInfo itemInfo = item.Tag as ItemInfo;
+                    if (itemInfo != null && !itemInfo.Expanded && itemInfo.ChildItemCount > 0) {
+                        RemoveChildItems(item);
+                    }
+                }
                 EnableSorting(-1);
             }
         }
@@ -126,8 +133,8 @@ namespace EvteTo.CustomControls {
                     ListViewItem item1, item2;
                     bool isCat;
 
-                    for (int i = 0; i < Items.Count; i++) {
-                        item1 = Items[i];
+                    foreach (ListViewItem item in GetItemsToExport()) {
+                        item1 = item;
                         if (!IsIntegralItem(item1)) {
                             ClearIntegralChildItems(item1);
 
@@ -149,7 +156,7 @@ namespace EvteTo.CustomControls {
                         }
                     }
 
-                    // RemoveItems runs only after the loop, because the loop reads Items by index.
+                    // RemoveItems runs only after the loop has cached the rows of Items.
                     RemoveItems(false);
 
                     // When nothing matches and there are no category rows, the list is left empty

@@ -284,6 +284,32 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void FilterAndClearFollowTheExpandStateOfTheTree()
+      {
+         AddColumn("Name", ColumnStyle.Text).CanCollapseExpand = true;
+         Show();
+         ListViewItem parent = AddRow(null, "p");
+         AddRow(parent, "c");
+         AddRow(null, "q");
+         m_list.CacheFilteredItems = true;
+         m_list.SetItemExpandState(parent, false);
+
+         m_list.DoFilter(null, "q");
+         m_list.DoResetItems();
+         m_list.SetItemExpandState(m_list.Items[0], true);
+         Assert.Same(m_list.Items[0], ((ItemInfo)m_list.Items[1].Tag).ParentItem);
+         m_list.DoFilter(null, "c");
+         Assert.Equal(new[] { "c" }, Texts());
+         m_list.DoResetItems();
+         Assert.Equal(new[] { "p", "c", "q" }, Texts());
+
+         m_list.DoFilter(null, "p");
+         m_list.SetItemExpandState(m_list.Items[0], false);
+         m_list.DoResetItems();
+         Assert.Equal(new[] { "p", "q" }, Texts());
+      }
+
+      [Fact]
       public void FilterWithoutCacheRemovesRowsAndResetReloads()
       {
          AddColumn("Name", ColumnStyle.Text);
