@@ -1859,6 +1859,8 @@ namespace EvteTo.CustomControls
       private void SetIntegralChildItemCount(ListViewItem item, int count)
       {
          ItemInfo itemInfo = (ItemInfo)item.Tag;
+         // ItemInfo ties its Expanded to the integral rows; the tree's expand state stays as it is.
+         bool expanded = itemInfo.Expanded;
          while (itemInfo.IntegralChildItemCount > count)
          {
             ListViewItem row = (ListViewItem)itemInfo.IntegralChildItems[itemInfo.IntegralChildItemCount - 1];
@@ -1875,6 +1877,7 @@ namespace EvteTo.CustomControls
             Items.Insert(item.Index + 1 + itemInfo.IntegralChildItemCount, row);
             itemInfo.AddIntegralChildItem(row);
          }
+         itemInfo.Expanded = expanded;
       }
 
       //*************************************************************************
@@ -1916,12 +1919,14 @@ namespace EvteTo.CustomControls
 
          ListViewItem[] rows = new ListViewItem[itemInfo.IntegralChildItemCount];
          itemInfo.IntegralChildItems.CopyTo(rows);
+         bool expanded = itemInfo.Expanded;
          foreach (ListViewItem row in rows)
          {
             if (row.ListView == this)
                Items.Remove(row);
             itemInfo.RemoveIntegralChildItem(row);
          }
+         itemInfo.Expanded = expanded;
       }
 
       private int GetItemIntegralHeight(ListViewItem item, ItemInfo itemInfo)

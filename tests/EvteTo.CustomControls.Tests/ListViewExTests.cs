@@ -789,6 +789,33 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void IntegralRowsLeaveTheExpandStateOfTheirRow()
+      {
+         AddColumn("Name", ColumnStyle.Text).CanCollapseExpand = true;
+         ColumnHeaderEx note = AddColumn("Note", ColumnStyle.Text);
+         note.TextWrap = true;
+         note.IntegralHeight = true;
+         Show();
+         ListViewItem parent = AddRow(null, "p", "");
+         AddRow(parent, "c", "");
+         AddRow(null, "q", "");
+         TextObject text = new TextObject();
+         text.TextWrap = true;
+         text.Add("a note long enough to wrap over some lines");
+         m_list.AddObject(parent.SubItems[1], text);
+         m_list.CacheFilteredItems = true;
+         m_list.SetItemExpandState(parent, false);
+
+         m_list.SetHitTestSizing(EvteTo.CustomControls.Win32.HitTestSizing.Header);
+         Assert.False(m_list.GetItemExpandState(parent));
+         m_list.SetItemExpandState(parent, true);
+         m_list.DoFilter(null, "q");
+         m_list.DoResetItems();
+
+         Assert.Equal(new[] { "p", "c", "q" }, Texts());
+      }
+
+      [Fact]
       public void ReportsTheRowsInView()
       {
          AddColumn("Name", ColumnStyle.Text);
