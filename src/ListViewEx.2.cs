@@ -1861,6 +1861,8 @@ namespace EvteTo.CustomControls
       private void SetIntegralChildItemCount(ListViewItem item, int count)
       {
          ItemInfo itemInfo = (ItemInfo)item.Tag;
+         // ItemInfo ties its Expanded to the integral rows; the tree's expand state stays as it is.
+         bool expanded = itemInfo.Expanded;
          while (itemInfo.IntegralChildItemCount > count)
          {
             ListViewItem row = (ListViewItem)itemInfo.IntegralChildItems[itemInfo.IntegralChildItemCount - 1];
@@ -1877,6 +1879,7 @@ namespace EvteTo.CustomControls
             Items.Insert(item.Index + 1 + itemInfo.IntegralChildItemCount, row);
             itemInfo.AddIntegralChildItem(row);
          }
+         itemInfo.Expanded = expanded;
       }
 
       //*************************************************************************
@@ -1918,12 +1921,14 @@ namespace EvteTo.CustomControls
 
          ListViewItem[] rows = new ListViewItem[itemInfo.IntegralChildItemCount];
          itemInfo.IntegralChildItems.CopyTo(rows);
+         bool expanded = itemInfo.Expanded;
          foreach (ListViewItem row in rows)
          {
             if (row.ListView == this)
                Items.Remove(row);
             itemInfo.RemoveIntegralChildItem(row);
          }
+         itemInfo.Expanded = expanded;
       }
 
       private int GetItemIntegralHeight(ListViewItem item, ItemInfo itemInfo)
@@ -2069,7 +2074,11 @@ namespace EvteTo.CustomControls
             ItemInfo childInfo = child.Tag as ItemInfo;
             if (childInfo != null)
             {
-               index += childInfo.IntegralChildItemCount;
+               for (int i = 0; i < childInfo.IntegralChildItemCount; i++, index++)
+               {
+                  if (((ListViewItem)childInfo.IntegralChildItems[i]).ListView == null)
+                     Items.Insert(index, (ListViewItem)childInfo.IntegralChildItems[i]);
+               }
                if (childInfo.Expanded && childInfo.ChildItemCount > 0)
                   index = InsertChildItems(child, index);
             }
@@ -2085,7 +2094,6 @@ namespace EvteTo.CustomControls
             ItemInfo childInfo = child.Tag as ItemInfo;
             if (childInfo != null && childInfo.ChildItemCount > 0)
                RemoveChildItems(child);
-            ClearIntegralChildItems(child);
             foreach (ListViewItem.ListViewSubItem subItem in child.SubItems)
             {
                ObjectEx obj = GetObject(subItem);
@@ -2095,6 +2103,8 @@ namespace EvteTo.CustomControls
             if (child.ListView == this)
             {
                child.Selected = false;
+               for (int i = 0; childInfo != null && i < childInfo.IntegralChildItemCount; i++)
+                  Items.Remove((ListViewItem)childInfo.IntegralChildItems[i]);
                Items.Remove(child);
             }
          }
@@ -2423,7 +2433,7 @@ namespace EvteTo.CustomControls
             return;
 
          m_headerControl.SetCheckBoxState(col, e.State);
-         foreach (ListViewItem item in Items)
+         foreach (ListViewItem item in GetItemsToExport())
          {
             if (!IsExtendedItem(item) && ItemEnabled(item))
             {

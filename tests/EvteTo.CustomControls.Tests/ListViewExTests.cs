@@ -358,6 +358,32 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void FilterAndClearFollowTheExpandStateOfTheTree()
+      {
+         AddColumn("Name", ColumnStyle.Text).CanCollapseExpand = true;
+         Show();
+         ListViewItem parent = AddRow(null, "p");
+         AddRow(parent, "c");
+         AddRow(null, "q");
+         m_list.CacheFilteredItems = true;
+         m_list.SetItemExpandState(parent, false);
+
+         m_list.DoFilter(null, "q");
+         m_list.DoResetItems();
+         m_list.SetItemExpandState(m_list.Items[0], true);
+         Assert.Same(m_list.Items[0], ((ItemInfo)m_list.Items[1].Tag).ParentItem);
+         m_list.DoFilter(null, "c");
+         Assert.Equal(new[] { "c" }, Texts());
+         m_list.DoResetItems();
+         Assert.Equal(new[] { "p", "c", "q" }, Texts());
+
+         m_list.DoFilter(null, "p");
+         m_list.SetItemExpandState(m_list.Items[0], false);
+         m_list.DoResetItems();
+         Assert.Equal(new[] { "p", "q" }, Texts());
+      }
+
+      [Fact]
       public void FilterWithoutCacheRemovesRowsAndResetReloads()
       {
          AddColumn("Name", ColumnStyle.Text);
@@ -614,6 +640,21 @@ namespace EvteTo.CustomControls.Tests
          Assert.Equal(CheckBoxState.Checked, a.CheckBoxState);
          Assert.Equal(CheckBoxState.UnChecked, b.CheckBoxState);
          Assert.Equal(1, after);
+      }
+
+      [Fact]
+      public void HeaderCheckBoxChecksTheRowsOfACollapsedParent()
+      {
+         AddColumn("Name", ColumnStyle.Text).CanCollapseExpand = true;
+         AddColumn("On", ColumnStyle.Checkbox);
+         Show();
+         ListViewItem parent = AddRow(null, "p", "");
+         CheckBoxObject child = AddCheckBox(AddRow(parent, "c", ""), 1);
+         m_list.SetItemExpandState(parent, false);
+
+         m_list.HeaderClick(1);
+
+         Assert.Equal(CheckBoxState.Checked, child.CheckBoxState);
       }
 
       [Fact]
@@ -891,6 +932,58 @@ namespace EvteTo.CustomControls.Tests
          Assert.True(line.Selected);
          Assert.Same(row, m_list.ItemSelectionChangedEventArgs.Item);
          Assert.Equal(new object[] { "a" }, m_list.GetSelection().ToArray());
+      }
+
+      [Fact]
+      public void WrappedChildRowsKeepTheirLinesThroughCollapseAndExpand()
+      {
+         AddColumn("Name", ColumnStyle.Text);
+         ColumnHeaderEx note = AddColumn("Note", ColumnStyle.Text);
+         note.TextWrap = true;
+         note.IntegralHeight = true;
+         Show();
+         ListViewItem parent = AddRow(null, "p", "");
+         ListViewItem child = AddRow(parent, "c", "");
+         TextObject text = new TextObject();
+         text.TextWrap = true;
+         text.Add("a note long enough to wrap over some lines");
+         m_list.AddObject(child.SubItems[1], text);
+         m_list.SetHitTestSizing(EvteTo.CustomControls.Win32.HitTestSizing.Header);
+         int count = m_list.Items.Count;
+
+         m_list.SetItemExpandState(parent, false);
+         m_list.SetItemExpandState(parent, true);
+
+         Assert.InRange(count, 4, 10);
+         Assert.Equal(count, m_list.Items.Count);
+         Assert.Same(child, ((ItemInfo)m_list.Items[count - 1].Tag).IntegralItemParent);
+      }
+
+      [Fact]
+      public void IntegralRowsLeaveTheExpandStateOfTheirRow()
+      {
+         AddColumn("Name", ColumnStyle.Text).CanCollapseExpand = true;
+         ColumnHeaderEx note = AddColumn("Note", ColumnStyle.Text);
+         note.TextWrap = true;
+         note.IntegralHeight = true;
+         Show();
+         ListViewItem parent = AddRow(null, "p", "");
+         AddRow(parent, "c", "");
+         AddRow(null, "q", "");
+         TextObject text = new TextObject();
+         text.TextWrap = true;
+         text.Add("a note long enough to wrap over some lines");
+         m_list.AddObject(parent.SubItems[1], text);
+         m_list.CacheFilteredItems = true;
+         m_list.SetItemExpandState(parent, false);
+
+         m_list.SetHitTestSizing(EvteTo.CustomControls.Win32.HitTestSizing.Header);
+         Assert.False(m_list.GetItemExpandState(parent));
+         m_list.SetItemExpandState(parent, true);
+         m_list.DoFilter(null, "q");
+         m_list.DoResetItems();
+
+         Assert.Equal(new[] { "p", "c", "q" }, Texts());
       }
 
       [Fact]
