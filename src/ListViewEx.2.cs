@@ -1367,21 +1367,20 @@ namespace EvteTo.CustomControls
       //*************************************************************************
       // Header layout and saved properties
       //*************************************************************************
-      private const string PROP_KEY = @"Software\EvteTo\CustomControls\ListViewEx";
-      private string m_headerColumnsWidthProp = string.Empty;
-      private string m_propSubkey;
-
       /// <summary>
       /// The column layout as "width,order,hidden" per column, separated by ';'. A hidden column
       /// keeps the width it is shown again with.
       /// </summary>
+      #region public string HeaderColumnsWidthProp
       [Category("Extended Properties"), Description("Column widths, order and hidden state.")]
       public string HeaderColumnsWidthProp
       {
          get { return m_headerColumnsWidthProp; }
          set { m_headerColumnsWidthProp = value; }
       }
+      #endregion
 
+      #region public int CountVisibleRows
       [Browsable(false)]
       public int CountVisibleRows
       {
@@ -1394,11 +1393,13 @@ namespace EvteTo.CustomControls
             return Math.Max(0, (ClientSize.Height - HScrollBarHeight - top) / rowHeight);
          }
       }
+      #endregion
 
       /// <summary>
       /// The registry subkey is the form and control name, taken once so that saving on dispose
       /// uses the same key as loading did. Without a control name nothing is stored.
       /// </summary>
+      #region private string PropSubkey
       private string PropSubkey
       {
          get
@@ -1411,7 +1412,9 @@ namespace EvteTo.CustomControls
             return m_propSubkey;
          }
       }
+      #endregion
 
+      #region private void CreateHeaderControl()
       private void CreateHeaderControl()
       {
          bool created = false;
@@ -1436,11 +1439,13 @@ namespace EvteTo.CustomControls
             HeaderControlIntegral = m_headerControlIntegral;
          }
       }
+      #endregion
 
       /// <summary>
       /// ColumnsEx passes each of its changes on to Columns (CopyColumns); a column added to or
       /// removed from Columns reaches ColumnsEx here.
       /// </summary>
+      #region private void SyncColumns()
       private void SyncColumns()
       {
          bool same = Columns.Count == m_columns.Count;
@@ -1457,7 +1462,9 @@ namespace EvteTo.CustomControls
          }
          m_copyingColumns = false;
       }
+      #endregion
 
+      #region private void CreateFilterControl()
       private void CreateFilterControl()
       {
          if (m_filterControl == null)
@@ -1475,10 +1482,12 @@ namespace EvteTo.CustomControls
          }
          m_filterControl.SetBounds(0, 0, ClientSize.Width, m_filterControl.Height);
       }
+      #endregion
 
       /// <summary>
       /// Hides the filter bar, clearing its filter, or shows it again; the header height follows.
       /// </summary>
+      #region private void OnHideFilterControl()
       private void OnHideFilterControl()
       {
          if (m_filterControl == null)
@@ -1497,7 +1506,9 @@ namespace EvteTo.CustomControls
             SaveProp();
          this.Invalidate();
       }
+      #endregion
 
+      #region public string HeaderColumnsWidthPropToString()
       public string HeaderColumnsWidthPropToString()
       {
          StringBuilder sb = new StringBuilder();
@@ -1511,11 +1522,13 @@ namespace EvteTo.CustomControls
          }
          return sb.ToString();
       }
+      #endregion
 
       /// <summary>
       /// Restores widths, order and hidden state from the registry, or from HeaderColumnsWidthProp
       /// when nothing is stored. A layout saved for another column count is ignored.
       /// </summary>
+      #region private void GetHeaderProp()
       private void GetHeaderProp()
       {
          if (!m_designProp)
@@ -1551,7 +1564,9 @@ namespace EvteTo.CustomControls
                m_columns[index].DisplayIndex = pos;
          }
       }
+      #endregion
 
+      #region public void SaveHeaderProp()
       public void SaveHeaderProp()
       {
          if (!m_designProp)
@@ -1561,10 +1576,12 @@ namespace EvteTo.CustomControls
          if (PropSubkey != null)
             Util.RegKey.SaveProp(PROP_KEY, PropSubkey, "HeaderColumns", m_headerColumnsWidthProp);
       }
+      #endregion
 
       /// <summary>
       /// Restores the filter bar's hidden state and the sorted column.
       /// </summary>
+      #region private void GetProp()
       private void GetProp()
       {
          if (!m_designProp || PropSubkey == null)
@@ -1593,7 +1610,9 @@ namespace EvteTo.CustomControls
             }
          }
       }
+      #endregion
 
+      #region private void SaveProp()
       private void SaveProp()
       {
          if (!m_designProp || (!m_savePropWhenDestroyed && !m_savePropWhenModified) || PropSubkey == null)
@@ -1604,10 +1623,12 @@ namespace EvteTo.CustomControls
          int col = GetSortedColumn(ref order);
          Util.RegKey.SaveProp(PROP_KEY, PropSubkey, "SortColumn", col == -1 ? string.Empty : col + "," + (int)order);
       }
+      #endregion
 
       /// <summary>
       /// The header reports a column resize (-1 while tracking) or a column shown or hidden.
       /// </summary>
+      #region public void HeaderLayoutChanged(int index)
       public void HeaderLayoutChanged(int index)
       {
          RemoveTextBox();
@@ -1626,11 +1647,12 @@ namespace EvteTo.CustomControls
          }
          this.Invalidate();
       }
-      private bool m_hScrollBarVisible;
+      #endregion
 
       /// <summary>
       /// Sizes the column to its widest cell or its heading, as a divider double-click does.
       /// </summary>
+      #region public void StretchColumnEx(int index, bool saveProp)
       public void StretchColumnEx(int index, bool saveProp)
       {
          if (index < 0 || index >= m_columns.Count || !m_headerControl.CanResize(index) || m_columns[index].Hidden)
@@ -1659,10 +1681,12 @@ namespace EvteTo.CustomControls
          if (saveProp)
             SaveHeaderProp();
       }
+      #endregion
 
       /// <summary>
       /// The right-most visible column fills what the other visible columns leave of the width.
       /// </summary>
+      #region private void DoAutoSizeLastCol()
       private void DoAutoSizeLastCol()
       {
          if (!m_autoSizeLastCol || m_columns.Count == 0)
@@ -1680,10 +1704,12 @@ namespace EvteTo.CustomControls
          if (width > 0 && width != m_columns[last].Width)
             m_columns[last].Width = width;
       }
+      #endregion
 
       /// <summary>
       /// The visible columns are scaled together to fill the width; the last one takes the rest.
       /// </summary>
+      #region private void DoAutoSizeColumn()
       private void DoAutoSizeColumn()
       {
          if (!m_autoSizeColumn)
@@ -1713,7 +1739,9 @@ namespace EvteTo.CustomControls
          }
          m_columns[last].Width = Math.Max(0, ClientSize.Width - used);
       }
+      #endregion
 
+      #region protected override void OnResize(EventArgs e)
       protected override void OnResize(EventArgs e)
       {
          base.OnResize(e);
@@ -1725,7 +1753,9 @@ namespace EvteTo.CustomControls
             m_filterControl.Width = ClientSize.Width;
          SetInViewItemsIndices(false);
       }
+      #endregion
 
+      #region private ColumnHeaderEx FindCollapseExpandColumn()
       private ColumnHeaderEx FindCollapseExpandColumn()
       {
          foreach (ColumnHeaderEx column in m_columns)
@@ -1735,14 +1765,18 @@ namespace EvteTo.CustomControls
          }
          return null;
       }
+      #endregion
 
+      #region private bool CollapseExpandColumnFound()
       private bool CollapseExpandColumnFound()
       {
          if (m_collapseExpandColumn == null)
             m_collapseExpandColumn = FindCollapseExpandColumn();
          return m_collapseExpandColumn != null;
       }
+      #endregion
 
+      #region private bool ListHasTextWrapIntegralHeightColumns()
       private bool ListHasTextWrapIntegralHeightColumns()
       {
          foreach (ColumnHeaderEx column in m_columns)
@@ -1752,7 +1786,9 @@ namespace EvteTo.CustomControls
          }
          return false;
       }
+      #endregion
 
+      #region private int VisibleColumnsWidth()
       private int VisibleColumnsWidth()
       {
          int width = 0;
@@ -1763,12 +1799,16 @@ namespace EvteTo.CustomControls
          }
          return width;
       }
+      #endregion
 
+      #region public bool HScrollBarVisible()
       public bool HScrollBarVisible()
       {
          return VisibleColumnsWidth() > ClientSize.Width;
       }
+      #endregion
 
+      #region public bool VScrollBarVisible()
       public bool VScrollBarVisible()
       {
          if (Items.Count == 0)
@@ -1776,17 +1816,21 @@ namespace EvteTo.CustomControls
          int top = TopItem != null ? TopItem.Bounds.Top : m_headerControlHeight;
          return Items.Count * GetItemRect(0).Height > ClientSize.Height - top;
       }
+      #endregion
 
+      #region private void SetPageSize()
       private void SetPageSize()
       {
          m_visibleCount = CountVisibleRows;
          m_pageSize = Math.Max(m_visibleCount, m_pageSizeHint);
       }
+      #endregion
 
       /// <summary>
       /// Marks the rows in view with ItemInfo.InView and raises InViewItemsChanged with the rows
       /// that came in and went out, when the range moved or forceChange is set.
       /// </summary>
+      #region private void SetInViewItemsIndices(bool forceChange)
       private void SetInViewItemsIndices(bool forceChange)
       {
          if (!m_enableShowInView || !IsHandleCreated)
@@ -1821,10 +1865,12 @@ namespace EvteTo.CustomControls
          if (InViewItemsChanged != null)
             InViewItemsChanged(this, e);
       }
+      #endregion
 
       /// <summary>
       /// Gives each row as many integral rows as its wrapped text-wrap cells need lines.
       /// </summary>
+      #region private void InvalidateIntegralHeightItems()
       private void InvalidateIntegralHeightItems()
       {
          if (!IsHandleCreated || !ListHasTextWrapIntegralHeightColumns())
@@ -1857,7 +1903,9 @@ namespace EvteTo.CustomControls
          PutMarkedRows(marked);
          SetRedraw(1);
       }
+      #endregion
 
+      #region private void SetIntegralChildItemCount(ListViewItem item, int count)
       private void SetIntegralChildItemCount(ListViewItem item, int count)
       {
          ItemInfo itemInfo = (ItemInfo)item.Tag;
@@ -1881,38 +1929,48 @@ namespace EvteTo.CustomControls
          }
          itemInfo.Expanded = expanded;
       }
+      #endregion
 
       //*************************************************************************
       // Row kinds and the tree
       //*************************************************************************
+      #region private bool IsIntegralItem(ListViewItem item)
       private bool IsIntegralItem(ListViewItem item)
       {
          ItemInfo itemInfo = item.Tag as ItemInfo;
          return itemInfo != null && itemInfo.IntegralItemParent != null;
       }
+      #endregion
 
+      #region private ListViewItem GetIntegralItemParent(ListViewItem item)
       private ListViewItem GetIntegralItemParent(ListViewItem item)
       {
          ItemInfo itemInfo = item.Tag as ItemInfo;
          return itemInfo != null ? itemInfo.IntegralItemParent : null;
       }
+      #endregion
 
       /// <summary>
       /// An integral row stands for the row it belongs to.
       /// </summary>
+      #region private ListViewItem CheckIntegralItem(ListViewItem item)
       private ListViewItem CheckIntegralItem(ListViewItem item)
       {
          if (IsIntegralItem(item))
             return GetIntegralItemParent(item);
          return item;
       }
+      #endregion
 
+      #region private bool HasIntegralChildItems(ListViewItem item)
       private bool HasIntegralChildItems(ListViewItem item)
       {
          ItemInfo itemInfo = item.Tag as ItemInfo;
          return itemInfo != null && itemInfo.IntegralChildItemCount > 0;
       }
+      #endregion
 
+      #region private void ClearIntegralChildItems(ListViewItem item)
       private void ClearIntegralChildItems(ListViewItem item)
       {
          ItemInfo itemInfo = item.Tag as ItemInfo;
@@ -1930,17 +1988,21 @@ namespace EvteTo.CustomControls
          }
          itemInfo.Expanded = expanded;
       }
+      #endregion
 
+      #region private int GetItemIntegralHeight(ListViewItem item, ItemInfo itemInfo)
       private int GetItemIntegralHeight(ListViewItem item, ItemInfo itemInfo)
       {
          if (itemInfo == null || itemInfo.IntegralChildItemCount == 0)
             return 0;
          return itemInfo.IntegralChildItemCount * item.Bounds.Height;
       }
+      #endregion
 
       /// <summary>
       /// The rectangle of a row together with its integral rows, from an integral row or its owner.
       /// </summary>
+      #region private Rectangle GetIntegralItemRect(ListViewItem item)
       private Rectangle GetIntegralItemRect(ListViewItem item)
       {
          ListViewItem parent = CheckIntegralItem(item);
@@ -1948,10 +2010,12 @@ namespace EvteTo.CustomControls
          rc.Height += GetItemIntegralHeight(parent, parent.Tag as ItemInfo);
          return rc;
       }
+      #endregion
 
       /// <summary>
       /// A row and its integral rows are selected together.
       /// </summary>
+      #region private void DoSelectIntegralItems(ListViewItem item, bool isSelected)
       private void DoSelectIntegralItems(ListViewItem item, bool isSelected)
       {
          ListViewItem parent = CheckIntegralItem(item);
@@ -1970,16 +2034,20 @@ namespace EvteTo.CustomControls
          m_integralItemSelectionChanging = false;
          this.Invalidate(GetIntegralItemRect(parent));
       }
+      #endregion
 
+      #region private bool IsCategoryItem(ListViewItem item)
       private bool IsCategoryItem(ListViewItem item)
       {
          ItemInfo itemInfo = item.Tag as ItemInfo;
          return itemInfo != null && itemInfo.Style == ItemStyle.Category;
       }
+      #endregion
 
       /// <summary>
       /// Category, separator and integral rows are not data rows.
       /// </summary>
+      #region private bool IsExtendedItem(ListViewItem item)
       private bool IsExtendedItem(ListViewItem item)
       {
          ItemInfo itemInfo = item.Tag as ItemInfo;
@@ -1988,27 +2056,33 @@ namespace EvteTo.CustomControls
                  itemInfo.Style == ItemStyle.Separator ||
                  itemInfo.IntegralItemParent != null);
       }
+      #endregion
 
+      #region private bool ItemEnabled(ListViewItem item)
       private bool ItemEnabled(ListViewItem item)
       {
          ItemInfo itemInfo = item.Tag as ItemInfo;
          return itemInfo == null || itemInfo.Enabled;
       }
+      #endregion
 
       /// <summary>
       /// False for a collapsed row, whose child rows are not in Items.
       /// </summary>
+      #region public bool GetItemExpandState(ListViewItem item)
       public bool GetItemExpandState(ListViewItem item)
       {
          ItemInfo itemInfo = item.Tag as ItemInfo;
          return itemInfo == null || itemInfo.Expanded;
       }
+      #endregion
 
       /// <summary>
       /// Expands a row, inserting its child rows (and their expanded children) after it, or
       /// collapses it, taking them out. Before/AfterExpand and Before/AfterCollapse are raised; a
       /// Before handler can cancel.
       /// </summary>
+      #region public void SetItemExpandState(ListViewItem item, bool expand)
       public void SetItemExpandState(ListViewItem item, bool expand)
       {
          ItemInfo itemInfo = item.Tag as ItemInfo;
@@ -2062,7 +2136,9 @@ namespace EvteTo.CustomControls
                AfterCollapse(this, e);
          }
       }
+      #endregion
 
+      #region private int InsertChildItems(ListViewItem item, int index)
       private int InsertChildItems(ListViewItem item, int index)
       {
          ItemInfo itemInfo = (ItemInfo)item.Tag;
@@ -2085,7 +2161,9 @@ namespace EvteTo.CustomControls
          }
          return index;
       }
+      #endregion
 
+      #region private void RemoveChildItems(ListViewItem item)
       private void RemoveChildItems(ListViewItem item)
       {
          ItemInfo itemInfo = (ItemInfo)item.Tag;
@@ -2109,20 +2187,24 @@ namespace EvteTo.CustomControls
             }
          }
       }
+      #endregion
 
       //*************************************************************************
       // Objects in cells
       //*************************************************************************
+      #region public ObjectEx GetObject(ListViewItem.ListViewSubItem subItem)
       public ObjectEx GetObject(ListViewItem.ListViewSubItem subItem)
       {
          ListViewSubItemEx subItemEx = subItem as ListViewSubItemEx;
          return subItemEx != null ? subItemEx.Object : null;
       }
+      #endregion
 
       /// <summary>
       /// Puts an object into a cell; the subitem must be a ListViewSubItemEx. The list becomes the
       /// object's owner and passes on its check box clicks.
       /// </summary>
+      #region public void AddObject(ListViewItem.ListViewSubItem subItem, ObjectEx obj)
       public void AddObject(ListViewItem.ListViewSubItem subItem, ObjectEx obj)
       {
          ((ListViewSubItemEx)subItem).Object = obj;
@@ -2135,7 +2217,9 @@ namespace EvteTo.CustomControls
             checkBoxObject.CheckBoxClicked += new CheckBoxClickedEventHandler(OnCheckBoxObjectClicked);
          }
       }
+      #endregion
 
+      #region public void RemoveObject(ListViewItem.ListViewSubItem subItem)
       public void RemoveObject(ListViewItem.ListViewSubItem subItem)
       {
          ListViewSubItemEx subItemEx = subItem as ListViewSubItemEx;
@@ -2150,18 +2234,22 @@ namespace EvteTo.CustomControls
             ((CheckBoxObject)obj).CheckBoxClicked -= new CheckBoxClickedEventHandler(OnCheckBoxObjectClicked);
          subItemEx.Object = null;
       }
+      #endregion
 
+      #region private void OnCheckBoxObjectClicked(object sender)
       private void OnCheckBoxObjectClicked(object sender)
       {
          OnCheckBoxClicked(sender as CheckBoxObject);
          if (CheckBoxClicked != null)
             CheckBoxClicked(sender);
       }
+      #endregion
 
       /// <summary>
       /// Objects of hidden columns and of rows out of view are hidden, the others shown, except
       /// while the list scrolls horizontally.
       /// </summary>
+      #region private void ShowHideObjects()
       private void ShowHideObjects()
       {
          if (m_headerControl == null || !IsHandleCreated)
@@ -2185,7 +2273,9 @@ namespace EvteTo.CustomControls
             }
          }
       }
+      #endregion
 
+      #region private void ShowObjects(bool show)
       private void ShowObjects(bool show)
       {
          foreach (ListViewItem item in Items)
@@ -2201,7 +2291,9 @@ namespace EvteTo.CustomControls
             }
          }
       }
+      #endregion
 
+      #region private void ResetMouseOverObject()
       private void ResetMouseOverObject()
       {
          if (m_mouseOverObj != null)
@@ -2214,7 +2306,9 @@ namespace EvteTo.CustomControls
             m_resettingMouseOver = false;
          }
       }
+      #endregion
 
+      #region private void ResetMouseOverSubItem()
       private void ResetMouseOverSubItem()
       {
          if (m_mouseOverSubItem != null)
@@ -2224,10 +2318,12 @@ namespace EvteTo.CustomControls
             this.Invalidate();
          }
       }
+      #endregion
 
       /// <summary>
       /// The text shown in a cell: its object's first text, else the subitem text.
       /// </summary>
+      #region private string GetSubItemText(ListViewItem item, int col)
       private string GetSubItemText(ListViewItem item, int col)
       {
          if (col < 0 || col >= item.SubItems.Count)
@@ -2237,10 +2333,12 @@ namespace EvteTo.CustomControls
             return obj.TextList[0] != null ? obj.TextList[0] : string.Empty;
          return item.SubItems[col].Text;
       }
+      #endregion
 
       /// <summary>
       /// Writes a new value into a cell and its object, keeping the cached copy in step.
       /// </summary>
+      #region private void SetSubItemText(ListViewItem item, int col, string text)
       private void SetSubItemText(ListViewItem item, int col, string text)
       {
          ObjectEx obj = GetObject(item.SubItems[col]);
@@ -2251,10 +2349,12 @@ namespace EvteTo.CustomControls
          if (item.ListView == this)
             this.Invalidate(item.Bounds);
       }
+      #endregion
 
       //*************************************************************************
       // Ellipsis button
       //*************************************************************************
+      #region private void RemoveEllipsisTextBoxButton()
       private void RemoveEllipsisTextBoxButton()
       {
          if (m_ellipsisTextBoxButton != null)
@@ -2267,10 +2367,12 @@ namespace EvteTo.CustomControls
             m_ellipsisTextBoxButton = null;
          }
       }
+      #endregion
 
       /// <summary>
       /// True when the cell is an editable ellipsis cell of an enabled data row.
       /// </summary>
+      #region private bool EllipsisTextBoxButtonActive(ListViewItem item, int col)
       private bool EllipsisTextBoxButtonActive(ListViewItem item, int col)
       {
          if (item == null || col < 0 || col >= m_columns.Count || col >= item.SubItems.Count)
@@ -2279,11 +2381,13 @@ namespace EvteTo.CustomControls
          return m_columns[col].TextBoxType == TextBoxType.EllipsisTextBox && m_columns[col].CanEdit &&
                 ItemEnabled(item) && !IsExtendedItem(item) && (obj == null || !obj.Disabled);
       }
+      #endregion
 
       /// <summary>
       /// Raises EllipsisTextBoxEdit for the selected cell; the text a handler leaves is written
       /// back unless it cancels.
       /// </summary>
+      #region private void OnEllipsisTextBoxButtonClick(object sender, EventArgs e)
       private void OnEllipsisTextBoxButtonClick(object sender, EventArgs e)
       {
          ListViewItem item = GetSelectedItem();
@@ -2302,6 +2406,7 @@ namespace EvteTo.CustomControls
          if (!args.Cancel && args.Text != GetSubItemText(item, col))
             SetSubItemText(item, col, args.Text);
       }
+      #endregion
 
       //*************************************************************************
       // Check boxes and radio buttons
@@ -2311,6 +2416,7 @@ namespace EvteTo.CustomControls
       /// the new state goes to the other selected rows when ApplyMultiSelectionChanges is on, and
       /// to child and parent rows when PropagateCheckboxStates is on.
       /// </summary>
+      #region private void DoCheckBoxClicked(ListViewItem item, int col)
       private void DoCheckBoxClicked(ListViewItem item, int col)
       {
          CheckBoxObject checkBox = GetObject(item.SubItems[col]) as CheckBoxObject;
@@ -2343,7 +2449,9 @@ namespace EvteTo.CustomControls
          OnCheckBoxObjectClicked(checkBox);
          this.Invalidate();
       }
+      #endregion
 
+      #region private void SetCheckBoxState(ListViewItem item, int col, CheckBoxState state)
       private void SetCheckBoxState(ListViewItem item, int col, CheckBoxState state)
       {
          CheckBoxObject checkBox = col < item.SubItems.Count ? GetObject(item.SubItems[col]) as CheckBoxObject : null;
@@ -2366,7 +2474,9 @@ namespace EvteTo.CustomControls
          }
          UpdateParentCheckBoxState(itemInfo.ParentItem, col);
       }
+      #endregion
 
+      #region private void SetChildCheckBoxState(ListViewItem item, int col, CheckBoxState state)
       private void SetChildCheckBoxState(ListViewItem item, int col, CheckBoxState state)
       {
          CheckBoxObject checkBox = col < item.SubItems.Count ? GetObject(item.SubItems[col]) as CheckBoxObject : null;
@@ -2381,10 +2491,12 @@ namespace EvteTo.CustomControls
             }
          }
       }
+      #endregion
 
       /// <summary>
       /// A parent is checked when all its children are, unchecked when none is, else tri-state.
       /// </summary>
+      #region private void UpdateParentCheckBoxState(ListViewItem parent, int col)
       private void UpdateParentCheckBoxState(ListViewItem parent, int col)
       {
          while (parent != null)
@@ -2416,10 +2528,12 @@ namespace EvteTo.CustomControls
             parent = parentInfo.ParentItem;
          }
       }
+      #endregion
 
       /// <summary>
       /// A click on a checkbox column's header checks or unchecks the whole column.
       /// </summary>
+      #region private void DoCheckboxColumnClicked(int col)
       private void DoCheckboxColumnClicked(int col)
       {
          CheckBoxState state = m_headerControl.GetCheckBoxState(col) == CheckBoxState.Checked ? CheckBoxState.UnChecked : CheckBoxState.Checked;
@@ -2452,9 +2566,11 @@ namespace EvteTo.CustomControls
          WinUserCall.InvalidateRect(m_hHeaderControl, IntPtr.Zero, 1);
          this.Invalidate();
       }
+      #endregion
 	}
 #endregion
 
+#region ListViewSubItemEx : class
    /// <summary>
    /// A subitem that carries the object drawn in its cell.
    /// </summary>
@@ -2486,4 +2602,5 @@ namespace EvteTo.CustomControls
          set { m_object = value; }
       }
    }
+#endregion
 }

@@ -905,9 +905,6 @@ namespace EvteTo.CustomControls {
             InvalidateContextMenuItem();
       }
 
-      //*************************************************************************
-      // Painting
-      //*************************************************************************
       /// <summary>
       /// With UserPaint on, the list draws the rows itself: the visible rows, and in each the
       /// columns in display order.
@@ -1269,9 +1266,6 @@ namespace EvteTo.CustomControls {
          return -1;
       }
 
-      //*************************************************************************
-      // Mouse and keyboard
-      //*************************************************************************
       private static Point PointFromLParam(IntPtr lParam) {
          int value = lParam.ToInt32();
          return new Point(Win32.WinUserCall.LOWORDER(value), Win32.WinUserCall.HIGHORDER(value));
@@ -1691,11 +1685,6 @@ namespace EvteTo.CustomControls {
          }
       }
 
-      //*************************************************************************
-      // Tree column
-      //*************************************************************************
-      private const int TREE_INDENT = 16;
-
       private static int GetItemLevel(ListViewItem item) {
          int level = 0;
          ItemInfo itemInfo = item.Tag as ItemInfo;
@@ -1734,9 +1723,6 @@ namespace EvteTo.CustomControls {
                      rcButton.Top + (rcButton.Height - size.Height) / 2, size.Width, size.Height);
       }
 
-      //*************************************************************************
-      // In-place editing
-      //*************************************************************************
       private bool CanEditSubItem(ListViewItem item, int col) {
          if (item == null || col < 0 || col >= m_columns.Count || col >= item.SubItems.Count)
             return false;

@@ -1106,11 +1106,6 @@ namespace EvteTo.CustomControls {
             }
         }
 
-        //*************************************************************************
-        // Sorting
-        //*************************************************************************
-        private IComparer m_delayedSorter;
-
         /// <summary>
         /// Sorts by a sortable column: ascending first, then toggling; the other columns lose
         /// their sort order.
@@ -1269,9 +1264,6 @@ namespace EvteTo.CustomControls {
             }
         }
 
-        //*************************************************************************
-        // Filter and refresh
-        //*************************************************************************
         /// <summary>
         /// The column indexes of the filter columns; without columns, every column.
         /// </summary>

@@ -137,6 +137,7 @@ namespace EvteTo.CustomControls
       private bool m_populatingListComplete;
       private bool m_delaySorting;
       private bool m_singleSelect;
+      private bool m_hScrollBarVisible;
 
       private Font m_loadingFont;
       private Font m_categoryFont;
@@ -181,6 +182,8 @@ namespace EvteTo.CustomControls
 
       private string m_displayMessage = string.Empty;
       private string m_loadingProgress = string.Empty;
+      private string m_headerColumnsWidthProp = string.Empty;
+      private string m_propSubkey;
 
       private Color m_sortedColumnBackColor = Color.Empty;
 
@@ -213,6 +216,8 @@ namespace EvteTo.CustomControls
       private const float ELLIPSIS_FONT_SIZE = 5f;
       private const int FILTER_CONTROL_INTEGRAL = 2;
       private const int FILTER_CONTROL_HEIGHT_EX = 2;
+      private const int TREE_INDENT = 16;
+      private const string PROP_KEY = @"Software\EvteTo\CustomControls\ListViewEx";
 
       #endregion
 
@@ -241,6 +246,7 @@ namespace EvteTo.CustomControls
       private ListViewItem m_prevSelectedItem;
       private LabelEditEventArgsEx m_labelEditEventArgsEx;
       private AddClipboardContextMenuEventArgs m_addClipboardContextMenuEventArgs;
+      private IComparer m_delayedSorter;
       
       private Thread m_addItemsThread;
       private ManualResetEvent m_stopAddItemsEvent;
