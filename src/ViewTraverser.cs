@@ -100,74 +100,82 @@ namespace EvteTo.CustomControls
             }
             #endregion
 
-            #region Check current rank sub-iterator
-            // if active view still loops through the filter's ranks
-            if (mCurrentSubIterator != null)
+            // Views stepped to without an entry; a whole round of them ends the walk, also when
+            // cycles repeat without end.
+            int steps = 0;
+            while (true)
             {
-                // if iterator has more
-                if (mCurrentSubIterator.MoveNext())
+                #region Check current rank sub-iterator
+                // if active view still loops through the filter's ranks
+                if (mCurrentSubIterator != null)
                 {
-                    return true; // UseCase1:Break
+                    // if iterator has more
+                    if (mCurrentSubIterator.MoveNext())
+                    {
+                        return true; // UseCase1:Break
+                    }
+                    // Current not more -> dispose it.
+                    DisposeIfIDisposable(mCurrentSubIterator);
+                    mCurrentSubIterator = null;
                 }
-                // Current not more -> dispose it.
-                DisposeIfIDisposable(mCurrentSubIterator);
-                mCurrentSubIterator = null;
-            }
-            #endregion
+                #endregion
 
-            #region Stepping if a filter is done or is not applicatable.
-            // No cycles no filters - stop here
-            if (mMaxCycles == 0)
-            {
-                // A zero cycle count allows no stepping to other views, so enumeration ends after
-                // the first view's entries.
-                Dispose();
-                return false;
-            }
-            int lastPos = mCurrentPos;
-            // False on the first pass so that returning to lastPos only counts as a full loop
-            // after at least one step.
-            bool jumpSwitch = false;    // start with a check if current filter is applicable.
-            do // finding next applicable filter
-            {
-                mCurrentPos++;                     // stepping.
-                // Round robin, e.g. with 3 views position 2 steps to 0.
-                mCurrentPos %= mStrategy.ViewCount; // round robin
-
-                #region Stopping rules
-                // looked through all and returned to the same one again.
-                if (jumpSwitch && lastPos == mCurrentPos)
+                #region Stepping if a filter is done or is not applicatable.
+                // No cycles no filters - stop here
+                if (mMaxCycles == 0)
+                {
+                    // A zero cycle count allows no stepping to other views, so enumeration ends after
+                    // the first view's entries.
+                    Dispose();
+                    return false;
+                }
+                if (steps++ == mStrategy.ViewCount)
                 {
                     Dispose();
                     return false;
                 }
-
-                // Each return to the start view counts one cycle; with maxCycles 2 the second
-                // return ends the enumeration.
-                if (!IsInfiniteCycles && mCurrentPos == mStartPos)
+                int lastPos = mCurrentPos;
+                // False on the first pass so that returning to lastPos only counts as a full loop
+                // after at least one step.
+                bool jumpSwitch = false;    // start with a check if current filter is applicable.
+                do // finding next applicable filter
                 {
-                    mCurrentCycle++;
-                    // maximum cycles reached
-                    if (mCurrentCycle >= mMaxCycles)
+                    mCurrentPos++;                     // stepping.
+                    // Round robin, e.g. with 3 views position 2 steps to 0.
+                    mCurrentPos %= mStrategy.ViewCount; // round robin
+
+                    #region Stopping rules
+                    // looked through all and returned to the same one again.
+                    if (jumpSwitch && lastPos == mCurrentPos)
                     {
                         Dispose();
                         return false;
                     }
-                }
-                #endregion
-                
-                // The strategy may refuse or redirect the index; the loop repeats until the active
-                // index matches the stepped position.
-                mStrategy.ActiveViewIndex = mCurrentPos;
-                jumpSwitch = true;
-            }
-            while (mCurrentPos != mStrategy.ActiveViewIndex);
-            // [Strategy Responsible] remember about while condition (utilized with breakpoint in case view index not set to the same i_pos)
-            mCurrentSubIterator = mStrategy.GetActiveViewTraverser();
-            #endregion
 
-            // Advances the new view's sub-iterator, or steps on when that view is empty.
-            return MoveNext();
+                    // Each return to the start view counts one cycle; with maxCycles 2 the second
+                    // return ends the enumeration.
+                    if (!IsInfiniteCycles && mCurrentPos == mStartPos)
+                    {
+                        mCurrentCycle++;
+                        // maximum cycles reached
+                        if (mCurrentCycle >= mMaxCycles)
+                        {
+                            Dispose();
+                            return false;
+                        }
+                    }
+                    #endregion
+                
+                    // The strategy may refuse or redirect the index; the loop repeats until the active
+                    // index matches the stepped position.
+                    mStrategy.ActiveViewIndex = mCurrentPos;
+                    jumpSwitch = true;
+                }
+                while (mCurrentPos != mStrategy.ActiveViewIndex);
+                // [Strategy Responsible] remember about while condition (utilized with breakpoint in case view index not set to the same i_pos)
+                mCurrentSubIterator = mStrategy.GetActiveViewTraverser();
+                #endregion
+            }
         }
 
         // finding the first initial view that has ranks to return

@@ -54,5 +54,12 @@ namespace EvteTo.CustomControls.Tests
          var s = new Strategy(-1, new[] { "a" }, new[] { "b" });
          Assert.Equal(new object[] { "V0:a", "V1:b" }, Walk(new ViewTraverser(s)));
       }
+
+      [Fact]
+      public void RepeatingWalkOverEmptyViewsEndsWithNothing()
+      {
+         var s = new Strategy(0, new string[0], new string[0]);
+         Assert.Empty(Walk(new ViewTraverser(s, -1)));
+      }
    }
 }
