@@ -75,6 +75,16 @@ namespace EvteTo.CustomControls {
       /// </summary>
       protected void SetControlValues(bool allowUnitChange) {
          SettingUp = true;
+         //If its a hot add limitation and the current memory is less then the restricted min, then the value must jump to restricted min.
+         //Or return value must be rounded to next increment. For ex: If User has 518MB of memory and RestrictedMin value is 512, then user
+         //can't reduce the value. But if user get increased a value to 518MB that would seems fine.
+         if (mDisplayMode == DisplayModes.HotAdd && mValueMB < (mRestrictedMinMB + Increment)) {
+            if (mValueMB > mValueMBOld) {
+               mValueMB = mRestrictedMinMB + Increment;
+            } else if (mValueMB < mValueMBOld) {
+               mValueMB = mRestrictedMinMB;
+            }
+         }
          if (mBarometer.Value != mValueMB) {
             mBarometer.Value = mValueMB;
          }
@@ -200,19 +210,6 @@ namespace EvteTo.CustomControls {
 
          if (max >= min) {
             returnValue = (val > max) ? max : ((val < min) ? min : val);
-            //If its a hot add limitation and the current memory is less then the restricted min, then the value must jump to restricted min.
-            //Or return value must be rounded to next increment. For ex: If User has 518MB of memory and RestrictedMin value is 512, then user
-            //can't reduce the value. But if user get increased a value to 518MB that would seems fine.
-
-            // The rule is in MB, so it applies only while val is shown in MB.
-            if (mDisplayMode == DisplayModes.HotAdd && val == mValueMB && mValueMB < (mRestrictedMinMB + Increment)) {
-
-               if (mValueMB > mValueMBOld) {
-                  returnValue = mRestrictedMinMB + Increment;
-               } else if (mValueMB < mValueMBOld) {
-                  returnValue = mRestrictedMinMB;
-               }
-            }
          }
          return returnValue;
       }

@@ -85,7 +85,7 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
-      public void HotAddLoweringBelowMinimumPlusIncrementJumpsToMinimum()
+      public void HotAddRuleGivesOneValueToValueMBSliderBoxAndValueChanged()
       {
          using (var mc = new MemoryControl())
          {
@@ -96,8 +96,16 @@ namespace EvteTo.CustomControls.Tests
             mc.HotMaxMB = 4096;
             mc.PerfRecMB = 516;
             mc.ValueMB = 1000;
-            Raise(Preset(mc, "Maximum for best &performance"), "OnClick", EventArgs.Empty);
-            Assert.Equal(512m, Child<NumericUpDown>(mc, "mUpDownMemory").Value);
+            ulong told = 0;
+            mc.ValueChanged += e => told = mc.ValueMB;
+            NumericUpDown box = Child<NumericUpDown>(mc, "mUpDownMemory");
+            Barometer slider = Child<Barometer>(mc, "mBarometer");
+
+            Raise(Preset(mc, "Maximum for best &performance"), "OnClick", EventArgs.Empty);   // lowered to 516
+            Assert.Equal(new[] { 512m, 512m, 512m, 512m }, new decimal[] { mc.ValueMB, slider.Value, box.Value, told });
+            mc.ValueMB = 504;
+            box.Value = 512;           // raised to 512
+            Assert.Equal(new[] { 520m, 520m, 520m, 520m }, new decimal[] { mc.ValueMB, slider.Value, box.Value, told });
          }
       }
 
