@@ -116,7 +116,7 @@ namespace EvteTo.CustomControls
 			suf += unitsBase;
 
 			// Only the listed prefix and base pairs get localized text, and the match is
-			// case-sensitive. Any other combination ends with no unit text.
+			// case-sensitive. Any other combination, such as a plain "bps", keeps its text.
 			switch (suf)
 			{
 				case "KBps":
@@ -159,7 +159,6 @@ namespace EvteTo.CustomControls
 					suf = MeltaZaStrings.Common_Util_BVar;
 					break;
 				default:
-					suf = "";
 					break;
 			}
 
@@ -202,10 +201,10 @@ namespace EvteTo.CustomControls
 				// Works only when the suffix text contains unitsBase. Example: for "2 Mbps" with
 				// "bps", loc is 3, and cutting from 1 leaves "2".
 				int loc = result.LastIndexOf(unitsBase);
-				if ((loc != -1) && (loc > 2))
+				if (loc != -1)
 				{
-					// step back over the space character and the unit prefix
-					loc -= 2;
+					// step back to the space character before the unit and its prefix, if any
+					loc = result.LastIndexOf(' ', loc);
 					result = result.Remove(loc, result.Length - loc);
 				}
 			}

@@ -31,6 +31,18 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void RateBelowOneKHasItsUnit()
+      {
+         Assert.Equal("500 bps", Format.NetDelegate(0.5f));
+      }
+
+      [Fact]
+      public void WithoutLabelAnUnprefixedUnitIsCutAlone()
+      {
+         Assert.Equal("500", Format.Storage(500, 0, null, null, "B", 1024, false));
+      }
+
+      [Fact]
       public void MemoryTextHasItsUnit()
       {
          Assert.Equal("4 MB", Format.MemDelegate(4096));
