@@ -41,6 +41,14 @@ namespace EvteTo.CustomControls
                 OnValueAutocorrected(new StringEventArgs(typed));
         }
 
+        protected override void OnLostFocus(EventArgs e)
+        {
+            // Leaving the box validates the typed text as Enter does; the base would clamp it silently.
+            if (UserEdit)
+                ValidateEditText();
+            base.OnLostFocus(e);
+        }
+
         protected virtual void OnValueAutocorrected(StringEventArgs e)
         {
             if (ValueAutocorrected != null)

@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -83,6 +84,27 @@ namespace EvteTo.CustomControls.Tests
             Assert.Equal("20", typed);
             Assert.Equal(1, corrected);
             Assert.Equal(8m, number.Value);
+         }
+      }
+
+      [Fact]
+      public void TypedValueOutOfRangeIsReportedWhenTheBoxIsLeft()
+      {
+         using (Form form = new Form())
+         {
+            DiskCapControl disk = new DiskCapControl();
+            TextBox elsewhere = new TextBox();
+            form.Controls.AddRange(new Control[] { disk, elsewhere });
+            form.Show();
+            disk.Maximum = 500 * GB;
+            int corrected = 0;
+            disk.ValueAutocorrected += delegate { corrected++; };
+            NumericUpdownEx number = (NumericUpdownEx)disk.Controls["nudex"];
+            number.Focus();
+            number.Controls.OfType<TextBox>().Single().Text = "800";   // typed
+            elsewhere.Focus();
+            Assert.Equal(1, corrected);
+            Assert.Equal(500 * GB, disk.Value);
          }
       }
 
