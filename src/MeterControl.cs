@@ -21,6 +21,7 @@ namespace EvteTo.CustomControls {
       /// </summary>
       Bitmap mBack;
       Bitmap mFore;
+      Bitmap mComposedBack, mComposedFore;   // the images the control composed itself
 
       [Category("Appearance"), Description("Minimum represented value (default 0")]
       public long Minimum {
@@ -182,22 +183,23 @@ namespace EvteTo.CustomControls {
       }
       /// <summary>
       /// The composed images depend on the size, segments, thresholds and colours, so a change of
-      /// any of them drops the images; the next paint composes them again.
+      /// any of them drops the images the control composed; the next paint composes them again.
+      /// Images set through the properties stay.
       /// </summary>
       void Recompose() {
-         mBack = null;
-         mFore = null;
+         if (mBack == mComposedBack) mBack = null;
+         if (mFore == mComposedFore) mFore = null;
          Invalidate();
       }
       void ComposeBack() {
-         mBack = new Bitmap(ClientSize.Width, ClientSize.Height);
+         mBack = mComposedBack = new Bitmap(ClientSize.Width, ClientSize.Height);
          Graphics g = Graphics.FromImage(mBack);
          // Base background gray
          g.Clear(Color.FromArgb(210,210,210));
          DrawLines(g);
       }
       void ComposeFore() {
-         mFore = new Bitmap(ClientSize.Width, ClientSize.Height,System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+         mFore = mComposedFore = new Bitmap(ClientSize.Width, ClientSize.Height,System.Drawing.Imaging.PixelFormat.Format32bppArgb);
          Graphics g = Graphics.FromImage(mFore);
          // Base background is transparent
          if (mThreshold1>0) DrawSegments(g, 0, mThreshold1-1, mColor1);

@@ -63,6 +63,27 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void MeterKeepsTheCallersImagesThroughColourAndSizeChanges()
+      {
+         using (var meter = new MeterControl { Size = new Size(100, 10), Value = 50 })
+         using (var back = new Bitmap(200, 10))
+         using (var fore = new Bitmap(200, 10))
+         {
+            using (Graphics g = Graphics.FromImage(back)) g.Clear(Color.Magenta);
+            using (Graphics g = Graphics.FromImage(fore)) g.Clear(Color.Orange);
+            meter.MeterBackgroundImage = back;
+            meter.MeterForegroundImage = fore;
+            meter.Color1 = Color.Red;
+            meter.Size = new Size(200, 10);
+            using (Bitmap bmp = Paint(meter))
+            {
+               Assert.Equal(Color.Orange.ToArgb(), bmp.GetPixel(50, 5).ToArgb());
+               Assert.Equal(Color.Magenta.ToArgb(), bmp.GetPixel(150, 5).ToArgb());
+            }
+         }
+      }
+
+      [Fact]
       public void ScrollTabBtnArrowsScrollLeftPlusOneRightMinusOne()
       {
          using (var form = new Form())
