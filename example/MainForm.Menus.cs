@@ -54,7 +54,7 @@ namespace Example
          size.Maximum = 500L * 1024 * 1024 * 1024;
          size.ValueChanged += delegate { ShowStatus("DiskCapControl: " + size.Value + " bytes, " + size.ValueString); };
          size.ValueAutocorrected += delegate { ShowStatus("DiskCapControl: pulled into range, " + size.ValueString); };
-         AddBox("DiskCapControl (max 500 GB)", size, 180, 50);
+         AddBox("DiskCapControl (max 500 GB)", size, 190, 50);
 
          ListBox hosted = new ListBox();
          hosted.Items.AddRange(new object[] { "Host: esx-01", "CPU: 4", "Memory: 8 GB" });

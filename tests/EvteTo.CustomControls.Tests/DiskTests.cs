@@ -109,6 +109,20 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void NumberBoxShowsTheWidestValueWhole()
+      {
+         using (DiskCapControl disk = new DiskCapControl())
+         {
+            NumericUpdownEx number = (NumericUpdownEx)disk.Controls["nudex"];
+            Control unit = disk.Controls["cmb"];
+            Control spin = number.Controls.Cast<Control>().Single(c => !(c is TextBox));
+            disk.Value = 1023 * GB;    // four digits and eight decimals: "1023.00000000"
+            Assert.True(TextRenderer.MeasureText(number.Text, number.Font, Size.Empty, TextFormatFlags.NoPadding).Width < spin.Left);
+            Assert.True(number.Right <= unit.Left && unit.Right <= disk.Width);
+         }
+      }
+
+      [Fact]
       public void RangeRules()
       {
          using (DiskCapControl disk = new DiskCapControl())
