@@ -1760,11 +1760,24 @@ public class GridViewEx : DataGridView
 
        if (header.ExpandCollapseButtonVisible)
            header.ExpandCollapseButtonExpanded = groupDateSource.IsGroupExpanded(rowIndex);
+       // A change the header asks to show, such as its check box set from code, repaints its row.
+       header.Invalidated -= OnGroupHeaderInvalidated;
+       header.Invalidated += OnGroupHeaderInvalidated;
        header.Bounds = bounds;
        PaintContext paintContext = new PaintContext(graphics);
        header.Paint(paintContext);
 
        graphics.TranslateTransform(offset, 0);
+   }
+
+   private void OnGroupHeaderInvalidated(object sender, EventArgs e)
+   {
+       IGroupDataSource groupDataSource = GroupDataSource;
+       for (int i = 0; groupDataSource != null && i < RowCount; i++)
+       {
+           if (groupDataSource.IsIndexOfGroupHeader(i) && groupDataSource.GetGroupHeaderElement(i) == sender)
+               InvalidateRow(i);
+       }
    }
 
    protected override void OnRowHeightInfoNeeded(DataGridViewRowHeightInfoNeededEventArgs e)

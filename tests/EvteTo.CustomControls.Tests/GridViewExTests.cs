@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using EvteTo.CustomControls.GridViewEx;
@@ -98,6 +99,21 @@ namespace EvteTo.CustomControls.Tests
             grid.CurrentCell = grid.Rows[0].Cells[0];
             grid.Key(Keys.Space);
             Assert.Equal(CheckState.Unchecked, rows[0].Header.CheckBox.CheckState);
+         }
+      }
+
+      [Fact]
+      public void GroupCheckBoxSetFromCodeRepaintsItsRow()
+      {
+         GroupRows rows = new GroupRows().Group("G1", "a").Group("G2", "b");
+         using (TestGrid grid = new TestGrid(rows))
+         {
+            grid.ShowGroupCheckBoxes = true;
+            grid.Refresh();
+            List<Rectangle> invalidated = new List<Rectangle>();
+            grid.Invalidated += (sender, e) => invalidated.Add(e.InvalidRect);
+            rows[2].Header.CheckBox.CheckState = CheckState.Checked;
+            Assert.Equal(new[] { grid.GetRowDisplayRectangle(2, true) }, invalidated);
          }
       }
 

@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -18,12 +17,8 @@ namespace EvteTo.CustomControls.GridViewEx.Visuals
       private Padding mPadding;
 
       /// <summary>
-      /// Raised when a property of the element changes.
-      /// </summary>
-      public event PropertyChangedEventHandler PropertyChanged;
-
-      /// <summary>
-      /// Raised when the element needs to be painted again.
+      /// Raised when the element needs to be painted again; a group header raises it for its parts
+      /// too, and the grid that painted the header repaints the header's row.
       /// </summary>
       public event EventHandler Invalidated;
 
@@ -111,12 +106,11 @@ namespace EvteTo.CustomControls.GridViewEx.Visuals
          }
       }
 
+      /// <summary>
+      /// Called when a property of the element changes; a change that shows calls Invalidate.
+      /// </summary>
       protected virtual void OnPropertyChanged(string propertyName)
       {
-         if (PropertyChanged != null)
-         {
-            PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
-         }
       }
 
       public void Invalidate()

@@ -27,6 +27,8 @@ namespace EvteTo.CustomControls.GridViewEx.Visuals
          mExpandCollapseButton.Padding = new Padding(2, 0, 2, 0);
          mCheckBox = new CheckBoxElement();
          mCheckBox.Padding = new Padding(2, 0, 2, 0);
+         mExpandCollapseButton.Invalidated += delegate { Invalidate(); };
+         mCheckBox.Invalidated += delegate { Invalidate(); };
       }
 
       public string Text
