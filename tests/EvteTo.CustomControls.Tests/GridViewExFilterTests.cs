@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Windows.Forms;
 using EvteTo.CustomControls.GridViewEx.ContextMenu;
 using EvteTo.CustomControls.GridViewEx.Controls;
@@ -72,6 +73,19 @@ namespace EvteTo.CustomControls.Tests
             Assert.IsType<Panel>(grid.Parent);
             Assert.Same(form, grid.Parent.Parent);
             Assert.NotNull(Find<GridViewExPropertyFilterControl>(grid.Parent));
+         }
+      }
+
+      [Fact]
+      public void FilterPanelTakesTheColourOfTheGridsParent()
+      {
+         using (Form form = new Form())
+         {
+            GridViewEx.GridViewEx grid = new GridViewEx.GridViewEx();
+            form.Controls.Add(grid);
+            new FilterController(grid, null);
+            form.BackColor = Color.Green;
+            Assert.Equal(Color.Green, grid.Parent.BackColor);
          }
       }
    }

@@ -145,7 +145,8 @@ namespace EvteTo.CustomControls.GridViewEx.Controls
 
       private void OnGridViewParentBackColorChanged(object sender, EventArgs e)
       {
-         mContainerPanel.BackColor = mGridView.Parent.BackColor;
+         // The sender is the grid's first parent; the grid itself now sits in the container panel.
+         mContainerPanel.BackColor = ((Control)sender).BackColor;
       }
 
       private void OnGridViewParentChanged(object sender, EventArgs e)
