@@ -136,7 +136,7 @@ namespace EvteTo.CustomControls.GridViewEx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Filter on {0} or {1}.
+        ///   Looks up a localized string similar to ({0}) Items.
         /// </summary>
         internal static string FilterControl_Format_Multiple {
             get {
@@ -145,7 +145,7 @@ namespace EvteTo.CustomControls.GridViewEx {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Filter on {0}.
+        ///   Looks up a localized string similar to ({0}) Item.
         /// </summary>
         internal static string FilterControl_Format_Simple {
             get {

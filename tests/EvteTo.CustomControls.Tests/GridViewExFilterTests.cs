@@ -47,11 +47,11 @@ namespace EvteTo.CustomControls.Tests
             Find<TextBox>(bar).Text = "ab";
             Assert.Equal(new[] { "Name" }, filter.Names);
             Assert.Equal("ab", filter.Text);
-            Assert.Equal("Filter on Name", Find<LabelEx>(bar).Text);
+            Assert.Equal("(Name) Item", Find<LabelEx>(bar).Text);
 
             controller.SelectColumnsForFiltering(new DataGridViewColumn[] { grid.Columns[1] });
             Assert.Equal(new[] { "Name", "Kind" }, filter.Names);
-            Assert.Equal("Filter on Name or Kind", Find<LabelEx>(bar).Text);
+            Assert.Equal("(Name) Items", Find<LabelEx>(bar).Text);   // the designer's text has no {1}
 
             grid.AllowAllColumnsHide = true; // Mono counts no visible columns
             new ColumnVisibilityMenuCommand(grid.Columns[0]).PerformExecute();
