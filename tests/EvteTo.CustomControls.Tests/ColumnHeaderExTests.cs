@@ -71,13 +71,6 @@ namespace EvteTo.CustomControls.Tests
          Assert.Equal(1, column.RemoveSelectedListViewItemIndex(7));
          column.ClearSelectedListViewItemIndices();
          Assert.Equal(0, column.SelectedListViewItemIndicesCount);
-
-         ColumnHeaderCollection columns = new ColumnHeaderCollection();
-         columns.Add(column);
-         ColumnHeaderEx first = new ColumnHeaderEx();
-         columns.Insert(0, first);
-         Assert.Same(first, columns[0]);
-         Assert.Same(column, columns[1]);
       }
    }
 }

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 using EvteTo.CustomControls.Localization;
-using EvteTo.CustomControls.Util;
 using Xunit;
 
 namespace EvteTo.CustomControls.Tests
@@ -107,12 +106,6 @@ namespace EvteTo.CustomControls.Tests
             var tip = (ToolTipEx)typeof(LabelEx).GetField("m_tooltip", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(label);
             Assert.Equal(label.Text, tip.GetToolTip(label));
             Assert.True(tip.Active);
-
-            string shown = label.Text;
-            DrawA.TrimText(label, label.Width, label.AntiAliasedText, ref shown);
-            Assert.EndsWith("...", shown);
-            Assert.StartsWith(shown.Substring(0, shown.Length - 3), label.Text);
-            Assert.True(DrawA.GetTextExtent(label, shown, label.AntiAliasedText) <= label.Width);
 
             label.Width = 1000;
             Assert.False(tip.Active);

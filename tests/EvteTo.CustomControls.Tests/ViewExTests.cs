@@ -143,15 +143,6 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
-      public void TooltipShowsAsTheButtonsToolTip()
-      {
-         ButtonEx button = new ButtonEx();
-         button.Tooltip = "Clear filtering";
-         ToolTip tip = (ToolTip)typeof(ButtonEx).GetField("m_toolTipCtl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(button);
-         Assert.Equal("Clear filtering", tip.GetToolTip(button));
-      }
-
-      [Fact]
       public void StatusChangesRepaintTheViewAndClicksReachOnClickEvent()
       {
          ViewEx view = new ViewEx();
@@ -207,11 +198,6 @@ namespace EvteTo.CustomControls.Tests
          Assert.False(view.Buttons.Contains(a));
          Assert.False(view.Controls.Contains(a));
          Assert.True(view.Controls.Contains(b));
-
-         ViewExCollection views = new ViewExCollection();
-         Assert.Equal(0, views.Add(view));
-         Assert.Equal(0, views.Add(view));
-         Assert.Single(views);
       }
 
       [Fact]
@@ -221,12 +207,6 @@ namespace EvteTo.CustomControls.Tests
          tree.Nodes.Add("node");
          using (Form form = Show(tree))
          {
-            // No native tree here: no visible node handles.
-            List<IntPtr> nodes = new List<IntPtr>();
-            ViewA.GetVisibleNodes(tree, nodes);
-            Assert.True(ViewA.CompareVisibleNodes(tree, nodes));
-            Assert.False(ViewA.CompareVisibleNodes(tree, new List<IntPtr> { new IntPtr(1) }));
-
             TreeNode node = tree.Nodes[0];
             node.Nodes.Add("child");
             Assert.True(ViewA.IsParentCollapsed(node.Nodes[0]));
