@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -83,6 +84,41 @@ namespace EvteTo.CustomControls.Tests
             Assert.Equal("20", typed);
             Assert.Equal(1, corrected);
             Assert.Equal(8m, number.Value);
+         }
+      }
+
+      [Fact]
+      public void TypedValueOutOfRangeIsReportedWhenTheBoxIsLeft()
+      {
+         using (Form form = new Form())
+         {
+            DiskCapControl disk = new DiskCapControl();
+            TextBox elsewhere = new TextBox();
+            form.Controls.AddRange(new Control[] { disk, elsewhere });
+            form.Show();
+            disk.Maximum = 500 * GB;
+            int corrected = 0;
+            disk.ValueAutocorrected += delegate { corrected++; };
+            NumericUpdownEx number = (NumericUpdownEx)disk.Controls["nudex"];
+            number.Focus();
+            number.Controls.OfType<TextBox>().Single().Text = "800";   // typed
+            elsewhere.Focus();
+            Assert.Equal(1, corrected);
+            Assert.Equal(500 * GB, disk.Value);
+         }
+      }
+
+      [Fact]
+      public void NumberBoxShowsTheWidestValueWhole()
+      {
+         using (DiskCapControl disk = new DiskCapControl())
+         {
+            NumericUpdownEx number = (NumericUpdownEx)disk.Controls["nudex"];
+            Control unit = disk.Controls["cmb"];
+            Control spin = number.Controls.Cast<Control>().Single(c => !(c is TextBox));
+            disk.Value = 1023 * GB;    // four digits and eight decimals: "1023.00000000"
+            Assert.True(TextRenderer.MeasureText(number.Text, number.Font, Size.Empty, TextFormatFlags.NoPadding).Width < spin.Left);
+            Assert.True(number.Right <= unit.Left && unit.Right <= disk.Width);
          }
       }
 

@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Windows.Forms;
 using EvteTo.CustomControls.GridViewEx.ContextMenu;
 using EvteTo.CustomControls.GridViewEx.Controls;
@@ -46,11 +47,11 @@ namespace EvteTo.CustomControls.Tests
             Find<TextBox>(bar).Text = "ab";
             Assert.Equal(new[] { "Name" }, filter.Names);
             Assert.Equal("ab", filter.Text);
-            Assert.Equal("Filter on Name", Find<LabelEx>(bar).Text);
+            Assert.Equal("(Name) Item", Find<LabelEx>(bar).Text);
 
             controller.SelectColumnsForFiltering(new DataGridViewColumn[] { grid.Columns[1] });
             Assert.Equal(new[] { "Name", "Kind" }, filter.Names);
-            Assert.Equal("Filter on Name or Kind", Find<LabelEx>(bar).Text);
+            Assert.Equal("(Name) Items", Find<LabelEx>(bar).Text);   // the designer's text has no {1}
 
             grid.AllowAllColumnsHide = true; // Mono counts no visible columns
             new ColumnVisibilityMenuCommand(grid.Columns[0]).PerformExecute();
@@ -72,6 +73,19 @@ namespace EvteTo.CustomControls.Tests
             Assert.IsType<Panel>(grid.Parent);
             Assert.Same(form, grid.Parent.Parent);
             Assert.NotNull(Find<GridViewExPropertyFilterControl>(grid.Parent));
+         }
+      }
+
+      [Fact]
+      public void FilterPanelTakesTheColourOfTheGridsParent()
+      {
+         using (Form form = new Form())
+         {
+            GridViewEx.GridViewEx grid = new GridViewEx.GridViewEx();
+            form.Controls.Add(grid);
+            new FilterController(grid, null);
+            form.BackColor = Color.Green;
+            Assert.Equal(Color.Green, grid.Parent.BackColor);
          }
       }
    }

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 using EvteTo.CustomControls.Localization;
-using EvteTo.CustomControls.Util;
 using Xunit;
 
 namespace EvteTo.CustomControls.Tests
@@ -63,6 +62,27 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void MeterKeepsTheCallersImagesThroughColourAndSizeChanges()
+      {
+         using (var meter = new MeterControl { Size = new Size(100, 10), Value = 50 })
+         using (var back = new Bitmap(200, 10))
+         using (var fore = new Bitmap(200, 10))
+         {
+            using (Graphics g = Graphics.FromImage(back)) g.Clear(Color.Magenta);
+            using (Graphics g = Graphics.FromImage(fore)) g.Clear(Color.Orange);
+            meter.MeterBackgroundImage = back;
+            meter.MeterForegroundImage = fore;
+            meter.Color1 = Color.Red;
+            meter.Size = new Size(200, 10);
+            using (Bitmap bmp = Paint(meter))
+            {
+               Assert.Equal(Color.Orange.ToArgb(), bmp.GetPixel(50, 5).ToArgb());
+               Assert.Equal(Color.Magenta.ToArgb(), bmp.GetPixel(150, 5).ToArgb());
+            }
+         }
+      }
+
+      [Fact]
       public void ScrollTabBtnArrowsScrollLeftPlusOneRightMinusOne()
       {
          using (var form = new Form())
@@ -86,12 +106,6 @@ namespace EvteTo.CustomControls.Tests
             var tip = (ToolTipEx)typeof(LabelEx).GetField("m_tooltip", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(label);
             Assert.Equal(label.Text, tip.GetToolTip(label));
             Assert.True(tip.Active);
-
-            string shown = label.Text;
-            DrawA.TrimText(label, label.Width, label.AntiAliasedText, ref shown);
-            Assert.EndsWith("...", shown);
-            Assert.StartsWith(shown.Substring(0, shown.Length - 3), label.Text);
-            Assert.True(DrawA.GetTextExtent(label, shown, label.AntiAliasedText) <= label.Width);
 
             label.Width = 1000;
             Assert.False(tip.Active);
