@@ -34,7 +34,7 @@ namespace EvteTo.CustomControls.Tests
          Send(0x0100, (int)key, Point.Empty);
       }
 
-      public void Click(ListViewItem item, int col)
+      public new void Click(ListViewItem item, int col)
       {
          Rectangle rc = GetSubItemRect(item.Index, col);
          Send(0x0201, 0, new Point(rc.Left + rc.Width / 2, rc.Top + rc.Height / 2));
