@@ -1924,7 +1924,7 @@ namespace EvteTo.CustomControls
             rowInfo.Style = ItemStyle.Integral;
             rowInfo.IntegralItemParent = item;
             row.Tag = rowInfo;
-            Items.Insert(item.Index + 1 + itemInfo.IntegralChildItemCount, row);
+            Items.Insert(Items.IndexOf(item) + 1 + itemInfo.IntegralChildItemCount, row);
             itemInfo.AddIntegralChildItem(row);
          }
          itemInfo.Expanded = expanded;
@@ -2115,7 +2115,7 @@ namespace EvteTo.CustomControls
          {
             List<ListViewItem>[] marked = TakeMarkedRows();
             if (expand)
-               InsertChildItems(item, item.Index + 1 + itemInfo.IntegralChildItemCount);
+               InsertChildItems(item, Items.IndexOf(item) + 1 + itemInfo.IntegralChildItemCount);
             else
                RemoveChildItems(item);
             PutMarkedRows(marked);
@@ -2146,7 +2146,7 @@ namespace EvteTo.CustomControls
          {
             if (child.ListView == null)
                Items.Insert(index, child);
-            index = child.Index + 1;
+            index = Items.IndexOf(child) + 1;
             ItemInfo childInfo = child.Tag as ItemInfo;
             if (childInfo != null)
             {

@@ -937,26 +937,50 @@ namespace EvteTo.CustomControls.Tests
       [Fact]
       public void WrappedChildRowsKeepTheirLinesThroughCollapseAndExpand()
       {
-         AddColumn("Name", ColumnStyle.Text);
+         AddColumn("Name", ColumnStyle.Text).CanCollapseExpand = true;
          ColumnHeaderEx note = AddColumn("Note", ColumnStyle.Text);
          note.TextWrap = true;
          note.IntegralHeight = true;
          Show();
          ListViewItem parent = AddRow(null, "p", "");
          ListViewItem child = AddRow(parent, "c", "");
-         TextObject text = new TextObject();
-         text.TextWrap = true;
-         text.Add("a note long enough to wrap over some lines");
-         m_list.AddObject(child.SubItems[1], text);
+         foreach (ListViewItem row in new[] { parent, child })
+         {
+            TextObject text = new TextObject();
+            text.TextWrap = true;
+            text.Add("a note long enough to wrap over some lines");
+            m_list.AddObject(row.SubItems[1], text);
+         }
          m_list.SetHitTestSizing(EvteTo.CustomControls.Win32.HitTestSizing.Header);
-         int count = m_list.Items.Count;
+         Func<List<string>> order = () =>
+         {
+            List<string> rows = new List<string>();
+            foreach (ListViewItem item in m_list.Items)
+            {
+               ItemInfo info = (ItemInfo)item.Tag;
+               rows.Add(info.Style == ItemStyle.Integral ? info.IntegralItemParent.Text + "+" : item.Text);
+            }
+            return rows;
+         };
+         List<string> wrapped = order();
 
          m_list.SetItemExpandState(parent, false);
          m_list.SetItemExpandState(parent, true);
+         m_list.PaintCells();
 
-         Assert.InRange(count, 4, 10);
-         Assert.Equal(count, m_list.Items.Count);
-         Assert.Same(child, ((ItemInfo)m_list.Items[count - 1].Tag).IntegralItemParent);
+         int lines = wrapped.Count / 2 - 1;
+         Assert.InRange(lines, 1, 5);
+         List<string> expected = new List<string>();
+         foreach (string row in new[] { "p", "c" })
+         {
+            expected.Add(row);
+            for (int i = 0; i < lines; i++)
+            {
+               expected.Add(row + "+");
+            }
+         }
+         Assert.Equal(expected, wrapped);
+         Assert.Equal(expected, order());
       }
 
       [Fact]
