@@ -1915,7 +1915,8 @@ namespace EvteTo.CustomControls
          {
             ListViewItem row = (ListViewItem)itemInfo.IntegralChildItems[itemInfo.IntegralChildItemCount - 1];
             itemInfo.RemoveIntegralChildItem(row);
-            Items.Remove(row);
+            if (row.ListView == this)
+               Items.Remove(row);
          }
          while (itemInfo.IntegralChildItemCount < count)
          {
@@ -1973,20 +1974,8 @@ namespace EvteTo.CustomControls
       #region private void ClearIntegralChildItems(ListViewItem item)
       private void ClearIntegralChildItems(ListViewItem item)
       {
-         ItemInfo itemInfo = item.Tag as ItemInfo;
-         if (itemInfo == null || itemInfo.IntegralChildItemCount == 0)
-            return;
-
-         ListViewItem[] rows = new ListViewItem[itemInfo.IntegralChildItemCount];
-         itemInfo.IntegralChildItems.CopyTo(rows);
-         bool expanded = itemInfo.Expanded;
-         foreach (ListViewItem row in rows)
-         {
-            if (row.ListView == this)
-               Items.Remove(row);
-            itemInfo.RemoveIntegralChildItem(row);
-         }
-         itemInfo.Expanded = expanded;
+         if (HasIntegralChildItems(item))
+            SetIntegralChildItemCount(item, 0);
       }
       #endregion
 
