@@ -966,12 +966,6 @@ namespace EvteTo.CustomControls {
       private void DoDrawBackground() {
          if (!IsHandleCreated || m_disposing)
             return;
-         using (Graphics g = CreateGraphics()) {
-            DoDrawBackground(g);
-         }
-      }
-
-      private void DoDrawBackground(Graphics g) {
          string text;
          Font font;
          if (m_loading) {
@@ -990,7 +984,9 @@ namespace EvteTo.CustomControls {
          StringFormat format = new StringFormat();
          format.Alignment = StringAlignment.Center;
          format.LineAlignment = StringAlignment.Center;
-         g.DrawString(text, font, StockResources.SolidBrush(SystemColors.GrayText), rc, format);
+         using (Graphics g = CreateGraphics()) {
+            g.DrawString(text, font, StockResources.SolidBrush(SystemColors.GrayText), rc, format);
+         }
          format.Dispose();
       }
 
