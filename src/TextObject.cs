@@ -34,13 +34,17 @@ namespace EvteTo.CustomControls
          return MouseOver;
       }
 
-      private Font GetLinkFont(Font font, SubitemInfo subitemInfo)
+      /// <summary>
+      /// The underlined font when the column's link behaviour underlines links now; null when
+      /// links draw in the cell's own font.
+      /// </summary>
+      private Font CreateUnderlinedFont(Font font, SubitemInfo subitemInfo)
       {
          if (subitemInfo.m_linkBehavior == LinkBehavior.AlwaysUnderline ||
              (subitemInfo.m_linkBehavior == LinkBehavior.HoverUnderline && IsMouseOver() == true))
             return new Font(font, font.Style | FontStyle.Underline);
 
-         return new Font(font, font.Style);
+         return null;
       }
 
       /// <summary>
@@ -85,8 +89,10 @@ namespace EvteTo.CustomControls
          if (Disabled == true)
             foreColor = linkColor = SystemColors.GrayText;
 
-         using (Font linkFont = GetLinkFont(font, subitemInfo))
+         using (Font underlined = CreateUnderlinedFont(font, subitemInfo))
          {
+            Font linkFont = underlined ?? font;
+
             if (TextWrap == true && ParentObject != null && LinkLabelTextLength() > 0)
             {
                g.DrawString(text, linkFont, StockResources.SolidBrush(linkColor), rcText, format);
