@@ -1753,6 +1753,9 @@ public class GridViewEx : DataGridView
        // narrower than the grid.
        bounds.Width = Math.Max(columnsWidth, this.Width);
 
+       // A change the header asks to show later, such as its check box set from code, repaints its
+       // row; the settings made here are painted now, so they do not ask for another paint.
+       header.Invalidated -= OnGroupHeaderInvalidated;
        if (mAutoUpdateExpandCollapseButtonVisibility)
            header.ExpandCollapseButtonVisible = groupDateSource.GetGroupChildrenCount(rowIndex) > 0 && mEnableGroupCollapsing;
 
@@ -1760,8 +1763,6 @@ public class GridViewEx : DataGridView
 
        if (header.ExpandCollapseButtonVisible)
            header.ExpandCollapseButtonExpanded = groupDateSource.IsGroupExpanded(rowIndex);
-       // A change the header asks to show, such as its check box set from code, repaints its row.
-       header.Invalidated -= OnGroupHeaderInvalidated;
        header.Invalidated += OnGroupHeaderInvalidated;
        header.Bounds = bounds;
        PaintContext paintContext = new PaintContext(graphics);
