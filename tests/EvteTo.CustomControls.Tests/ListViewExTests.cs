@@ -77,6 +77,13 @@ namespace EvteTo.CustomControls.Tests
          return column;
       }
 
+      private void AddWrapColumn()
+      {
+         ColumnHeaderEx note = AddColumn("Note", ColumnStyle.Text);
+         note.TextWrap = true;
+         note.IntegralHeight = true;
+      }
+
       private void Show()
       {
          m_form.Controls.Add(m_list);
@@ -122,6 +129,14 @@ namespace EvteTo.CustomControls.Tests
          return checkBox;
       }
 
+      private void AddWrappedText(ListViewItem item, string note)
+      {
+         TextObject text = new TextObject();
+         text.TextWrap = true;
+         text.Add(note);
+         m_list.AddObject(item.SubItems[1], text);
+      }
+
       [Fact]
       public void PaintsObjectsIntoTheirCells()
       {
@@ -145,9 +160,7 @@ namespace EvteTo.CustomControls.Tests
       public void PaintsATextWrapCellThatFitsInOneLine()
       {
          AddColumn("Name", ColumnStyle.Text);
-         ColumnHeaderEx note = AddColumn("Note", ColumnStyle.Text);
-         note.TextWrap = true;
-         note.IntegralHeight = true;
+         AddWrapColumn();
          Show();
          ListViewItem row = AddRow(null, "a", "");
          TextObject text = new TextObject();
@@ -938,18 +951,13 @@ namespace EvteTo.CustomControls.Tests
       public void WrappedChildRowsKeepTheirLinesThroughCollapseAndExpand()
       {
          AddColumn("Name", ColumnStyle.Text).CanCollapseExpand = true;
-         ColumnHeaderEx note = AddColumn("Note", ColumnStyle.Text);
-         note.TextWrap = true;
-         note.IntegralHeight = true;
+         AddWrapColumn();
          Show();
          ListViewItem parent = AddRow(null, "p", "");
          ListViewItem child = AddRow(parent, "c", "");
          foreach (ListViewItem row in new[] { parent, child })
          {
-            TextObject text = new TextObject();
-            text.TextWrap = true;
-            text.Add("a note long enough to wrap over some lines");
-            m_list.AddObject(row.SubItems[1], text);
+            AddWrappedText(row, "a note long enough to wrap over some lines");
          }
          m_list.SetHitTestSizing(EvteTo.CustomControls.Win32.HitTestSizing.Header);
          Func<List<string>> order = () =>
@@ -987,17 +995,12 @@ namespace EvteTo.CustomControls.Tests
       public void IntegralRowsLeaveTheExpandStateOfTheirRow()
       {
          AddColumn("Name", ColumnStyle.Text).CanCollapseExpand = true;
-         ColumnHeaderEx note = AddColumn("Note", ColumnStyle.Text);
-         note.TextWrap = true;
-         note.IntegralHeight = true;
+         AddWrapColumn();
          Show();
          ListViewItem parent = AddRow(null, "p", "");
          AddRow(parent, "c", "");
          AddRow(null, "q", "");
-         TextObject text = new TextObject();
-         text.TextWrap = true;
-         text.Add("a note long enough to wrap over some lines");
-         m_list.AddObject(parent.SubItems[1], text);
+         AddWrappedText(parent, "a note long enough to wrap over some lines");
          m_list.CacheFilteredItems = true;
          m_list.SetItemExpandState(parent, false);
 
@@ -1039,14 +1042,9 @@ namespace EvteTo.CustomControls.Tests
       public void MarkedCellsStayOnTheirRowsThroughWrapping()
       {
          AddColumn("Name", ColumnStyle.Text);
-         ColumnHeaderEx note = AddColumn("Note", ColumnStyle.Text);
-         note.TextWrap = true;
-         note.IntegralHeight = true;
+         AddWrapColumn();
          Show();
-         TextObject text = new TextObject();
-         text.TextWrap = true;
-         text.Add("one\rtwo");
-         m_list.AddObject(AddRow(null, "a", "").SubItems[1], text);
+         AddWrappedText(AddRow(null, "a", ""), "one\rtwo");
          ListViewItem b = AddRow(null, "b", "");
          m_list.ColumnsEx[0].AddSelectedListViewItemIndex(1);
 
