@@ -137,6 +137,14 @@ namespace EvteTo.CustomControls.Tests
          m_list.AddObject(item.SubItems[1], text);
       }
 
+      private string Copy()
+      {
+         ContextMenuStrip cms = new ContextMenuStrip();
+         m_list.AddClipboardContextMenu(cms, null, false, false);
+         cms.Items[0].PerformClick();
+         return Clipboard.GetText();
+      }
+
       [Fact]
       public void PaintsObjectsIntoTheirCells()
       {
@@ -704,11 +712,8 @@ namespace EvteTo.CustomControls.Tests
          m_list.ColumnsEx[0].AddSelectedListViewItemIndex(0);
 
          m_list.HeaderClick(1);
-         ContextMenuStrip cms = new ContextMenuStrip();
-         m_list.AddClipboardContextMenu(cms, null, false, false);
-         cms.Items[0].PerformClick();
 
-         Assert.Equal("a" + Environment.NewLine, Clipboard.GetText());
+         Assert.Equal("a" + Environment.NewLine, Copy());
       }
 
       [Fact]
@@ -800,11 +805,7 @@ namespace EvteTo.CustomControls.Tests
          AddRow(null, "b", "y");
          m_list.Items[1].Selected = true;
 
-         ContextMenuStrip cms = new ContextMenuStrip();
-         m_list.AddClipboardContextMenu(cms, null, false, false);
-         cms.Items[0].PerformClick();
-
-         Assert.Equal("b" + Environment.NewLine + "y" + Environment.NewLine, Clipboard.GetText());
+         Assert.Equal("b" + Environment.NewLine + "y" + Environment.NewLine, Copy());
       }
 
       [Fact]
@@ -844,11 +845,8 @@ namespace EvteTo.CustomControls.Tests
          m_list.ColumnsEx[0].AddSelectedListViewItemIndex(1);
 
          m_list.RemoveItem(a, false);
-         ContextMenuStrip cms = new ContextMenuStrip();
-         m_list.AddClipboardContextMenu(cms, null, false, false);
-         cms.Items[0].PerformClick();
 
-         Assert.Equal("b" + Environment.NewLine, Clipboard.GetText());
+         Assert.Equal("b" + Environment.NewLine, Copy());
       }
 
       [Fact]
