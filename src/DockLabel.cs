@@ -70,10 +70,10 @@ namespace EvteTo.CustomControls
         {
             if (Dock == DockStyle.Top || Dock == DockStyle.Bottom)
             {
-                // The wider of the current and proposed widths is used, so a narrow proposal does
-                // not shrink the wrap width.
+                // The proposed width is the wrap width; the current width stands in only when no
+                // width is proposed.
                 int width = Size.Width;
-                if (proposedSize.Width > width)
+                if (proposedSize.Width > 0)
                 {
                     width = proposedSize.Width;
                 }

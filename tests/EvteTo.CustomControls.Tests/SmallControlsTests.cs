@@ -32,6 +32,8 @@ namespace EvteTo.CustomControls.Tests
             form.ClientSize = new Size(1000, 300);
             form.PerformLayout();
             Assert.Equal(oneLine, label.Height);
+            // The layout narrowing it again measures at the narrower width.
+            Assert.True(label.GetPreferredSize(new Size(150, 0)).Height > 2 * oneLine);
          }
       }
 
@@ -142,7 +144,7 @@ namespace EvteTo.CustomControls.Tests
          menu.MenuItems.Add(item);
          item.PostInit();
 
-         using (var bmp = new Bitmap(400, 16))
+         using (var bmp = new Bitmap(400, 32))
          using (Graphics g = Graphics.FromImage(bmp))
          {
             g.Clear(Color.White);
@@ -159,6 +161,12 @@ namespace EvteTo.CustomControls.Tests
             menu.OnDrawItem(new MenuItemEx("Wrap", null), new DrawItemEventArgsEx(g, SystemInformation.MenuFont, bounds, 1,
                                                          DrawItemState.Checked, Color.Black, Color.White));
             Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(108, 8).ToArgb());
+
+            // An item twice the image height shows the image scaled to 32x32.
+            g.Clear(Color.White);
+            menu.OnDrawItem(item, new DrawItemEventArgsEx(g, SystemInformation.MenuFont, new Rectangle(100, 0, 200, 32), 0,
+                                                         DrawItemState.None, Color.Black, Color.White));
+            Assert.Equal(Color.Blue.ToArgb(), bmp.GetPixel(120, 28).ToArgb());
          }
       }
 
