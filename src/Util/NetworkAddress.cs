@@ -176,8 +176,9 @@ namespace EvteTo.CustomControls.Util
 
             // Make sure address portion is in valid form
             IPAddress address;
-            // TryParse also accepts short forms such as "10.1", which the dot test lets through.
-            if (!IPAddress.TryParse(addr, out address))
+            // TryParse also accepts short forms such as "10.1", which the dot test lets through,
+            // and IPv6 text with a dotted IPv4 tail, which the family test turns away.
+            if (!IPAddress.TryParse(addr, out address) || address.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork)
             {
                 errorMessage = Resource.GetString("EvteTo.CustomControls.Util.NetworkAddress.InvalidIPv4NetworkAddress");
                 return false;

@@ -37,6 +37,8 @@ namespace EvteTo.CustomControls.Tests
          Assert.Equal("The address prefix must be a number from 0 to 128.", error);
          Assert.True(NetworkAddress.ValidateSubnetMask("255.255.240.0"));
          Assert.False(NetworkAddress.ValidateSubnetMask("255.0.255.0"));
+         Assert.False(NetworkAddress.ValidateIPv4Address("2001:db8::10.0.0.1", false));
+         Assert.False(NetworkAddress.ValidateSubnetMask("2001:db8::255.255.255.0"));
       }
 
       [Fact]
