@@ -35,10 +35,9 @@ namespace EvteTo.CustomControls
             e.Graphics.FillRectangle(
                 EvteTo.CustomControls.Util.StockResources.SolidBrush(BackColor), e.ClipRectangle
             );
-            e.Graphics.DrawString(
-                Text, Font,
-                EvteTo.CustomControls.Util.StockResources.SolidBrush(ForeColor),
-                ClientRectangle
+            // Drawn by the same engine and wrap flag that GetPreferredSize measures with.
+            TextRenderer.DrawText(
+                e.Graphics, Text, Font, ClientRectangle, ForeColor, TextFormatFlags.WordBreak
             );
         }
 
