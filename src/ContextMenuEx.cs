@@ -37,7 +37,7 @@ namespace EvteTo.CustomControls {
          // Each image's width is the strip width divided by count, for example a 160x16 strip with
          // count 10 gives ten 16x16 images. A count of zero or less, or a strip too narrow to give
          // images at least one pixel wide, leaves any earlier image list in place.
-         if (count > 0) {
+         if (count > 0 && bmp.Width >= count) {
             m_imageWidth = bmp.Width/count;
             m_imageHeight = bmp.Height;
             if (m_imageWidth > 0 && m_imageHeight > 0) {
@@ -182,6 +182,7 @@ namespace EvteTo.CustomControls {
          StringFormat format = new StringFormat();
          format.HotkeyPrefix = (mi.ShowHotkeyPrefix ? HotkeyPrefix.Show : HotkeyPrefix.Hide);
          g.DrawString(mi.Text, m_font, textColor, textRect, format);
+         format.Dispose();
          if (mi.ShowShortcut) {
             textRect = diea.Bounds;
             SizeF sizef = g.MeasureString(mi.ShortcutText, m_font);
