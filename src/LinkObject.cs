@@ -340,12 +340,12 @@ namespace EvteTo.CustomControls
                      SetMouseOver();
                      return ObjectHitTest.OnLink;
                   }
-                  else
+                  else if (LinksCount() == 0)
                   {
                      ResetMouseOver();
                   }
                }
-               else if (LinksCount() > 0)
+               if (LinksCount() > 0)
                {
                   foreach (LinkEx linkEx in Links)
                   {
