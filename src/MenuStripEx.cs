@@ -143,7 +143,7 @@ namespace EvteTo.CustomControls
 
         bool MenuItemTraverser(ToolStripMenuItem currentItem, string[] path, TraverserCallback callback)
         {
-            ToolStripDropDown subItems = currentItem.DropDown;
+            ToolStripDropDown subItems = currentItem != null ? currentItem.DropDown : null;
             if (subItems == null)
                 return false;
             return MenuItemTraverser(subItems.Items, path, callback);
