@@ -49,10 +49,9 @@ namespace EvteTo.CustomControls
             // Red pixels in the bitmap become transparent, so red is the key colour for the image.
             m_bitmap.MakeTransparent(System.Drawing.Color.Red);
             BackColor = Color.White;
-            BringToFront();
-            // The control is brought forward before it has a parent; this does not change its
-            // place among the parent's children.
             Parent = parent;
+            // Brought forward once it has a parent, so it sits in front of the parent's children.
+            BringToFront();
             // The control takes the bitmap's size, and the left and right halves are the two hit
             // areas.
             Size = new Size(m_bitmap.Width, m_bitmap.Height);
@@ -137,9 +136,9 @@ namespace EvteTo.CustomControls
                     m_timer.Start();
                 }
 
-                // Fires once straight away, even when the press misses both halves; then the last
-                // direction used, or 0 at first, is sent.
-                ScrollTab(m_scrollDirection);
+                // Fires once straight away when the press hits either half.
+                if (ht != HitTestScrollBtn.None)
+                    ScrollTab(m_scrollDirection);
             }
         }
 
