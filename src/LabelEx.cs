@@ -147,6 +147,7 @@ namespace EvteTo.CustomControls
             {
                 e.Graphics.DrawString(Text, Font, brushFore, this.ClientRectangle, sf);
             }
+            sf.Dispose();
         }
         
         protected override void OnTextChanged(EventArgs e)

@@ -84,6 +84,7 @@ namespace EvteTo.CustomControls {
 
          textRect = new Rectangle(rect.Left+4, rect.Top + yOffset, (int)size.Width+1, (int)size.Height);
          g.DrawString(m_level.ToString(), subitemInfo.m_font, textColor, textRect, rightFormat);
+         rightFormat.Dispose();
 
          int right = rect.Left+(int)size.Width+4;
 
