@@ -68,6 +68,7 @@ namespace EvteTo.CustomControls.Util
             // The comparison ignores case, so stored "True", which is what bool.ToString gives,
             // and "true" both read as true. Any read error returns defaultValue.
             string r = rkey.GetValue(name, defaultValue.ToString()).ToString();
+            rkey.Close();
             return (r.ToLower() == TRUE);
          }
          catch
@@ -90,6 +91,7 @@ namespace EvteTo.CustomControls.Util
                return;
             }
             rkey.SetValue(name, value ? RegKey.TRUE : RegKey.FALSE);
+            rkey.Close();
          }
          catch
          {
