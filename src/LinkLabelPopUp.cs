@@ -149,6 +149,8 @@ namespace EvteTo.CustomControls
             {
                 if(components != null)
                     components.Dispose();
+                if(mPopUp != null)
+                    mPopUp.Dispose();
             }
             base.Dispose( disposing );
         }
