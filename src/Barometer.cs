@@ -78,7 +78,7 @@ namespace EvteTo.CustomControls
         public UInt64 Maximum {
             get { return mMax; }
             set { 
-                if (value >= mMin && 0 == value % mInc) {
+                if (value > mMin && 0 == value % mInc) {
                     if (mVal > value) {
                         _SetValue(value);
                     }
@@ -976,7 +976,8 @@ namespace EvteTo.CustomControls
                     processed = true;
                 }
             }
-            return processed;
+            // Any other key goes on to the base, so the parent form's shortcuts still work.
+            return processed || base.ProcessCmdKey(ref msg, keyData);
         }
 
         #endregion

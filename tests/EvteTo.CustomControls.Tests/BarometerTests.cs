@@ -49,7 +49,8 @@ namespace EvteTo.CustomControls.Tests
 
             b.Value = 55;          // not a multiple of Increment
             b.Value = 100;         // beyond the red maximum
-            Assert.Equal(new[] { "Value=55", "Value=100" }, bad);
+            b.Maximum = 10;        // no range left
+            Assert.Equal(new[] { "Value=55", "Value=100", "Maximum=10" }, bad);
             Assert.Equal(10UL, b.Value);
 
             Barometer.ValueChangingHandler replace = a => a.newValue = 40;
@@ -77,6 +78,25 @@ namespace EvteTo.CustomControls.Tests
             b.Ticks.Add(100, "100");
             b.Press(Keys.Down);
             Assert.Equal(0UL, b.Value);
+         }
+      }
+
+      [Fact]
+      public void OtherCommandKeysReachTheFormsMenu()
+      {
+         using (var form = new Form())
+         {
+            var b = new TestBarometer();
+            var save = new ToolStripMenuItem("Save") { ShortcutKeys = Keys.Control | Keys.S };
+            int saved = 0;
+            save.Click += (s, e) => saved++;
+            var menu = new MenuStrip();
+            menu.Items.Add(new ToolStripMenuItem("File", null, save));
+            form.Controls.AddRange(new Control[] { b, menu });
+            form.MainMenuStrip = menu;
+            form.Show();
+            b.Press(Keys.Control | Keys.S);
+            Assert.Equal(1, saved);
          }
       }
 
