@@ -123,6 +123,9 @@ namespace EvteTo.CustomControls
 				decimal capacity;
 				string  displayFormat;
 				
+				// The box and unit are re-read first, as Value does, so the text shows what the
+				// user entered last.
+				InterpretValue(false);
 				// 1099511627776 is 1024^4, one TB. For example, 1610612736 bytes is below that, so
 				// it shows as "1.5" in the GB format. "g4" keeps four significant digits.
 				if (this.mValue >= 1099511627776)

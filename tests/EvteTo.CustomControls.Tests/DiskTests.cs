@@ -59,6 +59,8 @@ namespace EvteTo.CustomControls.Tests
             Assert.Equal(512 * MB, disk.Value);
             Assert.Equal("512 MB", disk.ValueString);
             Assert.Equal(2, changes);
+            unit.SelectedIndex = 1;
+            Assert.Equal("512 GB", disk.ValueString);   // read before Value
 
             disk.Value = 3 * TB / 2;
             Assert.Equal("TB", unit.Text);
