@@ -112,9 +112,13 @@ namespace EvteTo.CustomControls {
          mRestrictedMaxMB = mBarometer.RedMaximum == null ? mBarometer.GrayMaximum : Math.Min(mBarometer.RedMaximum.Value, mBarometer.GrayMaximum);
          mRestrictedMinMB = mBarometer.RedMinimum == null ? mBarometer.GrayMinimum : Math.Max(mBarometer.RedMinimum.Value, mBarometer.GrayMinimum);
          // An empty range, where min is at or above max, leaves no selectable value, so every
-         // child control is disabled.
+         // child control is disabled. A range with values enables them again.
          if (mRestrictedMinMB >= mRestrictedMaxMB) {
             DisableAllControls();
+         } else {
+            foreach (Control ctrl in Controls) {
+               ctrl.Enabled = true;
+            }
          }
 
          SettingUp = false;

@@ -78,8 +78,11 @@ namespace EvteTo.CustomControls.Tests
          using (var mc = new MemoryControl())
          {
             mc.PolicyMaxMB = 2048;
+            mc.PolicyMinMB = 4096;     // for a moment no size is left
             mc.PolicyMaxMB = 8192;
-            Child<NumericUpDown>(mc, "mUpDownMemory").Value = 6000;
+            NumericUpDown box = Child<NumericUpDown>(mc, "mUpDownMemory");
+            Assert.True(box.Enabled);
+            box.Value = 6000;
             Assert.Equal(6000UL, mc.ValueMB);
          }
       }
