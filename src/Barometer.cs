@@ -183,8 +183,7 @@ namespace EvteTo.CustomControls
                         StrongInvalidate();
                     }
                     if (mVal % mInc > 0) {
-                        mVal -= mVal % mInc;
-                        StrongInvalidate();
+                        _SetValue(mVal - mVal % mInc);
                     }
                     if (mVal < mMin)
                         _SetValue(mMin);
@@ -205,6 +204,7 @@ namespace EvteTo.CustomControls
             get { return mValueColor; }
             set { 
                 mValueColor = value;
+                if (mValueBrush != Brushes.Cyan) mValueBrush.Dispose();
                 mValueBrush = new SolidBrush(value);
                 StrongInvalidate();
             }
@@ -749,8 +749,9 @@ namespace EvteTo.CustomControls
 
             PointF[] pt = new PointF[3];
             pt[0] = (PointF)e.Location;
-            pt[1] = new PointF(e.Location.X, e.Location.Y + mInsetY);
-            pt[2] = new PointF(e.Location.X, e.Location.Y - mInsetY);
+            // The band runs along the value axis, which is the device x axis when horizontal.
+            pt[1] = mIsHorizontal ? new PointF(e.Location.X + mInsetY, e.Location.Y) : new PointF(e.Location.X, e.Location.Y + mInsetY);
+            pt[2] = mIsHorizontal ? new PointF(e.Location.X - mInsetY, e.Location.Y) : new PointF(e.Location.X, e.Location.Y - mInsetY);
             SetTransform(gr);
             gr.TransformPoints(CoordinateSpace.World, CoordinateSpace.Device, pt);
 
@@ -802,6 +803,7 @@ namespace EvteTo.CustomControls
                 foreach (KeyValuePair<UInt64, Color> pair in Markers) {
                     if (pair.Key >= min && pair.Key <= max) {
                         if (first) {
+                            first = false;
                             closest = pair.Key;
                             if (pair.Key > v) {
                                 closestDist = pair.Key - v;
@@ -823,7 +825,9 @@ namespace EvteTo.CustomControls
                         mValueAtCursor = closest;
                         mMouseOver = 
                             closest >= effectiveGrayMin && closest <= effectiveGrayMax;
-                        break;
+                        // Keys are sorted, so none after the first at or above v is nearer.
+                        if (pair.Key >= v)
+                            break;
                     }
                 }
             } else if (mTicks.Count > 0 && pt[0].X < mGaugeLeft) {
@@ -856,7 +860,9 @@ namespace EvteTo.CustomControls
                         mValueAtCursor = closest;
                         mMouseOver = 
                             closest >= effectiveGrayMin && closest <= effectiveGrayMax;
-                        break;
+                        // Keys are sorted, so none after the first at or above v is nearer.
+                        if (pair.Key >= v)
+                            break;
                     }
                 }
             }
@@ -936,6 +942,7 @@ namespace EvteTo.CustomControls
         }
 
         protected override void OnBackColorChanged(EventArgs e) {
+            mBackBrush.Dispose();
             mBackBrush = new SolidBrush(this.BackColor);
             base.OnBackColorChanged (e);
         }
@@ -996,6 +1003,7 @@ namespace EvteTo.CustomControls
                 {
                     components.Dispose();
                 }
+                if (mValueBrush != Brushes.Cyan) mValueBrush.Dispose();
             }
             base.Dispose( disposing );
         }
