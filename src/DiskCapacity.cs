@@ -167,6 +167,7 @@ namespace EvteTo.CustomControls
       }
       protected override void OnPaint( PaintEventArgs e )
       {
+         base.OnPaint(e);
          SolidBrush brushUsed = null;
          SolidBrush brushFree = null;
          Pen pen = null;
