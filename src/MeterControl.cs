@@ -179,6 +179,7 @@ namespace EvteTo.CustomControls {
 
         // The fill covers the full height in the solid colour.
         g.FillRectangle(back1, r1.Left, r1.Top, r1.Width, hei);
+        back2.Dispose();
 
       }
       /// <summary>
@@ -197,6 +198,7 @@ namespace EvteTo.CustomControls {
          // Base background gray
          g.Clear(Color.FromArgb(210,210,210));
          DrawLines(g);
+         g.Dispose();
       }
       void ComposeFore() {
          mFore = mComposedFore = new Bitmap(ClientSize.Width, ClientSize.Height,System.Drawing.Imaging.PixelFormat.Format32bppArgb);
@@ -209,6 +211,7 @@ namespace EvteTo.CustomControls {
          // Dividers are drawn on the foreground too, so segment gaps stay visible over the filled
          // part.
          DrawLines(g);
+         g.Dispose();
       }
       /// <summary>
       /// Clean up any resources being used.
@@ -217,6 +220,9 @@ namespace EvteTo.CustomControls {
          if( disposing ) {
            if (components != null)
               components.Dispose();
+           // Only the images the control composed are its own; a caller's images stay theirs.
+           if (mComposedBack != null) mComposedBack.Dispose();
+           if (mComposedFore != null) mComposedFore.Dispose();
          }
          base.Dispose( disposing );
       }
@@ -279,9 +285,12 @@ namespace EvteTo.CustomControls {
                  // the current value.
                  Region old = e.Graphics.Clip;
                  Rectangle r = new Rectangle(0,0,x2,ClientSize.Height);
-                 e.Graphics.Clip = new Region(r);
+                 Region clip = new Region(r);
+                 e.Graphics.Clip = clip;
                  e.Graphics.DrawImageUnscaled(mFore,0,0,x2,ClientSize.Height);
                  e.Graphics.Clip=old;
+                 clip.Dispose();
+                 old.Dispose();
               }
            }
         }
