@@ -724,7 +724,13 @@ namespace EvteTo.CustomControls {
       }
 
       private void RedistributePresetLabels() {
+         // The old preset labels are no longer in mClickPresets, so they are disposed here.
+         Control[] old = new Control[mFlowPresets.Controls.Count];
+         mFlowPresets.Controls.CopyTo(old, 0);
          mFlowPresets.Controls.Clear();
+         foreach (Control c in old) {
+            c.Dispose();
+         }
          int count = mClickPresets.Count;
          // Labels are added in descending value order, the reverse of mClickPresets.
          for (int i = count - 1; i >= 0; --i) {
