@@ -112,9 +112,13 @@ namespace EvteTo.CustomControls {
          mRestrictedMaxMB = mBarometer.RedMaximum == null ? mBarometer.GrayMaximum : Math.Min(mBarometer.RedMaximum.Value, mBarometer.GrayMaximum);
          mRestrictedMinMB = mBarometer.RedMinimum == null ? mBarometer.GrayMinimum : Math.Max(mBarometer.RedMinimum.Value, mBarometer.GrayMinimum);
          // An empty range, where min is at or above max, leaves no selectable value, so every
-         // child control is disabled.
+         // child control is disabled. A range with values enables them again.
          if (mRestrictedMinMB >= mRestrictedMaxMB) {
             DisableAllControls();
+         } else {
+            foreach (Control ctrl in Controls) {
+               ctrl.Enabled = true;
+            }
          }
 
          SettingUp = false;
@@ -720,7 +724,13 @@ namespace EvteTo.CustomControls {
       }
 
       private void RedistributePresetLabels() {
+         // The old preset labels are no longer in mClickPresets, so they are disposed here.
+         Control[] old = new Control[mFlowPresets.Controls.Count];
+         mFlowPresets.Controls.CopyTo(old, 0);
          mFlowPresets.Controls.Clear();
+         foreach (Control c in old) {
+            c.Dispose();
+         }
          int count = mClickPresets.Count;
          // Labels are added in descending value order, the reverse of mClickPresets.
          for (int i = count - 1; i >= 0; --i) {
