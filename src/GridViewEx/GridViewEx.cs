@@ -1430,10 +1430,10 @@ public class GridViewEx : DataGridView
        {
            columSortable = clickedColumn.SortMode == DataGridViewColumnSortMode.Programmatic;
        }
-       IBindingList bindingList = this.DataSource as IBindingList;
-       // A data source that is not an IBindingList is treated as sortable, and the decision is
-       // left to the column flag.
-       bool dataSourceSortable = bindingList != null ? bindingList.SupportsSorting : true;
+       IBindingList bindingList = ListBindingHelper.GetList(this.DataSource, this.DataMember) as IBindingList;
+       // Only an unbound grid, or one bound to a list that supports sorting (a DataTable through
+       // its view), can sort; then the decision is left to the column flag.
+       bool dataSourceSortable = bindingList != null ? bindingList.SupportsSorting : this.DataSource == null;
        bool isSortable = columSortable & dataSourceSortable;
        if (!isSortable)
            return;
