@@ -103,18 +103,19 @@ namespace EvteTo.CustomControls.Tests
          {
             GridViewExContextMenuManager menu = new GridViewExContextMenuManager();
             menu.ColumnCommandsVisibility = ColumnCommandsVisibility.None;
-            TrackedCommand first = new TrackedCommand("First"), second = new TrackedCommand("Second");
+            TrackedCommand first = new TrackedCommand("First"), second = new TrackedCommand("Second"), child = new TrackedCommand("Child");
+            first.ChildItems.Add(child);
             grid.ContextMenuManager = menu;
             grid.CurrentCell = grid.Rows[0].Cells[0];
 
             menu.SelectionCommands.Add(first);
             RightClick(grid, menu, grid.At(0, 0));
-            Assert.True(first.InMenu);
+            Assert.True(first.InMenu && child.InMenu);
 
             menu.SelectionCommands.Clear();
             menu.SelectionCommands.Add(second);
             RightClick(grid, menu, grid.At(0, 0));
-            Assert.False(first.InMenu);
+            Assert.False(first.InMenu || child.InMenu);
             Assert.True(second.InMenu);
          }
       }

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using EvteTo.CustomControls.GridViewEx;
 using EvteTo.CustomControls.GridViewEx.Columns;
 using EvteTo.CustomControls.GridViewEx.Controls.Editors;
+using EvteTo.CustomControls.GridViewEx.Visuals;
 using Xunit;
 
 namespace EvteTo.CustomControls.Tests
@@ -58,6 +59,19 @@ namespace EvteTo.CustomControls.Tests
       }
 
       [Fact]
+      public void HeaderClickOnAPlainListLeavesItUnsorted()
+      {
+         List<GridRow> rows = new List<GridRow> { new GridRow("b", "kb"), new GridRow("a", "ka") };
+         using (TestGrid grid = new TestGrid(rows))
+         {
+            grid.Down(grid.At(0, -1));
+            grid.Up(grid.At(0, -1));
+            Assert.Equal("b", rows[0].Name);
+            Assert.Equal(SortOrder.None, grid.Columns[0].HeaderCell.SortGlyphDirection);
+         }
+      }
+
+      [Fact]
       public void GroupsExpandAndCollapseByButtonDoubleClickAndKeys()
       {
          GroupRows rows = new GroupRows().Group("G1", "a", "b").Group("G2", "c");
@@ -100,6 +114,21 @@ namespace EvteTo.CustomControls.Tests
             grid.Key(Keys.Space);
             Assert.Equal(CheckState.Unchecked, rows[0].Header.CheckBox.CheckState);
          }
+      }
+
+      private class RecordingCheckBox : CheckBoxElement
+      {
+         public string Changed;
+         protected override void OnPropertyChanged(string propertyName) { Changed = propertyName; }
+      }
+
+      [Fact]
+      public void CheckBoxToggleReportsTheCheckStateChange()
+      {
+         RecordingCheckBox box = new RecordingCheckBox();
+         box.ToggleCheckState();
+         Assert.Equal(CheckState.Checked, box.CheckState);
+         Assert.Equal("CheckState", box.Changed);
       }
 
       [Fact]
@@ -225,21 +254,21 @@ namespace EvteTo.CustomControls.Tests
          }
       }
 
-      private class IntEditor : IGenericDataEditor<int>
+      private class Editor<T> : IGenericDataEditor<T>
       {
-         public int Data;
+         public T Data;
          public event DataChangedEventHandler DataChanged;
          public Control Control { get { return null; } }
          public bool Readonly { get; set; }
-         public void SetData(int data) { Data = data; }
-         public int GetData() { return Data; }
+         public void SetData(T data) { Data = data; }
+         public T GetData() { return Data; }
          public void Change() { DataChanged(); }
       }
 
       [Fact]
       public void DataEditorAdapterConvertsValuesAndForwardsChanges()
       {
-         IntEditor editor = new IntEditor();
+         Editor<int> editor = new Editor<int>();
          IDataEditor adapter = new IGenericDataEditorToDataEditor<int>(editor);
          int changes = 0;
          adapter.DataChanged += () => changes++;
@@ -252,6 +281,13 @@ namespace EvteTo.CustomControls.Tests
          Assert.Equal(0, editor.Data);
          editor.Change();
          Assert.Equal(1, changes);
+
+         Editor<int?> nullable = new Editor<int?>();
+         new IGenericDataEditorToDataEditor<int?>(nullable).SetData(7);
+         Assert.Equal(7, nullable.Data);
+         Editor<DayOfWeek> day = new Editor<DayOfWeek>();
+         new IGenericDataEditorToDataEditor<DayOfWeek>(day).SetData(2);
+         Assert.Equal(DayOfWeek.Tuesday, day.Data);
       }
    }
 }
