@@ -80,15 +80,21 @@ namespace EvteTo.CustomControls.GridViewEx.Controls.Editors
 			else
 			{
 				object converted = null;
+				// A nullable type takes a value of its underlying type, and an enum its number.
+				Type type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
 				try
 				{
-					// Only InvalidCastException is caught; format and overflow errors from the
-					// conversion reach the caller.
-					converted = Convert.ChangeType(data, typeof(T));
+					// Only a value that cannot be cast is caught; format and overflow errors from
+					// the conversion reach the caller.
+					converted = type.IsEnum ? Enum.ToObject(type, data) : Convert.ChangeType(data, type);
 				}
 				catch (InvalidCastException)
 				{
 					//do nothing
+				}
+				catch (ArgumentException)
+				{
+					//a value an enum cannot take, such as its name, is dropped like a failed cast
 				}
 
 				// A failed cast leaves converted null, so the editor receives default(T) instead
