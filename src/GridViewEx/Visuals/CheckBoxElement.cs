@@ -74,9 +74,9 @@ namespace EvteTo.CustomControls.GridViewEx.Visuals
                break;
          }
 
-         // Unlike the CheckState setter, this writes the field directly, so no "CheckState"
-         // property-changed notification is raised here.
+         // Every state moves to another one, so the change is always reported, as the setter does.
          mCheckState = newValue;
+         OnPropertyChanged("CheckState");
          Invalidate();
       }
 
