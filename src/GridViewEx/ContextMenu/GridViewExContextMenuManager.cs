@@ -127,6 +127,12 @@ namespace EvteTo.CustomControls.GridViewEx.ContextMenu
 		private List<ToolStripMenuItem> mCreatedItems;
 
 		/// <summary>
+		/// This list contains all commands, child commands too, put into the menu by the builder.
+		/// Used to tell them they were removed when the menu is rebuilt.
+		/// </summary>
+		private List<MenuCommand> mAddedCommands;
+
+		/// <summary>
 		/// Temporary list for building the context menu.
 		/// </summary>
 		List<MenuCommand> mCommandsToDisplay;
@@ -292,6 +298,7 @@ namespace EvteTo.CustomControls.GridViewEx.ContextMenu
 			mMenuStrip = new ContextMenuStrip();
 			mCreatedDropDowns = new List<ToolStripDropDown>();
 			mCreatedItems = new List<ToolStripMenuItem>();
+			mAddedCommands = new List<MenuCommand>();
 		}
 
 		#endregion
@@ -397,8 +404,8 @@ namespace EvteTo.CustomControls.GridViewEx.ContextMenu
 				return;
 			}
 
-			// The shared list is kept after showing, because this request needs it to notify the
-			// previous commands that they were removed before it is cleared.
+			// The previous request's commands, child commands too, are told they were removed
+			// before this request gathers its own.
 			//make sure no previous references are held to the created menu
 			ClearReferences();
 			mCommandsToDisplay.Clear();
@@ -553,6 +560,7 @@ namespace EvteTo.CustomControls.GridViewEx.ContextMenu
 				// Called for separators as well, and receives the containing drop-down rather than
 				// the item.
 				command.OnAddedToMenu(menuStrip);
+				mAddedCommands.Add(command);
 			}
 		}
 
@@ -717,12 +725,13 @@ namespace EvteTo.CustomControls.GridViewEx.ContextMenu
 			ClearEventSubscriptions();
 
 			//kill refferences to the created context strips
-			foreach (MenuCommand command in mCommandsToDisplay)
+			foreach (MenuCommand command in mAddedCommands)
 			{
-				// The list still holds the previous request's commands at this point, so they are
-				// the ones notified.
+				// The list holds the previous request's commands at every level, so they are the
+				// ones notified.
 				command.OnRemovedFromMenu();
 			}
+			mAddedCommands.Clear();
 		}
 
 		/// <summary>
