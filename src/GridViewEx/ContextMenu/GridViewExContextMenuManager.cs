@@ -301,6 +301,19 @@ namespace EvteTo.CustomControls.GridViewEx.ContextMenu
 			mAddedCommands = new List<MenuCommand>();
 		}
 
+		/// <summary>
+		/// Disposes the context menu strip the manager owns, with its items.
+		/// </summary>
+		/// <param name="disposing">True when called from Dispose.</param>
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				mMenuStrip.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+
 		#endregion
 
 
@@ -714,6 +727,8 @@ namespace EvteTo.CustomControls.GridViewEx.ContextMenu
 			{
 				item.Click -= new EventHandler(MenuItem_Click);
 				item.CheckedChanged -= new EventHandler(MenuItem_CheckedChanged);
+				// The item is not shown again; disposing it also disposes the drop-down it made.
+				item.Dispose();
 			}
 			// Both lists are emptied so each build tracks only its own controls.
 			mCreatedDropDowns.Clear();
