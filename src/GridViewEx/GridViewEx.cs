@@ -233,6 +233,8 @@ public class GridViewEx : DataGridView
        }
        set
        {
+           if (mRowBackgroundActiveBrush != null)
+               mRowBackgroundActiveBrush.Dispose();
            // Color.Transparent is stored as a null brush, which skips the fill entirely instead of
            // drawing with a transparent colour.
            if (value == Color.Transparent)
@@ -264,6 +266,8 @@ public class GridViewEx : DataGridView
        }
        set
        {
+           if (mRowBackgroundInactiveBrush != null)
+               mRowBackgroundInactiveBrush.Dispose();
            if (value == Color.Transparent)
            {
                mRowBackgroundInactiveBrush = null;
@@ -293,6 +297,8 @@ public class GridViewEx : DataGridView
        }
        set
        {
+           if (mRowBackgroundDisabledBrush != null)
+               mRowBackgroundDisabledBrush.Dispose();
            if (value == Color.Transparent)
            {
                mRowBackgroundDisabledBrush = null;
@@ -322,6 +328,8 @@ public class GridViewEx : DataGridView
        }
        set
        {
+           if (mSelectedRowBackgroundActiveBrush != null)
+               mSelectedRowBackgroundActiveBrush.Dispose();
            if (value == Color.Transparent)
            {
                mSelectedRowBackgroundActiveBrush = null;
@@ -351,6 +359,8 @@ public class GridViewEx : DataGridView
        }
        set
        {
+           if (mSelectedRowBackgroundInactiveBrush != null)
+               mSelectedRowBackgroundInactiveBrush.Dispose();
            if (value == Color.Transparent)
            {
                mSelectedRowBackgroundInactiveBrush = null;
@@ -380,6 +390,8 @@ public class GridViewEx : DataGridView
        }
        set
        {
+           if (mRowSelectedBorderActivePen != null)
+               mRowSelectedBorderActivePen.Dispose();
            if (value == Color.Transparent)
            {
                mRowSelectedBorderActivePen = null;
@@ -409,6 +421,8 @@ public class GridViewEx : DataGridView
        }
        set
        {
+           if (mRowSelectedBorderInactivePen != null)
+               mRowSelectedBorderInactivePen.Dispose();
            if (value == Color.Transparent)
            {
                mRowSelectedBorderInactivePen = null;
@@ -438,6 +452,8 @@ public class GridViewEx : DataGridView
        }
        set
        {
+           if (mSelectedCellBorderPen != null)
+               mSelectedCellBorderPen.Dispose();
            if (value == Color.Transparent)
            {
                mSelectedCellBorderPen = null;
@@ -467,6 +483,8 @@ public class GridViewEx : DataGridView
        }
        set
        {
+           if (mSortColumnBackgroundBrush != null)
+               mSortColumnBackgroundBrush.Dispose();
            if (value == Color.Transparent)
            {
                mSortColumnBackgroundBrush = null;
@@ -1066,8 +1084,9 @@ public class GridViewEx : DataGridView
        if (ColumnHeadersVisible)
            PaintHeaderToTheEnd(e.Graphics, clientAreaWithoutBorder);
 
-       // The sort-column tint continues below the last row down to the bottom of the client area.
-       PaintHighlightBelowSortedColumn(e.Graphics, clientAreaWithoutBorder, ColumnHeadersHeight);
+       // The sort-column tint continues below the last row down to the bottom of the client area;
+       // hidden column headers take no height.
+       PaintHighlightBelowSortedColumn(e.Graphics, clientAreaWithoutBorder, ColumnHeadersVisible ? ColumnHeadersHeight : 0);
        PaintMovingColumn(e.Graphics);
    }
 
@@ -1520,8 +1539,9 @@ public class GridViewEx : DataGridView
    {
        DataGridViewColumn resultingColumn = null;
 
-       // Only the header row (index -1) starts a resize; data cells never do.
-       if (cellRowIndex == -1 && cellColumnIndex >= 0)
+       // Only the header row (index -1) starts a resize, and only while AllowColumnResize is set;
+       // data cells never do.
+       if (mAllowColumnResize && cellRowIndex == -1 && cellColumnIndex >= 0)
        {
            DataGridViewColumn cellColumn = this.Columns[cellColumnIndex];
            DataGridViewHeaderCell cellHeader = cellColumn.HeaderCell;
@@ -1700,16 +1720,17 @@ public class GridViewEx : DataGridView
        if (mMouseInputInfo.MouseInputState != GridViewExMouseInputState.MovingColumn) return;
        // A translucent black ghost of the dragged header is drawn, and the insert marker is drawn
        // as two blue 1-pixel lines to match its width of 2.
-       g.FillRectangle(new SolidBrush(Color.FromArgb(128, Color.Black)), mMouseInputInfo.ColumnMovingInfo.CurrentMovingColumnRectangle);
+       using (SolidBrush ghostBrush = new SolidBrush(Color.FromArgb(128, Color.Black)))
+           g.FillRectangle(ghostBrush, mMouseInputInfo.ColumnMovingInfo.CurrentMovingColumnRectangle);
        if (mMouseInputInfo.ColumnMovingInfo.CurrentMarkerRectangle.Width > 0)
        {
-           g.DrawLine(new Pen(Color.Blue),
+           g.DrawLine(Pens.Blue,
                mMouseInputInfo.ColumnMovingInfo.CurrentMarkerRectangle.X,
                mMouseInputInfo.ColumnMovingInfo.CurrentMarkerRectangle.Y,
                mMouseInputInfo.ColumnMovingInfo.CurrentMarkerRectangle.X,
                mMouseInputInfo.ColumnMovingInfo.CurrentMarkerRectangle.Bottom - 1);
 
-           g.DrawLine(new Pen(Color.Blue),
+           g.DrawLine(Pens.Blue,
                mMouseInputInfo.ColumnMovingInfo.CurrentMarkerRectangle.X + 1,
                mMouseInputInfo.ColumnMovingInfo.CurrentMarkerRectangle.Y,
                mMouseInputInfo.ColumnMovingInfo.CurrentMarkerRectangle.X + 1,
