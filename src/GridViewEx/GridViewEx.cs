@@ -1788,6 +1788,7 @@ public class GridViewEx : DataGridView
        header.Bounds = bounds;
        PaintContext paintContext = new PaintContext(graphics);
        header.Paint(paintContext);
+       paintContext.SharedStringFormat.Dispose();
 
        graphics.TranslateTransform(offset, 0);
    }

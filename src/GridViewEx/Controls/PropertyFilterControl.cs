@@ -31,6 +31,7 @@ namespace EvteTo.CustomControls.GridViewEx.Controls
       private ButtonEx mPickFilterColumnsButton;
       private ButtonEx mClearButton;
       private FlowLayoutPanel mButtonPanel;
+      private MultiCheckContextMenu mPickFilterColumnsMenu;
 
       [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden),
        Browsable(false)]
@@ -246,8 +247,13 @@ namespace EvteTo.CustomControls.GridViewEx.Controls
 
       private void DisplayPickFilterColumnsContextMenu()
       {
-         // create the context menu
+         // create the context menu; the one of the previous press has closed, so it is disposed
+         if (mPickFilterColumnsMenu != null)
+         {
+            mPickFilterColumnsMenu.Dispose();
+         }
          MultiCheckContextMenu menu = new MultiCheckContextMenu();
+         mPickFilterColumnsMenu = menu;
          ToolStripMenuItem toolStripMenuItem;
          foreach (PropertyDefinition pd in mPropertyDefinitions)
          {
@@ -350,6 +356,10 @@ namespace EvteTo.CustomControls.GridViewEx.Controls
          if (disposing && components != null)
          {
             components.Dispose();
+         }
+         if (disposing && mPickFilterColumnsMenu != null)
+         {
+            mPickFilterColumnsMenu.Dispose();
          }
          base.Dispose(disposing);
       }

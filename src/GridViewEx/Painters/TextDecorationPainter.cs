@@ -90,7 +90,8 @@ namespace EvteTo.CustomControls.GridViewEx.Painters
          mMinimumSize = Size.Empty;
          mHorizontalAlignment = StringAlignment.Near;
          mVerticalAlignment = StringAlignment.Center;
-         // Every instance makes a new Font and SolidBrush that this class never disposes.
+         // Every instance makes a new Font and SolidBrush that this class disposes only in Clone,
+         // where the copies replace them.
          mTextFont = new Font("Arial", 8);
          mTextBrush = new SolidBrush(Color.Black);
          // Padding(2,0,0,0) means left 2, top 0, right 0, bottom 0.
@@ -103,17 +104,20 @@ namespace EvteTo.CustomControls.GridViewEx.Painters
       {
          // Clone gives the copy its own brush and font, so disposing or changing them on one
          // appearance leaves the other intact; the value-type members are copied as they stand.
-         return new TextPainterAppearance() 
+         TextPainterAppearance clone = new TextPainterAppearance() 
          {
             HorizontalAlignment=HorizontalAlignment ,
             MinimumSize=MinimumSize,
             SizingMode=SizingMode ,
-            TextBrush=(SolidBrush)TextBrush.Clone() , 
-            TextFont=(Font)TextFont.Clone() ,
             TextPadding=TextPadding ,
             TextPosition=TextPosition , 
             VerticalAlignment=VerticalAlignment
          };
+         clone.mTextBrush.Dispose();
+         clone.mTextFont.Dispose();
+         clone.TextBrush = (SolidBrush)TextBrush.Clone();
+         clone.TextFont = (Font)TextFont.Clone();
+         return clone;
       }
 
       #endregion
