@@ -501,25 +501,28 @@ namespace EvteTo.CustomControls
                  keyData == Keys.F8 ||
                  keyData == Keys.F9 ||
                  keyData == Keys.F10 ||
+                 keyData == Keys.F11 ||
                  keyData == Keys.F12;
       }
 
       private void OnFilterTextBoxKeyUp(object sender, KeyEventArgs e)
       {
-         // A keystroke inside the interval cancels the pending tick, so filtering waits until
-         // typing pauses for m_interval ms; the timer is restarted below for editing keys.
-         if (TimerEnabled() && ((Environment.TickCount - m_tickCountStart) < m_interval))
+         // Only letters, digits, the listed OEM punctuation keys, Back and Delete restart the
+         // countdown; function, navigation and modifier keys leave the current filter and a
+         // pending tick alone.
+         bool editKey = Char.IsLetterOrDigit((char)e.KeyData) || IsOemKey(e.KeyData, e.KeyCode) || e.KeyData == Keys.Back || e.KeyData == Keys.Delete;
+
+         // An editing keystroke inside the interval cancels the pending tick, so filtering waits
+         // until typing pauses for m_interval ms; the timer is restarted below.
+         if (editKey && !IsFunctionKey(e.KeyData) && TimerEnabled() && ((Environment.TickCount - m_tickCountStart) < m_interval))
          {
             StopTimer(false);
             m_tickCountStart = 0;
          }
           
-         // Only letters, digits, the listed OEM punctuation keys, Back and Delete restart the
-         // countdown; navigation and modifier keys leave the current filter alone.
-         if(Char.IsLetterOrDigit((char)e.KeyData) || IsOemKey(e.KeyData, e.KeyCode) || e.KeyData == Keys.Back || e.KeyData == Keys.Delete)
+         if(editKey)
          {
-            // F11 is absent from this list, so it counts as an editing key if the cast to char
-            // makes it a letter or digit.
+            // Function keys cast to letters (F1 is 'p'), so they are excluded here.
             if (!IsFunctionKey(e.KeyData) && !TimerEnabled())
             {
                m_tickCountStart = Environment.TickCount;

@@ -436,6 +436,19 @@ namespace EvteTo.CustomControls.Tests
          filter.OnTimer(null, EventArgs.Empty);
          Assert.Equal(new[] { "beta" }, Texts());
 
+         // A capital typed with Shift: the Shift key comes up after the letter, within the pause.
+         System.Reflection.MethodInfo keyUp = typeof(Control).GetMethod("OnKeyUp",
+            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+         filter.FilterTextBox.Text = "Alp";
+         keyUp.Invoke(filter.FilterTextBox, new object[] { new KeyEventArgs(Keys.A | Keys.Shift) });
+         keyUp.Invoke(filter.FilterTextBox, new object[] { new KeyEventArgs(Keys.ShiftKey) });
+         DateTime end = DateTime.Now.AddSeconds(5);
+         while (!Texts().Contains("alpha") && DateTime.Now < end)
+         {
+            Application.DoEvents();
+         }
+         Assert.Equal(new[] { "alpha" }, Texts());
+
          filter.HideMenuOnClick(null, EventArgs.Empty);
          Assert.True(m_list.FilterControlHidden);
          Assert.False(filter.Visible);
