@@ -608,9 +608,11 @@ namespace EvteTo.CustomControls
 
                // WM_SETFONT goes only to the header window, so the list rows keep their own font.
                WinUserCall.SendMessage(m_headerControl.Handle, WinUserConstants.WM_SETFONT, hFont, 0);
-               // The handle is deleted right after WM_SETFONT; the header control is expected to
-               // keep its own copy of the font.
-               WinUserCall.DeleteObject(hFont);
+               // The header keeps only the handle, not a copy, so the handle lives until the next
+               // font replaces it or the list is disposed.
+               if (m_headerHFont != IntPtr.Zero)
+                  WinUserCall.DeleteObject(m_headerHFont);
+               m_headerHFont = hFont;
 
                // The filter box is built after the new font is applied, so its layout uses the
                // final header size.

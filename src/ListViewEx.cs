@@ -142,6 +142,8 @@ namespace EvteTo.CustomControls
       private Font m_loadingFont;
       private Font m_categoryFont;
       private Font m_headerFont;
+      // The GDI font the header window draws with; WM_SETFONT does not copy it.
+      private IntPtr m_headerHFont = IntPtr.Zero;
 
       private int m_headerControlHeight = 17;
       private int m_itemIndex = -1;
@@ -512,6 +514,13 @@ namespace EvteTo.CustomControls
          Win32.WinUserCall.DestroyWindow(m_headerToolTipHandle);
 
          base.Dispose(disposing);
+
+         // The header window is gone with the list, so its GDI font can go too.
+         if (m_headerHFont != IntPtr.Zero)
+         {
+            Win32.WinUserCall.DeleteObject(m_headerHFont);
+            m_headerHFont = IntPtr.Zero;
+         }
       }
 
       protected override CreateParams CreateParams
