@@ -1498,8 +1498,10 @@ namespace EvteTo.CustomControls
                             endColor = Color.White;
                         }
 
-                        System.Drawing.Drawing2D.LinearGradientBrush brush = new System.Drawing.Drawing2D.LinearGradientBrush(rc, startColor, endColor, System.Drawing.Drawing2D.LinearGradientMode.Vertical);
-                        g.FillRectangle(brush, rc);
+                        using (System.Drawing.Drawing2D.LinearGradientBrush brush = new System.Drawing.Drawing2D.LinearGradientBrush(rc, startColor, endColor, System.Drawing.Drawing2D.LinearGradientMode.Vertical))
+                        {
+                            g.FillRectangle(brush, rc);
+                        }
                         // The border is drawn one pixel inside the right and bottom edges because
                         // DrawRectangle paints width+1 by height+1 pixels.
                         g.DrawRectangle(StockResources.Gray192Pen, rc.Left, rc.Top, rc.Width - 1, rc.Height - 1);
@@ -1729,6 +1731,7 @@ namespace EvteTo.CustomControls
                         Rectangle newRect = new Rectangle(left, rc.Top + (int)((rc.Height - itemSize.Height) / 2), width, (int)itemSize.Height);
                         DrawA.DrawString(g, itemFont, text, newRect, itemForeColor, AntiAliasedText(index), format);
                     }
+                    format.Dispose();
                 }
             }
 
