@@ -111,6 +111,18 @@ namespace EvteTo.CustomControls
                 DisposeFont();
             }
 
+            // The image lists are always built by the column itself from its strips and images.
+            if(disposing)
+            {
+                foreach(ImageList imageList in new ImageList[] { m_columnImageList, m_columnImageListEx, m_hdrColumnImageList, m_collapseExpandImageList, m_checkBoxImageList, m_radioButtonImageList })
+                {
+                    if(imageList != null)
+                    {
+                        imageList.Dispose();
+                    }
+                }
+            }
+
             base.Dispose(disposing);
         }
 
@@ -130,13 +142,18 @@ namespace EvteTo.CustomControls
 
 
         /// <summary>
-        /// Sets the font to use for this column. This will not dispose the preexisting font
+        /// Sets the font to use for this column. The preexisting font is disposed only if the column
+        /// may dispose its font (CanDisposeFont)
         /// </summary>
         /// <param name="font">The font to set.</param>
         public void SetFont(Font font)
         {
-            // Any previous font is simply dropped, not disposed. If the new font is shared,
-            // CanDisposeFont should be false so the column's own Dispose leaves it alone.
+            // A previous font the column owns is disposed, as its own Dispose would. If the new font
+            // is shared, CanDisposeFont should be false so neither this nor Dispose releases it.
+            if(m_canDisposeFont && m_font != null && m_font != font)
+            {
+                m_font.Dispose();
+            }
             m_font = font;
         }
         #endregion
