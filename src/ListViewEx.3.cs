@@ -53,14 +53,15 @@ namespace EvteTo.CustomControls {
 
       /// <summary>
       /// The structure is copied into unmanaged memory because the message takes a pointer. The
-      /// block is freed right after the call, since SendMessage returns only once the tooltip has
-      /// handled it.
+      /// block and the copy of its text are freed right after the call, since SendMessage returns
+      /// only once the tooltip has handled it.
       /// </summary>
       private void AddToolToHeaderToolTip(Win32.TOOLINFO ti) {
          IntPtr hglobal = Marshal.AllocHGlobal(ti.cbSize);
          Marshal.StructureToPtr(ti, hglobal, false);
          // TTM_ADDTOOLW
          Win32.WinUserCall.SendMessage(m_headerToolTipHandle, 0x0432, 0, hglobal);
+         Marshal.DestroyStructure(hglobal, typeof(Win32.TOOLINFO));
          Marshal.FreeHGlobal(hglobal);
       }
 
