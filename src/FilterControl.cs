@@ -623,6 +623,8 @@ namespace EvteTo.CustomControls
                 cms.Items.Add(m);
             }
 
+            // Built for this showing only: disposed once closed and the clicked item's handler ran.
+            cms.Closed += delegate { cms.BeginInvoke(new MethodInvoker(cms.Dispose)); };
             cms.Show(this, this.PointToClient(Cursor.Position)); //Show context menu
         }
       
@@ -736,6 +738,9 @@ namespace EvteTo.CustomControls
                      Point location = button.Location;
                      int height = button.Size.Height;
                      p = new Point(location.X, location.Y + height);
+                     // Built for this showing only: disposed once closed and the clicked item's
+                     // handler ran.
+                     cms.Closed += delegate { cms.BeginInvoke(new MethodInvoker(cms.Dispose)); };
                      cms.Show(this,p);
                   }
                }

@@ -331,6 +331,8 @@ namespace EvteTo.CustomControls {
                 if (m_columns[colIndex].Selected || m_columns[colIndex].SelectedListViewItemIndicesContains(item.Index)) {
                     ContextMenuStrip menu = new ContextMenuStripEx();
                     AddClipboardContextMenu(menu, null, false, false);
+                    // Built for this showing only: disposed once closed and Copy's handler ran.
+                    menu.Closed += delegate { menu.BeginInvoke(new MethodInvoker(menu.Dispose)); };
                     menu.Show(this, pt);
                     return true;
                 } 
