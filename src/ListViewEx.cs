@@ -395,6 +395,15 @@ namespace EvteTo.CustomControls
             this.Font = new Font("Tahoma", 9.5f);
          }
 
+         // A recreated handle replaces the fonts, so the previous ones are released first.
+         if (m_loadingFont != null)
+         {
+            m_loadingFont.Dispose();
+         }
+         if (m_categoryFont != null)
+         {
+            m_categoryFont.Dispose();
+         }
          m_loadingFont = new Font("Tahoma", 14f, FontStyle.Bold);
          m_categoryFont = new Font("Tahoma", 8.25f, FontStyle.Bold,
                                    GraphicsUnit.Point, ((byte)(0)));
@@ -402,6 +411,10 @@ namespace EvteTo.CustomControls
          m_cxPrev = this.Width;
          m_cyPrev = this.Height;
 
+         if (m_tooltip != null)
+         {
+            m_tooltip.Dispose();
+         }
          m_tooltip = new ToolTipEx();
          m_tooltip.ShowAlways = true;
 
@@ -492,6 +505,17 @@ namespace EvteTo.CustomControls
                m_categoryFont = null;
             }
 
+            if (m_tooltip != null)
+            {
+               m_tooltip.Dispose();
+            }
+
+            if (m_stopAddItemsEvent != null)
+            {
+               m_stopAddItemsEvent.Close();
+               m_addItemsStoppedEvent.Close();
+            }
+
             if (m_filterControl != null)
             {
                // The filter control's font is disposed together with the control itself, so that
@@ -568,7 +592,12 @@ namespace EvteTo.CustomControls
          m_addItemDelegate = aid;
          m_addItemsFinishedDelegate = aifd;
          // The events are manual-reset, so they stay signalled until DoStartAddItems resets them
-         // for each new run. Calling this again replaces them without closing the old ones.
+         // for each new run. Calling this again closes the old ones and replaces them.
+         if (m_stopAddItemsEvent != null)
+         {
+            m_stopAddItemsEvent.Close();
+            m_addItemsStoppedEvent.Close();
+         }
          m_stopAddItemsEvent = new ManualResetEvent(false);
          m_addItemsStoppedEvent = new ManualResetEvent(false);
       }
