@@ -810,11 +810,10 @@ namespace EvteTo.CustomControls {
          decimal val = mUpDownMemory.Value;
          ulong factor = 1;
          ulong actualVal = (ulong)val;
-         // Index 2 is TB and index 1 is GB, matching the MemoryUnits order.
-         if (mCmbUnits.SelectedIndex == 2) {
+         if (mCmbUnits.SelectedIndex == (int) MemoryUnits.TB) {
             actualVal = (actualVal * FORMAT_TB);
             factor = FORMAT_TB;
-         } else if (mCmbUnits.SelectedIndex == 1) {
+         } else if (mCmbUnits.SelectedIndex == (int) MemoryUnits.GB) {
             actualVal = (actualVal * FORMAT_GB);
             factor = FORMAT_GB;
          }
