@@ -16,7 +16,7 @@ namespace EvteTo.CustomControls {
       /// <summary>
       /// All memory values in this control are in MB, so this default is 1048576 MB.
       /// </summary>
-      protected ulong mMaxMB = 1048576; //1 TB
+      protected ulong mMaxMB = FORMAT_TB;
       protected ulong mValueMB = 512;
       /// <summary>
       /// Holds the value from before the last numeric or unit change. ConvertUpDownValueToNewUnit
