@@ -718,7 +718,7 @@ namespace EvteTo.CustomControls {
       private Color GetClickColor(ulong key, Color defaultColor) {
          Color cl = defaultColor;
          if (mBarometer.Markers.ContainsKey(key)) {
-            cl = (Color) mBarometer.Markers[key];
+            cl = mBarometer.Markers[key];
          }
          return cl;
       }
