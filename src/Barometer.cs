@@ -605,8 +605,7 @@ namespace EvteTo.CustomControls
             } else {
                 y = m-mMin;
             }
-            float rv = mBottom + (float)(y * mUnitDelta);
-            return rv;
+            return mBottom + (float)(y * mUnitDelta);
         }
 
         protected virtual void DrawMarker(Graphics gr, UInt64 m, Color c) {
@@ -748,7 +747,7 @@ namespace EvteTo.CustomControls
             }
 
             PointF[] pt = new PointF[3];
-            pt[0] = (PointF)e.Location;
+            pt[0] = e.Location;
             // The band runs along the value axis, which is the device x axis when horizontal.
             pt[1] = mIsHorizontal ? new PointF(e.Location.X + mInsetY, e.Location.Y) : new PointF(e.Location.X, e.Location.Y + mInsetY);
             pt[2] = mIsHorizontal ? new PointF(e.Location.X - mInsetY, e.Location.Y) : new PointF(e.Location.X, e.Location.Y - mInsetY);
