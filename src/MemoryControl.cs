@@ -16,7 +16,7 @@ namespace EvteTo.CustomControls {
       /// <summary>
       /// All memory values in this control are in MB, so this default is 1048576 MB.
       /// </summary>
-      protected ulong mMaxMB = 1048576; //1 TB
+      protected ulong mMaxMB = FORMAT_TB;
       protected ulong mValueMB = 512;
       /// <summary>
       /// Holds the value from before the last numeric or unit change. ConvertUpDownValueToNewUnit
@@ -718,7 +718,7 @@ namespace EvteTo.CustomControls {
       private Color GetClickColor(ulong key, Color defaultColor) {
          Color cl = defaultColor;
          if (mBarometer.Markers.ContainsKey(key)) {
-            cl = (Color) mBarometer.Markers[key];
+            cl = mBarometer.Markers[key];
          }
          return cl;
       }
@@ -810,11 +810,10 @@ namespace EvteTo.CustomControls {
          decimal val = mUpDownMemory.Value;
          ulong factor = 1;
          ulong actualVal = (ulong)val;
-         // Index 2 is TB and index 1 is GB, matching the MemoryUnits order.
-         if (mCmbUnits.SelectedIndex == 2) {
+         if (mCmbUnits.SelectedIndex == (int) MemoryUnits.TB) {
             actualVal = (actualVal * FORMAT_TB);
             factor = FORMAT_TB;
-         } else if (mCmbUnits.SelectedIndex == 1) {
+         } else if (mCmbUnits.SelectedIndex == (int) MemoryUnits.GB) {
             actualVal = (actualVal * FORMAT_GB);
             factor = FORMAT_GB;
          }
