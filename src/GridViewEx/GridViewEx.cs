@@ -1034,7 +1034,7 @@ public class GridViewEx : DataGridView
 
        DataGridViewRow row = Rows[e.RowIndex];
        DataGridViewCell cell = row.Cells[e.ColumnIndex];
-       DataGridViewColumn column2 = Columns[e.ColumnIndex];
+       DataGridViewColumn cellColumn = Columns[e.ColumnIndex];
        
        if (row.Selected)
        {
@@ -1056,7 +1056,7 @@ public class GridViewEx : DataGridView
            paintSelectedCellBorder = false;
            // Only unselected rows get the sort-column tint, so the selection colour is not
            // overwritten.
-           paintSortColumnHighlight = SortedColumn == column2;
+           paintSortColumnHighlight = SortedColumn == cellColumn;
        }
 
        if (paintSortColumnHighlight && mSortColumnBackgroundBrush != null)
@@ -1099,8 +1099,8 @@ public class GridViewEx : DataGridView
        // The part of the header strip to the right of the last column is filled by
        // mRemainingHeaderPainter, so the header looks continuous across the full width.
        int X = headerWidth + clientAreaWithoutBorder.X - HorizontalScrollingOffset;
-       int Y = Math.Min(ColumnHeadersHeight, clientAreaWithoutBorder.Height);
-       Rectangle remainingArea = new Rectangle(X, clientAreaWithoutBorder.Y, clientAreaWithoutBorder.Right - X, Y);
+       int height = Math.Min(ColumnHeadersHeight, clientAreaWithoutBorder.Height);
+       Rectangle remainingArea = new Rectangle(X, clientAreaWithoutBorder.Y, clientAreaWithoutBorder.Right - X, height);
 
        if (remainingArea.Width > 0)
            mRemainingHeaderPainter.Paint(g, remainingArea, 0);
@@ -1440,20 +1440,20 @@ public class GridViewEx : DataGridView
    private void ProcessSort(DataGridViewColumn clickedColumn)
    {
        GridViewExColumnBase gridviewExColumn = clickedColumn as GridViewExColumnBase;
-       bool columSortable;
+       bool columnSortable;
        if (gridviewExColumn != null)
        {
-           columSortable = gridviewExColumn.Sortable;
+           columnSortable = gridviewExColumn.Sortable;
        }
        else
        {
-           columSortable = clickedColumn.SortMode == DataGridViewColumnSortMode.Programmatic;
+           columnSortable = clickedColumn.SortMode == DataGridViewColumnSortMode.Programmatic;
        }
        IBindingList bindingList = ListBindingHelper.GetList(this.DataSource, this.DataMember) as IBindingList;
        // Only an unbound grid, or one bound to a list that supports sorting (a DataTable through
        // its view), can sort; then the decision is left to the column flag.
        bool dataSourceSortable = bindingList != null ? bindingList.SupportsSorting : this.DataSource == null;
-       bool isSortable = columSortable & dataSourceSortable;
+       bool isSortable = columnSortable & dataSourceSortable;
        if (!isSortable)
            return;
 
@@ -1572,18 +1572,18 @@ public class GridViewEx : DataGridView
 
    private Rectangle GetColumnHeaderRectangle(DataGridViewColumn column)
    {
-       Size columhHeaderSize = column.HeaderCell.Size;
+       Size columnHeaderSize = column.HeaderCell.Size;
        Rectangle rectangle = GetCellDisplayRectangle(column.Index, -1, false);
        // GetCellDisplayRectangle returns only the visible part of a header. When the first
        // displayed column is partly scrolled off, X is moved left by the hidden width so the
        // rectangle has the full header size.
-       if (rectangle.Size != columhHeaderSize)
+       if (rectangle.Size != columnHeaderSize)
        {
            if (column == Columns.GetFirstColumn(DataGridViewElementStates.Displayed))
            {
-               rectangle.X = rectangle.X - (columhHeaderSize.Width - rectangle.Width);
+               rectangle.X = rectangle.X - (columnHeaderSize.Width - rectangle.Width);
            }
-           rectangle.Size = columhHeaderSize;
+           rectangle.Size = columnHeaderSize;
        }
        return rectangle;
    }
@@ -1614,11 +1614,11 @@ public class GridViewEx : DataGridView
        Rectangle newRectangle = new Rectangle(newX, info.OriginalMovingColumnRectangle.Y, info.OriginalMovingColumnRectangle.Width, info.OriginalMovingColumnRectangle.Height);
        // The union of the old ghost rectangle, the old marker and the new ones is invalidated, so
        // the previous ghost and marker are erased and the new ones are drawn in a single repaint.
-       Rectangle rectangle2 = Rectangle.Union(newRectangle, info.CurrentMovingColumnRectangle);
+       Rectangle invalidRectangle = Rectangle.Union(newRectangle, info.CurrentMovingColumnRectangle);
        info.CurrentMovingColumnRectangle = newRectangle;
 
        if (info.CurrentMarkerRectangle.Width > 0 && info.CurrentMarkerRectangle.Height > 0)
-           rectangle2 = Rectangle.Union(rectangle2, info.CurrentMarkerRectangle);
+           invalidRectangle = Rectangle.Union(invalidRectangle, info.CurrentMarkerRectangle);
 
        // mouseX is converted to unscrolled column coordinates, which DetermineColumnToInsert
        // measures column widths against.
@@ -1627,8 +1627,8 @@ public class GridViewEx : DataGridView
        Rectangle insertPositionMarker = new Rectangle(insertPosition.Left, newRectangle.Y, 2, newRectangle.Height);
        info.CurrentMarkerRectangle = insertPositionMarker;
        info.InsertPosition = insertPosition;
-       rectangle2 = Rectangle.Union(rectangle2, insertPositionMarker);
-       Invalidate(rectangle2);
+       invalidRectangle = Rectangle.Union(invalidRectangle, insertPositionMarker);
+       Invalidate(invalidRectangle);
    }
    private ColumnInsertPosition DetermineColumnToInsert(int mouseX)
    {
@@ -1679,27 +1679,27 @@ public class GridViewEx : DataGridView
    {
        if (commit)
        {
-           int inserInPosition = mMouseInputInfo.ColumnMovingInfo.InsertPosition.Index;
+           int insertIndex = mMouseInputInfo.ColumnMovingInfo.InsertPosition.Index;
            int movingPosition = mMouseInputInfo.ColumnMovingInfo.MovingColumn.DisplayIndex;
        
-           if (inserInPosition != movingPosition)
+           if (insertIndex != movingPosition)
            {
-               if (inserInPosition < movingPosition)
+               if (insertIndex < movingPosition)
                {
                    // DisplayIndex is stepped down one position at a time rather than set once.
                    // Going from display index 5 to insert index 2 assigns 4, then 3, then 2.
-                   for (int displayIndex = movingPosition - 1; displayIndex >= inserInPosition; displayIndex--)
+                   for (int displayIndex = movingPosition - 1; displayIndex >= insertIndex; displayIndex--)
                    {
                        mMouseInputInfo.ColumnMovingInfo.MovingColumn.DisplayIndex = displayIndex;
                    }
                }
                else
                {
-                   // When moving right, the loop stops before inserInPosition because that index
+                   // When moving right, the loop stops before insertIndex because that index
                    // counts the moving column's own slot. Going from 2 to an insert index of 5
                    // assigns 3, then 4, which places the column just before the column that was at
                    // 5.
-                   for (int displayIndex = movingPosition + 1; displayIndex < inserInPosition; displayIndex++)
+                   for (int displayIndex = movingPosition + 1; displayIndex < insertIndex; displayIndex++)
                    {
                        mMouseInputInfo.ColumnMovingInfo.MovingColumn.DisplayIndex = displayIndex;
                    }
@@ -1756,12 +1756,12 @@ public class GridViewEx : DataGridView
        return (Math.Abs(difX) > MINIMUM_DISTANCE_TO_START_COLUMN_MOVING);
    }
 
-   private void DrawGroupHeader(int rowIndex, Rectangle bounds, Graphics graphics, IGroupDataSource groupDateSource)
+   private void DrawGroupHeader(int rowIndex, Rectangle bounds, Graphics graphics, IGroupDataSource groupDataSource)
    {
-       if (!groupDateSource.IsIndexOfGroupHeader(rowIndex))
+       if (!groupDataSource.IsIndexOfGroupHeader(rowIndex))
            return;
 
-       GroupHeaderElement header = groupDateSource.GetGroupHeaderElement(rowIndex);
+       GroupHeaderElement header = groupDataSource.GetGroupHeaderElement(rowIndex);
        int offset = HorizontalScrollingOffset;
 
        // Header elements keep their bounds in unscrolled coordinates, so the Graphics object is
@@ -1778,12 +1778,12 @@ public class GridViewEx : DataGridView
        // row; the settings made here are painted now, so they do not ask for another paint.
        header.Invalidated -= OnGroupHeaderInvalidated;
        if (mAutoUpdateExpandCollapseButtonVisibility)
-           header.ExpandCollapseButtonVisible = groupDateSource.GetGroupChildrenCount(rowIndex) > 0 && mEnableGroupCollapsing;
+           header.ExpandCollapseButtonVisible = groupDataSource.GetGroupChildrenCount(rowIndex) > 0 && mEnableGroupCollapsing;
 
        header.CheckBox.Visible = mShowGroupCheckBoxes;
 
        if (header.ExpandCollapseButtonVisible)
-           header.ExpandCollapseButtonExpanded = groupDateSource.IsGroupExpanded(rowIndex);
+           header.ExpandCollapseButtonExpanded = groupDataSource.IsGroupExpanded(rowIndex);
        header.Invalidated += OnGroupHeaderInvalidated;
        header.Bounds = bounds;
        PaintContext paintContext = new PaintContext(graphics);
