@@ -22,7 +22,7 @@ namespace EvteTo.CustomControls.GridViewEx
 public class GridViewEx : DataGridView
 {
    #region Fields
-   private Dictionary<object, bool> mPOToSelectedMap;
+   private Dictionary<object, bool> mItemToSelectedMap;
    private bool mSelectionChangeLocked;
    private object mLastCurrentRowDataBoundItem;
    private int mLastCurrentCellColIndex;
@@ -722,7 +722,7 @@ public class GridViewEx : DataGridView
        SetStyle(ControlStyles.ResizeRedraw, true);
        InitializeDefaultValues();
        mRemainingHeaderPainter = CreateDefaultRemainingHeaderPainter();
-       mPOToSelectedMap = new Dictionary<object, bool>();
+       mItemToSelectedMap = new Dictionary<object, bool>();
    } 
 
    private void InitializeDefaultValues()
@@ -824,7 +824,7 @@ public class GridViewEx : DataGridView
    /// </summary>
    public void KeepSelection()
    {
-       mPOToSelectedMap.Clear();
+       mItemToSelectedMap.Clear();
 
        DataGridViewRow row = this.CurrentRow;
        foreach (DataGridViewRow selectedRow in this.SelectedRows)
@@ -839,9 +839,9 @@ public class GridViewEx : DataGridView
                    mLastCurrentCellColIndex = this.CurrentCell.ColumnIndex;
                }
 
-               if (!mPOToSelectedMap.ContainsKey(selectedRow.DataBoundItem))
+               if (!mItemToSelectedMap.ContainsKey(selectedRow.DataBoundItem))
                {
-                   mPOToSelectedMap.Add(selectedRow.DataBoundItem, true);
+                   mItemToSelectedMap.Add(selectedRow.DataBoundItem, true);
                }
            }
        }
@@ -858,9 +858,9 @@ public class GridViewEx : DataGridView
            row.Selected = false;
            if (row.DataBoundItem != null)
            {
-               if (mPOToSelectedMap.ContainsKey(row.DataBoundItem))
+               if (mItemToSelectedMap.ContainsKey(row.DataBoundItem))
                {
-                   row.Selected = mPOToSelectedMap[row.DataBoundItem];
+                   row.Selected = mItemToSelectedMap[row.DataBoundItem];
                }
 
                // mLastCurrentRowDataBoundItem is never cleared, so an item from an earlier Keep
@@ -880,7 +880,7 @@ public class GridViewEx : DataGridView
            this.SetCurrentCellAddressCore(mLastCurrentCellColIndex, lastCurrentRow.Index, false, false, false);
        }
 
-       mPOToSelectedMap.Clear();
+       mItemToSelectedMap.Clear();
    }
    #endregion Public
 
