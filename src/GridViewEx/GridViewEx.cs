@@ -1067,10 +1067,9 @@ public class GridViewEx : DataGridView
        if (paintSelectedCellBorder && mSelectedCellBorderPen != null)
        {
            Rectangle rect;
-           Rectangle cellBounds = e.CellBounds;
            // The rectangle is inset by 1 and shrunk by 3 so the 1-pixel pen stays inside the cell
            // and does not merge into the neighbouring cell's border.
-           rect = new Rectangle(cellBounds.X + 1, e.CellBounds.Y + 1, e.CellBounds.Width - 3,
+           rect = new Rectangle(e.CellBounds.X + 1, e.CellBounds.Y + 1, e.CellBounds.Width - 3,
                                  e.CellBounds.Height - 3);
            e.Graphics.DrawRectangle(mSelectedCellBorderPen, rect);
        }
