@@ -471,9 +471,7 @@ namespace EvteTo.CustomControls.GridViewEx.ContextMenu
 
 			// Hit locations are in grid client coordinates; the strip is shown at screen
 			// coordinates.
-			Point lctPoint = e.Grid.PointToScreen(e.HitLocation);
-
-			mMenuStrip.Show(lctPoint);
+			mMenuStrip.Show(e.Grid.PointToScreen(e.HitLocation));
 		}
 
 		/// <summary>
@@ -612,11 +610,11 @@ namespace EvteTo.CustomControls.GridViewEx.ContextMenu
 			{
 				if (list.Count > 0)
 				{
-					item = new MenuCommand(SEPARATOR_COMMAND_TEXT, (Image)null);
+					item = new MenuCommand(SEPARATOR_COMMAND_TEXT, null);
 					list.Add(item);
 				}
 				//create a new command
-				item = new MenuCommand(Resource.MenuItem_ColumnVisibility, (Image)null);
+				item = new MenuCommand(Resource.MenuItem_ColumnVisibility, null);
 				list.Add(item);
 
 				//now switch the parameter list to the command's child items
@@ -764,8 +762,8 @@ namespace EvteTo.CustomControls.GridViewEx.ContextMenu
 			{
 				// The cast relies on the handler being attached only to ToolStripDropDown
 				// instances in BuildContextMenu.
-				ToolStripDropDown channelMenu = (ToolStripDropDown)sender;
-				ToolStripItem clickedItem = FindSelectedItem(channelMenu.Items);
+				ToolStripDropDown dropDown = (ToolStripDropDown)sender;
+				ToolStripItem clickedItem = FindSelectedItem(dropDown.Items);
 				if (clickedItem != null)
 				{
 					MenuCommand cmd = clickedItem.Tag as MenuCommand;
