@@ -170,12 +170,12 @@ namespace EvteTo.CustomControls.GridViewEx.Controls
          mContainerPanel.BackColor = mGridView.Parent.BackColor;
          mContainerPanel.Anchor = mGridView.Anchor;
          mContainerPanel.Dock = mGridView.Dock;
-         int mGridViewIndex = mParentControlsCollection.IndexOf(mGridView);
-         mParentControlsCollection.RemoveAt(mGridViewIndex);
+         int gridViewIndex = mParentControlsCollection.IndexOf(mGridView);
+         mParentControlsCollection.RemoveAt(gridViewIndex);
          mParentControlsCollection.Add(mContainerPanel);
          // Putting the panel back at the grid's old index keeps the docking order and z-order of
          // the other controls unchanged.
-         mParentControlsCollection.SetChildIndex(mContainerPanel, mGridViewIndex);
+         mParentControlsCollection.SetChildIndex(mContainerPanel, gridViewIndex);
 
          mGridView.Dock = DockStyle.Fill;
          mContainerPanel.Controls.Add(mGridView);
