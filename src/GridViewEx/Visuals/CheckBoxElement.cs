@@ -87,8 +87,8 @@ namespace EvteTo.CustomControls.GridViewEx.Visuals
 
          // The glyph is measured for its current state and placed inside ContentRectangle by
          // Alignment, so it is drawn at its natural size and never stretched.
-         Size chkBoxRect = CheckBoxRenderer.GetGlyphSize(context.Graphics, chkState);
-         Rectangle alignedBounds = LayoutHelper.AlignBounds(ContentRectangle, chkBoxRect, Alignment);
+         Size chkBoxSize = CheckBoxRenderer.GetGlyphSize(context.Graphics, chkState);
+         Rectangle alignedBounds = LayoutHelper.AlignBounds(ContentRectangle, chkBoxSize, Alignment);
 
          CheckBoxRenderer.DrawCheckBox(context.Graphics, alignedBounds.Location, chkState);
       }
