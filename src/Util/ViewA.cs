@@ -27,7 +27,7 @@ namespace EvteTo.CustomControls.Util
       /// </summary>
       public static IntPtr GetFirstVisibleNode(TreeView treeView)
       {
-         return (IntPtr)WinUserCall.SendMessage(
+         return WinUserCall.SendMessage(
              treeView.Handle,
              TreeViewMessages.TVM_GETNEXTITEM,
              (uint)TreeViewGetNext.TVGN_FIRSTVISIBLE,
@@ -50,7 +50,7 @@ namespace EvteTo.CustomControls.Util
 
          while (true)
          {
-            hNode = (IntPtr)WinUserCall.SendMessage(
+            hNode = WinUserCall.SendMessage(
                     treeView.Handle,
                     TreeViewMessages.TVM_GETNEXTITEM,
                     (uint)TreeViewGetNext.TVGN_NEXTVISIBLE,
@@ -87,7 +87,7 @@ namespace EvteTo.CustomControls.Util
          visibleNodes.Add(hNode);
          while (true)
          {
-            hNode = (IntPtr)WinUserCall.SendMessage(
+            hNode = WinUserCall.SendMessage(
                     treeView.Handle,
                     TreeViewMessages.TVM_GETNEXTITEM,
                     (uint)TreeViewGetNext.TVGN_NEXTVISIBLE,
@@ -146,7 +146,7 @@ namespace EvteTo.CustomControls.Util
 
       public static TreeNode GetParentNode(TreeView treeView, IntPtr hNode)
       {
-         IntPtr hParent = (IntPtr)WinUserCall.SendMessage(
+         IntPtr hParent = WinUserCall.SendMessage(
              treeView.Handle,
              TreeViewMessages.TVM_GETNEXTITEM,
              (uint)TreeViewGetNext.TVGN_PARENT,
