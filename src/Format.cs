@@ -23,7 +23,7 @@ namespace EvteTo.CustomControls
 			string format = "F" + precision;
 			
 			// The value is in tenths of a percent. Example: 125 with precision 1 gives "12.5%".
-			return (((float)value/(float)10)).ToString(format) + "%";
+			return (value/10).ToString(format) + "%";
 		}
 
 		/// <summary>
@@ -62,19 +62,19 @@ namespace EvteTo.CustomControls
 				switch (  unitsIn )
 				{
 					case "k":
-						value = (float)value * (float)kb;
+						value = value * kb;
 						break;
 					
 					case "m":
-						value = (float)value * (float)mb;
+						value = value * mb;
 						break;
 					
 					case "g":
-						value = (float)value * (float)gb;
+						value = value * gb;
 						break;
 					
 					case "t":
-						value = (float)value * (float)tb;
+						value = value * tb;
 						break;
 				}
 			}
@@ -88,22 +88,22 @@ namespace EvteTo.CustomControls
 			// scaled. Example: Net(2000) is 2000000 bps, which gives 2 with the Mbps text.
 			if ((value >= tb && null == unitsOut) || (null != unitsOut && "t" == unitsOut))
 			{
-				value /= (float)tb;
+				value /= tb;
 				suf = "T";
 			}
 			else if ((value >= gb && null == unitsOut) || (null != unitsOut && "g" == unitsOut))
 			{
-				value /= (float)gb;
+				value /= gb;
 				suf = "G";
 			}
 			else if ((value >= mb && null == unitsOut) || (null != unitsOut && "m" == unitsOut))
 			{
-				value /= (float)mb;
+				value /= mb;
 				suf = "M";
 			}
 			else if ((value >= kb && null == unitsOut) || (null != unitsOut && "k" == unitsOut))
 			{
-				value /= (float)kb;
+				value /= kb;
 				suf = "K";
 			}
 			else
