@@ -94,7 +94,7 @@ namespace EvteTo.CustomControls
       public string GetAt(int index)
       {
          if ((m_textList != null) && (index >= 0) && (index < m_textList.Count))
-            return (string) m_textList[index];
+            return m_textList[index];
 
          return null;
       }
@@ -297,9 +297,7 @@ namespace EvteTo.CustomControls
          if (objParent != null)
          {
             Rectangle objRC = objParent.Bounds;
-            Rectangle rcInternal = new Rectangle(objRC.Left, objRC.Top, objRC.Width, objParent.LinkedFormattedObjectsCount * objRC.Height);
-                                                           
-            return rcInternal;
+            return new Rectangle(objRC.Left, objRC.Top, objRC.Width, objParent.LinkedFormattedObjectsCount * objRC.Height);
          }
 
          return Rectangle.Empty;
