@@ -138,9 +138,9 @@ namespace EvteTo.CustomControls {
                SolidBrush backBrush = EvteTo.CustomControls.Util.StockResources.SolidBrush(imageBackColor);
 
                g.FillRectangle(backBrush, rect);
-               int index = 8;
+               int index = (int)ImageListIndex.ILI_CHECKMARK;
                if ((diea.State & DrawItemState.Selected) != 0) {
-                  index = 9;
+                  index = (int)ImageListIndex.ILI_CHECKMARKHI;
                }
                m_imageList.Draw(g, rect.X, rect.Y, rect.Width, rect.Height, index);
             }
