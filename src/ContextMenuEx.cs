@@ -130,7 +130,6 @@ namespace EvteTo.CustomControls {
          if (m_imageList != null) {
             Color imageBackColor = ((DrawItemEventArgsEx)diea).GetBackgroundColor();
             rect = diea.Bounds;
-            rect.Height = diea.Bounds.Height;
             rect.Width = m_imageWidth * diea.Bounds.Height/m_imageHeight;
             // Checked items draw image 8, or image 9 while selected, so the image list must hold
             // at least ten images if any item is checked.
