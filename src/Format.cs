@@ -301,7 +301,7 @@ namespace EvteTo.CustomControls
 		/// <returns>A formatting decimal string for the value.</returns>
 		private static string Mem(float value)
 		{
-			return Storage(value, 0, "k", null, "B", 1024);
+			return Storage(value, 0, "k", null, "B", Common.Constants.Kilobyte);
 		}
 
 		/// <summary>
