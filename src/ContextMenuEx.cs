@@ -130,7 +130,6 @@ namespace EvteTo.CustomControls {
          if (m_imageList != null) {
             Color imageBackColor = ((DrawItemEventArgsEx)diea).GetBackgroundColor();
             rect = diea.Bounds;
-            rect.Height = diea.Bounds.Height;
             rect.Width = m_imageWidth * diea.Bounds.Height/m_imageHeight;
             // Checked items draw image 8, or image 9 while selected, so the image list must hold
             // at least ten images if any item is checked.
@@ -138,9 +137,9 @@ namespace EvteTo.CustomControls {
                SolidBrush backBrush = EvteTo.CustomControls.Util.StockResources.SolidBrush(imageBackColor);
 
                g.FillRectangle(backBrush, rect);
-               int index = 8;
+               int index = (int)ImageListIndex.ILI_CHECKMARK;
                if ((diea.State & DrawItemState.Selected) != 0) {
-                  index = 9;
+                  index = (int)ImageListIndex.ILI_CHECKMARKHI;
                }
                m_imageList.Draw(g, rect.X, rect.Y, rect.Width, rect.Height, index);
             }
