@@ -416,7 +416,7 @@ namespace EvteTo.CustomControls
             set
             {
                 Rectangle rc = GetClientRect();
-                uint flags = 0x0002 | 0x0004; // SWP_NOMOVE | SWP_NOZORDER
+                uint flags = WinUserCall.SWP_NOMOVE | 0x0004; // SWP_NOZORDER
                 if (value == 0)
                 {
                     flags = flags | 0x0080; // SWP_HIDEWINDOW

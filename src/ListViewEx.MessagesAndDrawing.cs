@@ -85,12 +85,12 @@ namespace EvteTo.CustomControls {
             }
          }
 
-         // WM_MOUSEMOVE,  WM_PAINT
-         if (m.Msg != 0x007B && m.Msg != 0x0201 &&
-             m.Msg != 0x0014 && m.Msg != 0x000F &&
+         // 0x000F WM_PAINT, 0x0204 WM_RBUTTONDOWN, 0x0100 WM_KEYDOWN, 0x0115 WM_VSCROLL, 0x1030 LVM_SORTITEMS
+         if (m.Msg != Win32.WinUserCall.WM_CONTEXTMENU && m.Msg != Win32.WinUserCall.WM_LBUTTONDOWN &&
+             m.Msg != Win32.WinUserCall.WM_ERASEBKGND && m.Msg != 0x000F &&
              m.Msg != 0x0204 && m.Msg != 0x0100 &&
-             m.Msg != 0x0115 && m.Msg != 0x0200 &&
-             m.Msg != 0x0203 && m.Msg != 0x1030)
+             m.Msg != 0x0115 && m.Msg != Win32.WinUserCall.WM_MOUSEMOVE &&
+             m.Msg != Win32.WinUserCall.WM_LBUTTONDBLCLK && m.Msg != 0x1030)
             base.WndProc(ref m);
 
          switch (m.Msg) {
@@ -118,7 +118,7 @@ namespace EvteTo.CustomControls {
                DoPaint(ref m);
             DoDrawBackground();
             break;
-         case 0x0014: // WM_ERASEBKGND
+         case Win32.WinUserCall.WM_ERASEBKGND:
             // While an item is being updated, the erase message becomes a no-op, so the background
             // is not cleared between repaints and the row does not flicker.
             if (m_updatingItem) m.Msg = 0x0000;
@@ -159,14 +159,14 @@ namespace EvteTo.CustomControls {
             int hiword = m.LParam.ToInt32() >> 16;
             // A left button press on a scroll bar hit-test area means a scroll is starting. The
             // inline editor is closed because it would not follow the scroll.
-            if ((loword == 0x0006 || loword == 0x0007) && hiword == 0x0201) { // WM_LBUTTONDOWN
+            if ((loword == 0x0006 || loword == 0x0007) && hiword == Win32.WinUserCall.WM_LBUTTONDOWN) {
                RemoveTextBox();
                m_scrolling = true;
             } else
                m_scrolling = false;
 
             // Scrolling
-            if (loword == 0x0006 && hiword == 0x0201) {
+            if (loword == 0x0006 && hiword == Win32.WinUserCall.WM_LBUTTONDOWN) {
                m_horzPosChanging = true;
                ShowObjects(false);
             }
@@ -179,7 +179,7 @@ namespace EvteTo.CustomControls {
                this.Invalidate();
             }
             break;
-         case 0x007B: // WM_CONTEXTMENU
+         case Win32.WinUserCall.WM_CONTEXTMENU:
             RemoveTextBox();
             // The built-in menu is used only when no menu is attached to the control; an attached
             // menu takes precedence.
@@ -191,7 +191,7 @@ namespace EvteTo.CustomControls {
          case 0x0210: // WM_PARENTNOTIFY
             DoParentNotify(ref m);
             break;
-         case 0x0200: // WM_MOUSEMOVE
+         case Win32.WinUserCall.WM_MOUSEMOVE:
             DoMouseMove(ref m);
             // The mouse-move message goes to the base control only when nothing is under the
             // cursor and no tooltip is showing, so hover handling does not fight the tooltip.
@@ -200,14 +200,14 @@ namespace EvteTo.CustomControls {
                if (rc.IsEmpty) base.WndProc(ref m);
             }
             break;
-         case 0x0201: // WM_LBUTTONDOWN
+         case Win32.WinUserCall.WM_LBUTTONDOWN:
             // A click that only closes an open editor does not also change the selection.
             if (!m_enableItemSelection || RemoveTextBox(ref m))
                break;
             else
                DoLButtonDown(ref m);
             break;
-         case 0x0203: // WM_LBUTTONDBLCLK
+         case Win32.WinUserCall.WM_LBUTTONDBLCLK:
             if (m_loading) break;
             // Returning without calling the base handler drops the double-click entirely.
             if (!CanRemoveSelectionOnClick(ref m)) return;
@@ -1588,7 +1588,7 @@ namespace EvteTo.CustomControls {
       /// </summary>
       private void DoParentNotify(ref Message m) {
          int msg = m.WParam.ToInt32() & 0xFFFF;
-         if (msg != 0x0201 && msg != 0x0204)  // WM_LBUTTONDOWN, WM_RBUTTONDOWN
+         if (msg != Win32.WinUserCall.WM_LBUTTONDOWN && msg != 0x0204)  // WM_RBUTTONDOWN
             return;
          Point pt = PointFromLParam(m.LParam);
          ListViewItem item = DoGetItemAt(pt.X, pt.Y);
