@@ -131,9 +131,9 @@ namespace EvteTo.CustomControls {
             // below are skipped.
             if (m.Msg == 0x0100 && !DoProcessKeydown(ref m))
                break;
-            // Any key other than 113 or 13 closes an open combo editor. Scroll and wheel messages
+            // Any key other than F2 or Return closes an open combo editor. Scroll and wheel messages
             // always close it too.
-            if (m_comboBox != null && (int)m.WParam != 113 && (int)m.WParam != 13)
+            if (m_comboBox != null && (int)m.WParam != (int)Keys.F2 && (int)m.WParam != (int)Keys.Return)
                RemoveTextBox();
             if (m.Msg == 0x0115 && !DoProcessVScroll(ref m))
                break;
@@ -149,9 +149,9 @@ namespace EvteTo.CustomControls {
          case 0x0101: // WM_KEYUP
             // Only navigation keys, such as the arrows, Page Up/Down and Home/End, can change
             // which rows are visible, so only they recompute the in-view indices.
-            if ((int)m.WParam == 40 || (int)m.WParam == 38 ||
-                (int)m.WParam == 34 || (int)m.WParam == 33 ||
-                (int)m.WParam == 36 || (int)m.WParam == 35)
+            if ((int)m.WParam == (int)Keys.Down || (int)m.WParam == (int)Keys.Up ||
+                (int)m.WParam == (int)Keys.PageDown || (int)m.WParam == (int)Keys.PageUp ||
+                (int)m.WParam == (int)Keys.Home || (int)m.WParam == (int)Keys.End)
                SetInViewItemsIndices(false);
             break;
          case 0x0020: // WM_SETCURSOR
