@@ -619,7 +619,7 @@ namespace EvteTo.CustomControls
                 
                 // Hide appears only when CanHide is set; it raises HideControl and leaves hiding
                 // to the subscriber.
-                m = new ToolStripMenuItemEx(Localization.Resource.GetString("FilterControl.Hide"), null, new EventHandler(this.HideMenuOnClick), 3);
+                m = new ToolStripMenuItemEx(Localization.Resource.GetString("FilterControl.Hide"), null, new EventHandler(this.HideMenuOnClick), (int)FilterControlMenuId.FCMI_HIDE);
                 cms.Items.Add(m);
             }
 

@@ -227,13 +227,13 @@ namespace EvteTo.CustomControls {
         }
 
         /// <summary>
-        /// Menu ids matter: 0 is Refresh and 1 is show/hide filtering. DefaultMenuOnClick switches
-        /// on these ids, so they must stay in step.
+        /// The items carry DefaultMenuIds (Refresh, ShowHideFilterControl), on which
+        /// DefaultMenuOnClick switches.
         /// </summary>
         public void AddDefaultContextMenu(ContextMenuStrip cms) {
             EventHandler eventHandler = new EventHandler(DefaultMenuOnClick);
 
-            ToolStripMenuItemEx item = new ToolStripMenuItemEx(Resource.GetString("EvteTo.CustomControls.ListViewEx.Refresh"), null, eventHandler, 0);
+            ToolStripMenuItemEx item = new ToolStripMenuItemEx(Resource.GetString("EvteTo.CustomControls.ListViewEx.Refresh"), null, eventHandler, (int)DefaultMenuIds.Refresh);
 
             cms.Items.Add(item);
             cms.Items.Add(new ToolStripSeparator());
@@ -251,7 +251,7 @@ namespace EvteTo.CustomControls {
                 } else {
                     text = Resource.GetString("ListViewEx.ShowFiltering");
                 }
-                item = new ToolStripMenuItemEx(text, null, eventHandler, 1);
+                item = new ToolStripMenuItemEx(text, null, eventHandler, (int)DefaultMenuIds.ShowHideFilterControl);
 
                 cms.Items.Add(item);
             }
@@ -260,10 +260,10 @@ namespace EvteTo.CustomControls {
         private void DefaultMenuOnClick(object sender, EventArgs e) {
             ToolStripMenuItemEx menuitem = (ToolStripMenuItemEx)sender;
             switch (menuitem.Id) {
-                case 0:
+                case (int)DefaultMenuIds.Refresh:
                     DoRefreshInternal();
                     break;
-                case 1:
+                case (int)DefaultMenuIds.ShowHideFilterControl:
                     OnHideFilterControl();
                     break;
             }
@@ -351,7 +351,7 @@ namespace EvteTo.CustomControls {
 
             EventHandler eventHandler = new EventHandler(ClipboardMenuOnClick);
 
-            ToolStripMenuItemEx item = new ToolStripMenuItemEx(Resource.GetString("EvteTo.CustomControls.ClipboardCopy"), null, eventHandler, 1);
+            ToolStripMenuItemEx item = new ToolStripMenuItemEx(Resource.GetString("EvteTo.CustomControls.ClipboardCopy"), null, eventHandler, (int)ClipboardMenuIds.Copy);
             // The shortcut key is only shown on the menu item. This method does not handle Ctrl+C
             // itself.
             item.ShortcutKeys = Keys.Control | Keys.C;
@@ -379,7 +379,7 @@ namespace EvteTo.CustomControls {
         private void ClipboardMenuOnClick(object sender, EventArgs e) {
             ToolStripMenuItemEx menuitem = (ToolStripMenuItemEx)sender;
             switch (menuitem.Id) {
-                case 1:
+                case (int)ClipboardMenuIds.Copy:
                     DoClipboardCopy();
                     break;
             }
