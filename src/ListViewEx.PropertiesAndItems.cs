@@ -912,7 +912,7 @@ namespace EvteTo.CustomControls
             m_ellipsisTextBoxButton.UseCompatibleTextRendering = true;
             m_ellipsisTextBoxButton.Text = "...";
             m_ellipsisTextBoxButton.TextAlign = System.Drawing.ContentAlignment.BottomLeft;
-            m_ellipsisTextBoxButton.Font = new System.Drawing.Font(ELLIPSIS_FONT_NAME, 5f);
+            m_ellipsisTextBoxButton.Font = new System.Drawing.Font(ELLIPSIS_FONT_NAME, ELLIPSIS_FONT_SIZE);
             m_ellipsisTextBoxButton.Parent = this;
          }
 
