@@ -1003,7 +1003,7 @@ namespace EvteTo.CustomControls
 
             if (m_itemFont == null)
             {
-                m_itemFont = new Font("Tahoma", (float)8.25);
+                m_itemFont = new Font("Tahoma", 8.25f);
             }
 
             return m_itemFont;

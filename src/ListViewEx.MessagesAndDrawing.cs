@@ -272,7 +272,7 @@ namespace EvteTo.CustomControls {
 
                m_headerControl.WidthEx(nmh.iItem);
                // Tracking a column down to zero width marks it hidden. Any other width shows it.
-               m_headerControl.Hidden(nmh.iItem, hdi.cxy == 0 ? true : false);
+               m_headerControl.Hidden(nmh.iItem, hdi.cxy == 0);
 
                ShowHideObjects();
                DoAutoSizeLastCol();
@@ -304,27 +304,27 @@ namespace EvteTo.CustomControls {
                                   ModifierKeys & Keys.Control);
                // On a checkbox column, Ctrl+click sorts and a plain click toggles the checks, but
                // only when there are rows. On any other column, a plain click sorts.
-               if (m_headerControl.GetColumnStyle((int)nmh.iItem) ==
+               if (m_headerControl.GetColumnStyle(nmh.iItem) ==
                    ColumnStyle.Checkbox) {
                   if (holdingCtrl) {
-                     if (m_headerControl.CanSort((int)nmh.iItem))
-                        DoSort((int)nmh.iItem);
+                     if (m_headerControl.CanSort(nmh.iItem))
+                        DoSort(nmh.iItem);
                   } else {
                      if (Items.Count > 0)
-                        DoCheckboxColumnClicked((int)nmh.iItem);
+                        DoCheckboxColumnClicked(nmh.iItem);
                   }
                } else {
-                  if (m_headerControl.CanSort((int)nmh.iItem) && !holdingCtrl)
-                     DoSort((int)nmh.iItem);
+                  if (m_headerControl.CanSort(nmh.iItem) && !holdingCtrl)
+                     DoSort(nmh.iItem);
                }
 
                // Ctrl+click also toggles column selection and clears any per-cell selections in
                // that column.
                if (m_canSelectColumn && holdingCtrl) {
-                  ColumnHeaderEx column = m_columns[(int)nmh.iItem];
+                  ColumnHeaderEx column = m_columns[nmh.iItem];
                   column.Selected = !column.Selected;
                   column.ClearSelectedListViewItemIndices();
-                  InvalidateColumn((int)nmh.iItem);
+                  InvalidateColumn(nmh.iItem);
                }
                break;
             default:
@@ -363,7 +363,7 @@ namespace EvteTo.CustomControls {
          Win32.NMCUSTOMDRAW nmcd = (Win32.NMCUSTOMDRAW)
                                    m.GetLParam(typeof(Win32.NMCUSTOMDRAW));
          // Custom-draw notifications from controls other than this header get the default result.
-         if ((IntPtr)nmcd.hdr.hwndFrom != m_hHeaderControl)
+         if (nmcd.hdr.hwndFrom != m_hHeaderControl)
             return;
 
          switch (nmcd.dwDrawStage) {
@@ -864,7 +864,7 @@ namespace EvteTo.CustomControls {
          if (pt.X != -1 && pt.Y != -1) pt = this.PointToClient(pt);
 
          if (pt.X != -1 && pt.Y != -1 && pt.Y > m_headerControlHeight) {
-            ListViewItem item = (ListViewItem)DoGetItemAt(pt.X, pt.Y);
+            ListViewItem item = DoGetItemAt(pt.X, pt.Y);
             if (item != null) {
                // A nested row is swapped for its parent, so the menu acts on the whole group.
                if (IsIntegralItem(item))

@@ -1106,9 +1106,9 @@ namespace EvteTo.CustomControls
          // afterwards. m_cachedItems must already exist.
          ListViewItem cachedItem = (ListViewItem)(item.Clone());
          // Needed since ListViewSubItems objects are not cloned
-         CopyItemInfoSubItems(item, (ListViewItem)cachedItem);
+         CopyItemInfoSubItems(item, cachedItem);
          m_cachedItems.Add(cachedItem);
-         return (ListViewItem)cachedItem;
+         return cachedItem;
       }
       #endregion
       #region protected void RemoveCachedItem(ListViewItem item)
@@ -1232,7 +1232,7 @@ namespace EvteTo.CustomControls
                MeterObject meterObj = GetObject(item.SubItems[subItemIndex]) as MeterObject;
                if (meterObj == null)
                   break;
-               MeterObject meterCachedObj = GetObject((ListViewItem.ListViewSubItem)cachedItem.SubItems[subItemIndex]) as MeterObject;
+               MeterObject meterCachedObj = GetObject(cachedItem.SubItems[subItemIndex]) as MeterObject;
                if (meterCachedObj == null)
                   break;
                meterCachedObj.Level = meterObj.Level;

@@ -311,10 +311,7 @@ namespace EvteTo.CustomControls
          m_columns.Changed += delegate { CopyColumns(); Invalidate(); };
 
          // An opaque near-white background used for the sorted column.
-         m_sortedColumnBackColor = Color.FromArgb(((int)(((byte)(255)))),
-            ((int)(((byte)(245)))),
-            ((int)(((byte)(245)))),
-            ((int)(((byte)(245)))));
+         m_sortedColumnBackColor = Color.FromArgb(255, 245, 245, 245);
 
          base.AllowColumnReorder = true;
          base.FullRowSelect = true;
@@ -406,7 +403,7 @@ namespace EvteTo.CustomControls
          }
          m_loadingFont = new Font("Tahoma", 14f, FontStyle.Bold);
          m_categoryFont = new Font("Tahoma", 8.25f, FontStyle.Bold,
-                                   GraphicsUnit.Point, ((byte)(0)));
+                                   GraphicsUnit.Point, 0);
 
          m_cxPrev = this.Width;
          m_cyPrev = this.Height;
