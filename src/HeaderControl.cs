@@ -223,20 +223,20 @@ namespace EvteTo.CustomControls
             if (m_listView != null && m_listView.m_columns != null)
             {
                 // ViewColumns.
-                ToolStripMenuItemEx menu1 = new ToolStripMenuItemEx(Resource.GetString("EvteTo.CustomControls.ListViewEx.ViewColumn"));
-                cms.Items.Add(menu1);
+                ToolStripMenuItemEx viewColumnsItem = new ToolStripMenuItemEx(Resource.GetString("EvteTo.CustomControls.ListViewEx.ViewColumn"));
+                cms.Items.Add(viewColumnsItem);
 
-                ContextMenuStrip cms1 = CreateColumnsContextMenu();
-                menu1.DropDown = cms1;
+                ContextMenuStrip columnsMenu = CreateColumnsContextMenu();
+                viewColumnsItem.DropDown = columnsMenu;
 
                 // ExportList.
-                ToolStripMenuItemEx menu2 = new ToolStripMenuItemEx(Resource.GetString("EvteTo.CustomControls.ListViewEx.ExportList"), null, MenuExportListOnClick);
+                ToolStripMenuItemEx exportListItem = new ToolStripMenuItemEx(Resource.GetString("EvteTo.CustomControls.ListViewEx.ExportList"), null, MenuExportListOnClick);
                 // Export is offered but disabled when the list is empty.
                 if (m_listView.Items.Count == 0)
                 {
-                    menu2.Enabled = false;
+                    exportListItem.Enabled = false;
                 }
-                cms.Items.Add(menu2);
+                cms.Items.Add(exportListItem);
             }
         }
 
@@ -872,24 +872,24 @@ namespace EvteTo.CustomControls
         public int CursorOnDivider()
         {
             POINT pt = new POINT();
-            HD_HITTESTINFO UnmanagedClass = new HD_HITTESTINFO();
+            HD_HITTESTINFO hitTestInfo = new HD_HITTESTINFO();
 
             pt.x = Control.MousePosition.X;
             pt.y = Control.MousePosition.Y;
             WinUserCall.ScreenToClient(Handle, ref pt);
 
-            UnmanagedClass.pt.x = pt.x;
-            UnmanagedClass.pt.y = pt.y;
+            hitTestInfo.pt.x = pt.x;
+            hitTestInfo.pt.y = pt.y;
             // The fields are preset to "nowhere" and -1 so that a hit test that fills nothing
             // reads as no hit.
-            UnmanagedClass.flags = HeaderControlHitTestFlags.HHT_NOWHERE;
-            UnmanagedClass.iItem = -1;
+            hitTestInfo.flags = HeaderControlHitTestFlags.HHT_NOWHERE;
+            hitTestInfo.iItem = -1;
 
-            WinUserCall.SendMessage(Handle, HeaderControlMessages.HDM_HITTEST, 0, ref UnmanagedClass);
+            WinUserCall.SendMessage(Handle, HeaderControlMessages.HDM_HITTEST, 0, ref hitTestInfo);
 
-            if (UnmanagedClass.flags == HeaderControlHitTestFlags.HHT_ONDIVIDER)
+            if (hitTestInfo.flags == HeaderControlHitTestFlags.HHT_ONDIVIDER)
             {
-                return UnmanagedClass.iItem;
+                return hitTestInfo.iItem;
             }
 
             return -1;

@@ -534,8 +534,8 @@ namespace EvteTo.CustomControls {
          }
 
          bool columnSelected = m_canSelectColumn && m_headerControl.GetSelected(col);
-         bool isslctd = m_canSelectSubItem && m_columns[col].SelectedListViewItemIndicesContains(item.Index);
-         bool selected = Selected(item.Index) || columnSelected || isslctd;
+         bool subItemSelected = m_canSelectSubItem && m_columns[col].SelectedListViewItemIndicesContains(item.Index);
+         bool selected = Selected(item.Index) || columnSelected || subItemSelected;
 
          int marginLeft = 0;
          if (m_collapseExpandColumn != null && obj != null) {
@@ -628,7 +628,7 @@ namespace EvteTo.CustomControls {
                   Color bc = Color.SteelBlue;
                   if (!this.Focused) bc = Color.FromArgb(127, bc);
 
-                  if (!item.Selected && (columnSelected || isslctd)) {
+                  if (!item.Selected && (columnSelected || subItemSelected)) {
 
                      bool firstRowSelected;
                      bool lastRowSelected;
