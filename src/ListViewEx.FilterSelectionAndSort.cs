@@ -20,24 +20,23 @@ namespace EvteTo.CustomControls {
             DisableSorting();
 
             bool isCat;
-            ListViewItem item1, item2;
+            ListViewItem clone;
 
             foreach (ListViewItem item in m_cachedItems) {
                 isCat = IsCategoryItem(item);
                 if (isCat || ItemContainsString(item, arrIndex, text)) {
                     ClearIntegralChildItems(item);
 
-                    item1 = item;
                     // A clone is added rather than the cached instance, so the cache keeps its own
                     // objects and can be replayed by the next filter.
-                    item2 = (ListViewItem)item1.Clone();
+                    clone = (ListViewItem)item.Clone();
                     // The per-row info is copied over to the clone explicitly after Clone.
-                    CopyItemInfoSubItems(item1, item2);
+                    CopyItemInfoSubItems(item, clone);
 
-                    Items.Add(item2);
+                    Items.Add(clone);
                     if (!isCat) {
                         // Category rows are skipped here and only data rows are reported as added.
-                        ItemAddedFromCache(item2);
+                        ItemAddedFromCache(clone);
                     }
                 }
             }
@@ -54,20 +53,19 @@ namespace EvteTo.CustomControls {
                 DisableSorting();
 
                 bool isCat;
-                ListViewItem item1, item2;
+                ListViewItem clone;
 
                 foreach (ListViewItem item in m_cachedItems) {
                     isCat = IsCategoryItem(item);
 
                     ClearIntegralChildItems(item);
 
-                    item1 = item;
-                    item2 = (ListViewItem)item1.Clone();
-                    CopyItemInfoSubItems(item1, item2);
+                    clone = (ListViewItem)item.Clone();
+                    CopyItemInfoSubItems(item, clone);
 
-                    Items.Add(item2);
+                    Items.Add(clone);
                     if (!isCat) {
-                        ItemAddedFromCache(item2);
+                        ItemAddedFromCache(clone);
                     }
                 }
                 RelinkItems();
@@ -130,27 +128,26 @@ namespace EvteTo.CustomControls {
                 if (m_cachedItems.Count == 0) {
                     bool validItem = false;
                     bool catFound = false;
-                    ListViewItem item1, item2;
+                    ListViewItem cachedItem;
                     bool isCat;
 
                     foreach (ListViewItem item in GetItemsToExport()) {
-                        item1 = item;
-                        if (!IsIntegralItem(item1)) {
-                            ClearIntegralChildItems(item1);
+                        if (!IsIntegralItem(item)) {
+                            ClearIntegralChildItems(item);
 
-                            isCat = IsCategoryItem(item1);
+                            isCat = IsCategoryItem(item);
                             if (isCat && !catFound) {
                                 catFound = true;
                             }
 
                             // The snapshot is taken after ClearIntegralChildItems, so the cached
                             // copy holds the row without its integral children.
-                            item2 = AddCachedItem(item1);
-                            AddCachedItemID(item2, item2.Tag as ItemInfo);
+                            cachedItem = AddCachedItem(item);
+                            AddCachedItemID(cachedItem, cachedItem.Tag as ItemInfo);
 
                             // This only records whether at least one row matches. The matching
                             // rows are added back later by AddItemsFromCache.
-                            if (!validItem && ItemContainsString(item1, arrIndex, text)) {
+                            if (!validItem && ItemContainsString(item, arrIndex, text)) {
                                 validItem = true;
                             }
                         }
