@@ -436,7 +436,7 @@ namespace EvteTo.CustomControls
       /// Runs the filter for non-empty text; empty text only resets the list when the clear button
       /// is enabled, which means a filter is currently applied.
       /// </summary>
-      private void DoFilterA()
+      private void DoFilterFromTextBox()
       {
          StopTimer(false);
 
@@ -462,7 +462,7 @@ namespace EvteTo.CustomControls
             StopTimer(false);
             m_tickCountStart = 0;
 
-            DoFilterA();            
+            DoFilterFromTextBox();            
       }
 
       /// <summary>
@@ -533,7 +533,7 @@ namespace EvteTo.CustomControls
          // Enter applies the filter at once without waiting for the timer.
          if (e.KeyData == Keys.Return)
          {
-            DoFilterA();
+            DoFilterFromTextBox();
          }
       }
 
@@ -548,12 +548,9 @@ namespace EvteTo.CustomControls
       /// </summary>
       public override void DoContextMenu(Point p)
       {
-         Point p2;
-         Point stretch = Cursor.Position;
-         p2 = new Point(stretch.X, Cursor.Position.Y);
-         p2 = this.PointToClient(p2);
+         Point cursor = this.PointToClient(Cursor.Position);
 
-         if(this.ClientRectangle.Contains(p2))
+         if(this.ClientRectangle.Contains(cursor))
          {
             ShowFilterContextMenu();            
          }
