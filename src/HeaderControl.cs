@@ -1673,9 +1673,9 @@ namespace EvteTo.CustomControls
                     // goes vertically along the right edge.
                     if (m_listView.MatrixView)
                     {
-                        string text1 = string.Empty;
-                        GetItemTextEx(index, ref text1);
-                        if (text1 != "")
+                        string textEx = string.Empty;
+                        GetItemTextEx(index, ref textEx);
+                        if (textEx != "")
                         {
                             // Centring is clamped to 0, so text wider than the cell starts at its
                             // left edge instead of a negative offset.
@@ -1688,17 +1688,17 @@ namespace EvteTo.CustomControls
                             Rectangle newRect = new Rectangle(rc.Left + left1, top1, (int)itemSize.Width + 1, (int)itemSize.Height);
                             DrawA.DrawString(g, itemFont, text, newRect, itemForeColor, AntiAliasedText(index), format);
 
-                            SizeF itemSize1 = g.MeasureString(text1, itemFont, new PointF(0, 0), format);
+                            SizeF itemSizeEx = g.MeasureString(textEx, itemFont, new PointF(0, 0), format);
                             // For vertical text the measured height is its horizontal extent, and
                             // the measured width is its vertical extent.
-                            left1 = rc.Right - (int)itemSize1.Height - 4 + 1;
-                            top1 = (rc.Height - (int)itemSize1.Width) / 2;
+                            left1 = rc.Right - (int)itemSizeEx.Height - 4 + 1;
+                            top1 = (rc.Height - (int)itemSizeEx.Width) / 2;
                             if (top1 < 0)
                             {
                                 top1 = 0;
                             }
                             newRect = new Rectangle(left1, top1, rc.Width, rc.Height);
-                            DrawA.DrawStringVertical(m_listView, g, itemFont, text1, newRect, itemForeColor, AntiAliasedText(index), format, top1);
+                            DrawA.DrawStringVertical(m_listView, g, itemFont, textEx, newRect, itemForeColor, AntiAliasedText(index), format, top1);
                         }
                         else
                         {
