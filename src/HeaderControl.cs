@@ -223,20 +223,20 @@ namespace EvteTo.CustomControls
             if (m_listView != null && m_listView.m_columns != null)
             {
                 // ViewColumns.
-                ToolStripMenuItemEx menu1 = new ToolStripMenuItemEx(Resource.GetString("EvteTo.CustomControls.ListViewEx.ViewColumn"));
-                cms.Items.Add(menu1);
+                ToolStripMenuItemEx viewColumnsItem = new ToolStripMenuItemEx(Resource.GetString("EvteTo.CustomControls.ListViewEx.ViewColumn"));
+                cms.Items.Add(viewColumnsItem);
 
-                ContextMenuStrip cms1 = CreateColumnsContextMenu();
-                menu1.DropDown = cms1;
+                ContextMenuStrip columnsMenu = CreateColumnsContextMenu();
+                viewColumnsItem.DropDown = columnsMenu;
 
                 // ExportList.
-                ToolStripMenuItemEx menu2 = new ToolStripMenuItemEx(Resource.GetString("EvteTo.CustomControls.ListViewEx.ExportList"), null, MenuExportListOnClick);
+                ToolStripMenuItemEx exportListItem = new ToolStripMenuItemEx(Resource.GetString("EvteTo.CustomControls.ListViewEx.ExportList"), null, MenuExportListOnClick);
                 // Export is offered but disabled when the list is empty.
                 if (m_listView.Items.Count == 0)
                 {
-                    menu2.Enabled = false;
+                    exportListItem.Enabled = false;
                 }
-                cms.Items.Add(menu2);
+                cms.Items.Add(exportListItem);
             }
         }
 
@@ -416,7 +416,7 @@ namespace EvteTo.CustomControls
             set
             {
                 Rectangle rc = GetClientRect();
-                uint flags = 0x0002 | 0x0004; // SWP_NOMOVE | SWP_NOZORDER
+                uint flags = WinUserCall.SWP_NOMOVE | 0x0004; // SWP_NOZORDER
                 if (value == 0)
                 {
                     flags = flags | 0x0080; // SWP_HIDEWINDOW
@@ -872,24 +872,24 @@ namespace EvteTo.CustomControls
         public int CursorOnDivider()
         {
             POINT pt = new POINT();
-            HD_HITTESTINFO UnmanagedClass = new HD_HITTESTINFO();
+            HD_HITTESTINFO hitTestInfo = new HD_HITTESTINFO();
 
             pt.x = Control.MousePosition.X;
             pt.y = Control.MousePosition.Y;
             WinUserCall.ScreenToClient(Handle, ref pt);
 
-            UnmanagedClass.pt.x = pt.x;
-            UnmanagedClass.pt.y = pt.y;
+            hitTestInfo.pt.x = pt.x;
+            hitTestInfo.pt.y = pt.y;
             // The fields are preset to "nowhere" and -1 so that a hit test that fills nothing
             // reads as no hit.
-            UnmanagedClass.flags = HeaderControlHitTestFlags.HHT_NOWHERE;
-            UnmanagedClass.iItem = -1;
+            hitTestInfo.flags = HeaderControlHitTestFlags.HHT_NOWHERE;
+            hitTestInfo.iItem = -1;
 
-            WinUserCall.SendMessage(Handle, HeaderControlMessages.HDM_HITTEST, 0, ref UnmanagedClass);
+            WinUserCall.SendMessage(Handle, HeaderControlMessages.HDM_HITTEST, 0, ref hitTestInfo);
 
-            if (UnmanagedClass.flags == HeaderControlHitTestFlags.HHT_ONDIVIDER)
+            if (hitTestInfo.flags == HeaderControlHitTestFlags.HHT_ONDIVIDER)
             {
-                return UnmanagedClass.iItem;
+                return hitTestInfo.iItem;
             }
 
             return -1;
@@ -1003,7 +1003,7 @@ namespace EvteTo.CustomControls
 
             if (m_itemFont == null)
             {
-                m_itemFont = new Font("Tahoma", (float)8.25);
+                m_itemFont = new Font("Tahoma", 8.25f);
             }
 
             return m_itemFont;
@@ -1673,9 +1673,9 @@ namespace EvteTo.CustomControls
                     // goes vertically along the right edge.
                     if (m_listView.MatrixView)
                     {
-                        string text1 = string.Empty;
-                        GetItemTextEx(index, ref text1);
-                        if (text1 != "")
+                        string textEx = string.Empty;
+                        GetItemTextEx(index, ref textEx);
+                        if (textEx != "")
                         {
                             // Centring is clamped to 0, so text wider than the cell starts at its
                             // left edge instead of a negative offset.
@@ -1688,17 +1688,17 @@ namespace EvteTo.CustomControls
                             Rectangle newRect = new Rectangle(rc.Left + left1, top1, (int)itemSize.Width + 1, (int)itemSize.Height);
                             DrawA.DrawString(g, itemFont, text, newRect, itemForeColor, AntiAliasedText(index), format);
 
-                            SizeF itemSize1 = g.MeasureString(text1, itemFont, new PointF(0, 0), format);
+                            SizeF itemSizeEx = g.MeasureString(textEx, itemFont, new PointF(0, 0), format);
                             // For vertical text the measured height is its horizontal extent, and
                             // the measured width is its vertical extent.
-                            left1 = rc.Right - (int)itemSize1.Height - 4 + 1;
-                            top1 = (rc.Height - (int)itemSize1.Width) / 2;
+                            left1 = rc.Right - (int)itemSizeEx.Height - 4 + 1;
+                            top1 = (rc.Height - (int)itemSizeEx.Width) / 2;
                             if (top1 < 0)
                             {
                                 top1 = 0;
                             }
                             newRect = new Rectangle(left1, top1, rc.Width, rc.Height);
-                            DrawA.DrawStringVertical(m_listView, g, itemFont, text1, newRect, itemForeColor, AntiAliasedText(index), format, top1);
+                            DrawA.DrawStringVertical(m_listView, g, itemFont, textEx, newRect, itemForeColor, AntiAliasedText(index), format, top1);
                         }
                         else
                         {

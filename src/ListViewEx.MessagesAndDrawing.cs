@@ -85,12 +85,12 @@ namespace EvteTo.CustomControls {
             }
          }
 
-         // WM_MOUSEMOVE,  WM_PAINT
-         if (m.Msg != 0x007B && m.Msg != 0x0201 &&
-             m.Msg != 0x0014 && m.Msg != 0x000F &&
+         // 0x000F WM_PAINT, 0x0204 WM_RBUTTONDOWN, 0x0100 WM_KEYDOWN, 0x0115 WM_VSCROLL, 0x1030 LVM_SORTITEMS
+         if (m.Msg != Win32.WinUserCall.WM_CONTEXTMENU && m.Msg != Win32.WinUserCall.WM_LBUTTONDOWN &&
+             m.Msg != Win32.WinUserCall.WM_ERASEBKGND && m.Msg != 0x000F &&
              m.Msg != 0x0204 && m.Msg != 0x0100 &&
-             m.Msg != 0x0115 && m.Msg != 0x0200 &&
-             m.Msg != 0x0203 && m.Msg != 0x1030)
+             m.Msg != 0x0115 && m.Msg != Win32.WinUserCall.WM_MOUSEMOVE &&
+             m.Msg != Win32.WinUserCall.WM_LBUTTONDBLCLK && m.Msg != 0x1030)
             base.WndProc(ref m);
 
          switch (m.Msg) {
@@ -118,7 +118,7 @@ namespace EvteTo.CustomControls {
                DoPaint(ref m);
             DoDrawBackground();
             break;
-         case 0x0014: // WM_ERASEBKGND
+         case Win32.WinUserCall.WM_ERASEBKGND:
             // While an item is being updated, the erase message becomes a no-op, so the background
             // is not cleared between repaints and the row does not flicker.
             if (m_updatingItem) m.Msg = 0x0000;
@@ -131,9 +131,9 @@ namespace EvteTo.CustomControls {
             // below are skipped.
             if (m.Msg == 0x0100 && !DoProcessKeydown(ref m))
                break;
-            // Any key other than 113 or 13 closes an open combo editor. Scroll and wheel messages
+            // Any key other than F2 or Return closes an open combo editor. Scroll and wheel messages
             // always close it too.
-            if (m_comboBox != null && (int)m.WParam != 113 && (int)m.WParam != 13)
+            if (m_comboBox != null && (int)m.WParam != (int)Keys.F2 && (int)m.WParam != (int)Keys.Return)
                RemoveTextBox();
             if (m.Msg == 0x0115 && !DoProcessVScroll(ref m))
                break;
@@ -149,9 +149,9 @@ namespace EvteTo.CustomControls {
          case 0x0101: // WM_KEYUP
             // Only navigation keys, such as the arrows, Page Up/Down and Home/End, can change
             // which rows are visible, so only they recompute the in-view indices.
-            if ((int)m.WParam == 40 || (int)m.WParam == 38 ||
-                (int)m.WParam == 34 || (int)m.WParam == 33 ||
-                (int)m.WParam == 36 || (int)m.WParam == 35)
+            if ((int)m.WParam == (int)Keys.Down || (int)m.WParam == (int)Keys.Up ||
+                (int)m.WParam == (int)Keys.PageDown || (int)m.WParam == (int)Keys.PageUp ||
+                (int)m.WParam == (int)Keys.Home || (int)m.WParam == (int)Keys.End)
                SetInViewItemsIndices(false);
             break;
          case 0x0020: // WM_SETCURSOR
@@ -159,14 +159,14 @@ namespace EvteTo.CustomControls {
             int hiword = m.LParam.ToInt32() >> 16;
             // A left button press on a scroll bar hit-test area means a scroll is starting. The
             // inline editor is closed because it would not follow the scroll.
-            if ((loword == 0x0006 || loword == 0x0007) && hiword == 0x0201) { // WM_LBUTTONDOWN
+            if ((loword == 0x0006 || loword == 0x0007) && hiword == Win32.WinUserCall.WM_LBUTTONDOWN) {
                RemoveTextBox();
                m_scrolling = true;
             } else
                m_scrolling = false;
 
             // Scrolling
-            if (loword == 0x0006 && hiword == 0x0201) {
+            if (loword == 0x0006 && hiword == Win32.WinUserCall.WM_LBUTTONDOWN) {
                m_horzPosChanging = true;
                ShowObjects(false);
             }
@@ -179,7 +179,7 @@ namespace EvteTo.CustomControls {
                this.Invalidate();
             }
             break;
-         case 0x007B: // WM_CONTEXTMENU
+         case Win32.WinUserCall.WM_CONTEXTMENU:
             RemoveTextBox();
             // The built-in menu is used only when no menu is attached to the control; an attached
             // menu takes precedence.
@@ -191,7 +191,7 @@ namespace EvteTo.CustomControls {
          case 0x0210: // WM_PARENTNOTIFY
             DoParentNotify(ref m);
             break;
-         case 0x0200: // WM_MOUSEMOVE
+         case Win32.WinUserCall.WM_MOUSEMOVE:
             DoMouseMove(ref m);
             // The mouse-move message goes to the base control only when nothing is under the
             // cursor and no tooltip is showing, so hover handling does not fight the tooltip.
@@ -200,14 +200,14 @@ namespace EvteTo.CustomControls {
                if (rc.IsEmpty) base.WndProc(ref m);
             }
             break;
-         case 0x0201: // WM_LBUTTONDOWN
+         case Win32.WinUserCall.WM_LBUTTONDOWN:
             // A click that only closes an open editor does not also change the selection.
             if (!m_enableItemSelection || RemoveTextBox(ref m))
                break;
             else
                DoLButtonDown(ref m);
             break;
-         case 0x0203: // WM_LBUTTONDBLCLK
+         case Win32.WinUserCall.WM_LBUTTONDBLCLK:
             if (m_loading) break;
             // Returning without calling the base handler drops the double-click entirely.
             if (!CanRemoveSelectionOnClick(ref m)) return;
@@ -272,7 +272,7 @@ namespace EvteTo.CustomControls {
 
                m_headerControl.WidthEx(nmh.iItem);
                // Tracking a column down to zero width marks it hidden. Any other width shows it.
-               m_headerControl.Hidden(nmh.iItem, hdi.cxy == 0 ? true : false);
+               m_headerControl.Hidden(nmh.iItem, hdi.cxy == 0);
 
                ShowHideObjects();
                DoAutoSizeLastCol();
@@ -304,27 +304,27 @@ namespace EvteTo.CustomControls {
                                   ModifierKeys & Keys.Control);
                // On a checkbox column, Ctrl+click sorts and a plain click toggles the checks, but
                // only when there are rows. On any other column, a plain click sorts.
-               if (m_headerControl.GetColumnStyle((int)nmh.iItem) ==
+               if (m_headerControl.GetColumnStyle(nmh.iItem) ==
                    ColumnStyle.Checkbox) {
                   if (holdingCtrl) {
-                     if (m_headerControl.CanSort((int)nmh.iItem))
-                        DoSort((int)nmh.iItem);
+                     if (m_headerControl.CanSort(nmh.iItem))
+                        DoSort(nmh.iItem);
                   } else {
                      if (Items.Count > 0)
-                        DoCheckboxColumnClicked((int)nmh.iItem);
+                        DoCheckboxColumnClicked(nmh.iItem);
                   }
                } else {
-                  if (m_headerControl.CanSort((int)nmh.iItem) && !holdingCtrl)
-                     DoSort((int)nmh.iItem);
+                  if (m_headerControl.CanSort(nmh.iItem) && !holdingCtrl)
+                     DoSort(nmh.iItem);
                }
 
                // Ctrl+click also toggles column selection and clears any per-cell selections in
                // that column.
                if (m_canSelectColumn && holdingCtrl) {
-                  ColumnHeaderEx column = m_columns[(int)nmh.iItem];
+                  ColumnHeaderEx column = m_columns[nmh.iItem];
                   column.Selected = !column.Selected;
                   column.ClearSelectedListViewItemIndices();
-                  InvalidateColumn((int)nmh.iItem);
+                  InvalidateColumn(nmh.iItem);
                }
                break;
             default:
@@ -363,7 +363,7 @@ namespace EvteTo.CustomControls {
          Win32.NMCUSTOMDRAW nmcd = (Win32.NMCUSTOMDRAW)
                                    m.GetLParam(typeof(Win32.NMCUSTOMDRAW));
          // Custom-draw notifications from controls other than this header get the default result.
-         if ((IntPtr)nmcd.hdr.hwndFrom != m_hHeaderControl)
+         if (nmcd.hdr.hwndFrom != m_hHeaderControl)
             return;
 
          switch (nmcd.dwDrawStage) {
@@ -534,8 +534,8 @@ namespace EvteTo.CustomControls {
          }
 
          bool columnSelected = m_canSelectColumn && m_headerControl.GetSelected(col);
-         bool isslctd = m_canSelectSubItem && m_columns[col].SelectedListViewItemIndicesContains(item.Index);
-         bool selected = Selected(item.Index) || columnSelected || isslctd;
+         bool subItemSelected = m_canSelectSubItem && m_columns[col].SelectedListViewItemIndicesContains(item.Index);
+         bool selected = Selected(item.Index) || columnSelected || subItemSelected;
 
          int marginLeft = 0;
          if (m_collapseExpandColumn != null && obj != null) {
@@ -628,7 +628,7 @@ namespace EvteTo.CustomControls {
                   Color bc = Color.SteelBlue;
                   if (!this.Focused) bc = Color.FromArgb(127, bc);
 
-                  if (!item.Selected && (columnSelected || isslctd)) {
+                  if (!item.Selected && (columnSelected || subItemSelected)) {
 
                      bool firstRowSelected;
                      bool lastRowSelected;
@@ -864,7 +864,7 @@ namespace EvteTo.CustomControls {
          if (pt.X != -1 && pt.Y != -1) pt = this.PointToClient(pt);
 
          if (pt.X != -1 && pt.Y != -1 && pt.Y > m_headerControlHeight) {
-            ListViewItem item = (ListViewItem)DoGetItemAt(pt.X, pt.Y);
+            ListViewItem item = DoGetItemAt(pt.X, pt.Y);
             if (item != null) {
                // A nested row is swapped for its parent, so the menu acts on the whole group.
                if (IsIntegralItem(item))
@@ -1588,7 +1588,7 @@ namespace EvteTo.CustomControls {
       /// </summary>
       private void DoParentNotify(ref Message m) {
          int msg = m.WParam.ToInt32() & 0xFFFF;
-         if (msg != 0x0201 && msg != 0x0204)  // WM_LBUTTONDOWN, WM_RBUTTONDOWN
+         if (msg != Win32.WinUserCall.WM_LBUTTONDOWN && msg != 0x0204)  // WM_RBUTTONDOWN
             return;
          Point pt = PointFromLParam(m.LParam);
          ListViewItem item = DoGetItemAt(pt.X, pt.Y);

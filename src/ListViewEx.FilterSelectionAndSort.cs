@@ -20,24 +20,23 @@ namespace EvteTo.CustomControls {
             DisableSorting();
 
             bool isCat;
-            ListViewItem item1, item2;
+            ListViewItem clone;
 
             foreach (ListViewItem item in m_cachedItems) {
                 isCat = IsCategoryItem(item);
                 if (isCat || ItemContainsString(item, arrIndex, text)) {
                     ClearIntegralChildItems(item);
 
-                    item1 = item;
                     // A clone is added rather than the cached instance, so the cache keeps its own
                     // objects and can be replayed by the next filter.
-                    item2 = (ListViewItem)item1.Clone();
+                    clone = (ListViewItem)item.Clone();
                     // The per-row info is copied over to the clone explicitly after Clone.
-                    CopyItemInfoSubItems(item1, item2);
+                    CopyItemInfoSubItems(item, clone);
 
-                    Items.Add(item2);
+                    Items.Add(clone);
                     if (!isCat) {
                         // Category rows are skipped here and only data rows are reported as added.
-                        ItemAddedFromCache(item2);
+                        ItemAddedFromCache(clone);
                     }
                 }
             }
@@ -54,20 +53,19 @@ namespace EvteTo.CustomControls {
                 DisableSorting();
 
                 bool isCat;
-                ListViewItem item1, item2;
+                ListViewItem clone;
 
                 foreach (ListViewItem item in m_cachedItems) {
                     isCat = IsCategoryItem(item);
 
                     ClearIntegralChildItems(item);
 
-                    item1 = item;
-                    item2 = (ListViewItem)item1.Clone();
-                    CopyItemInfoSubItems(item1, item2);
+                    clone = (ListViewItem)item.Clone();
+                    CopyItemInfoSubItems(item, clone);
 
-                    Items.Add(item2);
+                    Items.Add(clone);
                     if (!isCat) {
-                        ItemAddedFromCache(item2);
+                        ItemAddedFromCache(clone);
                     }
                 }
                 RelinkItems();
@@ -130,27 +128,26 @@ namespace EvteTo.CustomControls {
                 if (m_cachedItems.Count == 0) {
                     bool validItem = false;
                     bool catFound = false;
-                    ListViewItem item1, item2;
+                    ListViewItem cachedItem;
                     bool isCat;
 
                     foreach (ListViewItem item in GetItemsToExport()) {
-                        item1 = item;
-                        if (!IsIntegralItem(item1)) {
-                            ClearIntegralChildItems(item1);
+                        if (!IsIntegralItem(item)) {
+                            ClearIntegralChildItems(item);
 
-                            isCat = IsCategoryItem(item1);
+                            isCat = IsCategoryItem(item);
                             if (isCat && !catFound) {
                                 catFound = true;
                             }
 
                             // The snapshot is taken after ClearIntegralChildItems, so the cached
                             // copy holds the row without its integral children.
-                            item2 = AddCachedItem(item1);
-                            AddCachedItemID(item2, item2.Tag as ItemInfo);
+                            cachedItem = AddCachedItem(item);
+                            AddCachedItemID(cachedItem, cachedItem.Tag as ItemInfo);
 
                             // This only records whether at least one row matches. The matching
                             // rows are added back later by AddItemsFromCache.
-                            if (!validItem && ItemContainsString(item1, arrIndex, text)) {
+                            if (!validItem && ItemContainsString(item, arrIndex, text)) {
                                 validItem = true;
                             }
                         }
@@ -227,13 +224,13 @@ namespace EvteTo.CustomControls {
         }
 
         /// <summary>
-        /// Menu ids matter: 0 is Refresh and 1 is show/hide filtering. DefaultMenuOnClick switches
-        /// on these ids, so they must stay in step.
+        /// The items carry DefaultMenuIds (Refresh, ShowHideFilterControl), on which
+        /// DefaultMenuOnClick switches.
         /// </summary>
         public void AddDefaultContextMenu(ContextMenuStrip cms) {
             EventHandler eventHandler = new EventHandler(DefaultMenuOnClick);
 
-            ToolStripMenuItemEx item = new ToolStripMenuItemEx(Resource.GetString("EvteTo.CustomControls.ListViewEx.Refresh"), null, eventHandler, 0);
+            ToolStripMenuItemEx item = new ToolStripMenuItemEx(Resource.GetString("EvteTo.CustomControls.ListViewEx.Refresh"), null, eventHandler, (int)DefaultMenuIds.Refresh);
 
             cms.Items.Add(item);
             cms.Items.Add(new ToolStripSeparator());
@@ -251,7 +248,7 @@ namespace EvteTo.CustomControls {
                 } else {
                     text = Resource.GetString("ListViewEx.ShowFiltering");
                 }
-                item = new ToolStripMenuItemEx(text, null, eventHandler, 1);
+                item = new ToolStripMenuItemEx(text, null, eventHandler, (int)DefaultMenuIds.ShowHideFilterControl);
 
                 cms.Items.Add(item);
             }
@@ -260,10 +257,10 @@ namespace EvteTo.CustomControls {
         private void DefaultMenuOnClick(object sender, EventArgs e) {
             ToolStripMenuItemEx menuitem = (ToolStripMenuItemEx)sender;
             switch (menuitem.Id) {
-                case 0:
+                case (int)DefaultMenuIds.Refresh:
                     DoRefreshInternal();
                     break;
-                case 1:
+                case (int)DefaultMenuIds.ShowHideFilterControl:
                     OnHideFilterControl();
                     break;
             }
@@ -351,7 +348,7 @@ namespace EvteTo.CustomControls {
 
             EventHandler eventHandler = new EventHandler(ClipboardMenuOnClick);
 
-            ToolStripMenuItemEx item = new ToolStripMenuItemEx(Resource.GetString("EvteTo.CustomControls.ClipboardCopy"), null, eventHandler, 1);
+            ToolStripMenuItemEx item = new ToolStripMenuItemEx(Resource.GetString("EvteTo.CustomControls.ClipboardCopy"), null, eventHandler, (int)ClipboardMenuIds.Copy);
             // The shortcut key is only shown on the menu item. This method does not handle Ctrl+C
             // itself.
             item.ShortcutKeys = Keys.Control | Keys.C;
@@ -379,7 +376,7 @@ namespace EvteTo.CustomControls {
         private void ClipboardMenuOnClick(object sender, EventArgs e) {
             ToolStripMenuItemEx menuitem = (ToolStripMenuItemEx)sender;
             switch (menuitem.Id) {
-                case 1:
+                case (int)ClipboardMenuIds.Copy:
                     DoClipboardCopy();
                     break;
             }
